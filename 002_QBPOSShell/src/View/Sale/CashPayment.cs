@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace QBPOSShell.View.Sale
+{
+	public partial class CashPayment : UserControl
+	{
+		/// <summary>
+		/// This view's layout holds only an empty grid.
+		/// </summary>
+		public CashPayment()
+		{
+			InitializeComponent();
+		}
+	}
+}

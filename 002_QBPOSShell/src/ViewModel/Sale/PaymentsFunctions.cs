@@ -1,0 +1,32 @@
+namespace QBPOSShell.ViewModel.Sale
+{
+    using Intuit.LORVIVIO.Common;
+    using QBPOSShell.Presentation.PaymentDTOs;
+    using QBPOSShell.ViewModel.Sale.Payment;
+    using Intuit.LORVIVIO.BusinessLogic;
+    using QBPOSShell.Presentation;    
+    using Intuit.LORVIVIO.Esd.Payment;
+    using Intuit.LORVIVIO.Esd.Payment.Data;
+    using QBPOSShell.ViewModel.Payments;
+    using Intuit.LORVIVIO.Common.Localization;    
+    using System.Linq.Expressions;
+    using System.Windows.Controls;
+    using QBPOSShell.Presentation.Sale;
+    using Intuit.LORVIVIO.Common.Payment.Data;
+    using QBPOSShell.Presentation.ViewModel.Payments;
+
+    public static class PaymentsFunctions
+    {
+        /// <summary>
+        /// Check if the code is skippable authorization code
+        /// </summary>
+        /// <param name="eftAuth">auth code</param>
+        /// <returns>true if check is skippable authorization</returns>
+        public static bool IsSkippableAuth(this string eftAuth) 
+        {
+            // Only the exact one-character string "*" counts; null, empty or padded values such as
+            // " *" return false.
+            return (eftAuth == "*");
+        }
+    }
+}

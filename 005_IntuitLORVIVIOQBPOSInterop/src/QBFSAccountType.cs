@@ -1,0 +1,28 @@
+namespace Intuit.LORVIVIO.QBPOSInterop
+{
+    /// <summary>
+    /// Quickbooks account types that POS must be mapped to.
+    /// </summary>
+    public enum QBFSAccountType
+    {
+        AccountsPayable,
+        AccountsReceivable,
+        Bank,
+        CostOfGoodsSold,
+        CreditCard,
+        Equity,
+        Expense,
+        FixedAsset,
+        Income,
+        LongTermLiability,
+        OtherAsset,
+        OtherCurrentAsset,
+        OtherCurrentLiability,
+        OtherExpense,
+        OtherIncome,
+        /// <summary>
+        /// NonPosting is last, value 15; adding members before it shifts its value.
+        /// </summary>
+        NonPosting
+    }
+}

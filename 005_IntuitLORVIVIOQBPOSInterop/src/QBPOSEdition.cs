@@ -1,0 +1,14 @@
+namespace Intuit.LORVIVIO.QBPOSInterop
+{
+    /// <summary>
+    /// Defines the edition of QuickBooks POS that is installed.
+    /// DO NOT CHANGE THE ORDERING
+    /// </summary>
+    public enum QBPOSEdition
+    {
+        /// <summary>
+        /// Values follow the order: Free 0, Basic 1, Pro 2, Multistore 3.
+        /// </summary>
+        Free, Basic, Pro, Multistore
+    }
+}
