@@ -78,6 +78,22 @@ namespace Intuit.LORVIVIO.AddonContracts
         /// <summary>
         /// Unknown area.
         /// </summary>
-        Unknown
+        Unknown,
+
+        // The names of the areas as the host's callers spell them; where a namesake above exists, the same value.
+        Customer = CustomerList,
+        Vendor = VendorList,
+        Inventory = InventoryList,
+        Department = DepartmentList,
+        FormerReceipt = FormerReceipts,
+        HeldReceipt = HeldReceipts,
+        CustomerView = Unknown + 1,
+        VendorView,
+        InventoryView,
+        ReceivingHistory,
+        InvoiceEdit,
+        InvoiceParked,
+        PurchaseOrderEdit,
+        PurchaseOrderOpen
     }
 }

@@ -11,5 +11,6 @@ namespace Intuit.LORVIVIO.AddonContracts
         /// </summary>
         Item,
         Contact,
+        Customer = Contact,
     }
 }

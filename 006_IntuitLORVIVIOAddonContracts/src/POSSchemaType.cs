@@ -13,6 +13,7 @@ namespace Intuit.LORVIVIO.AddonContracts
         Vendor,
         Inventory,
         Receipt,
-        Voucher
+        Voucher,
+        Item = Inventory
     }
 }
