@@ -29,7 +29,7 @@ namespace DCE.LocalUtils
         {
             string ver = GetProductVersion();
             ver = ver.Replace("V", "");
-            return Math.Round(decimal.Parse(ver));
+            return Math.Round(decimal.Parse(ver, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         internal static string GetProductVersion()

@@ -237,6 +237,8 @@ namespace Intuit.LORVIVIO.DynamicConfigEngine
 
             try
             {
+                majorVersion = Convert.ToInt32(DCE.LocalUtils.Utils.GetQBMajorVersion());
+                minorVersion = Convert.ToInt32(DCE.LocalUtils.Utils.GetReleaseNumber());
                 if (_configEngineStatus == ConfigEngineStatus.SUCCESS)
                 {
                     string reqMajorVersion = string.Empty;
