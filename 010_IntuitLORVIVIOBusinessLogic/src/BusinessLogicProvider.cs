@@ -117,6 +117,7 @@ namespace Intuit.LORVIVIO.BusinessLogic
         /// </summary>
         public BusinessLogicProvider(DbConnectionManager connectionManager)
         {
+            _logger = new Logger(GetType());
             InventoryLogic = new InventoryBusinessLogic(connectionManager.DbConnection);
             // This line takes the connection from the singleton rather than from
             // connectionManager, so MobileSyncLogic can use a different connection from the

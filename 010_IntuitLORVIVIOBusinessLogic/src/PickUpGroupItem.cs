@@ -7,7 +7,7 @@ public class PickUpGroupItem
     public int ItemPos { get; set; }
     public long ItemSID { get; set; }
     public string Desc1 { get; set; }
-    public double QtyStrore1 { get; set; }
+    public double QtyStore1 { get; set; }
     public string Size { get; set; }
     public double Cost { get; set; }
     public string DeptName { get; set; }

@@ -338,19 +338,15 @@ namespace Intuit.LORVIVIO.BusinessLogic.Invntory
             public const string TransferOut       = "select -SUM(QtyDiff) as TRANSFER_OUT from InventoryHistory where ItemSID=? and DocType in (6,7) and QtyDiff < 0";
 
             public const string SalesReturnInStore  = "select SUM(QtyDiff) as SALES_RETURN from InventoryHistory where ItemSID=? and DocType in (0,1) and QtyDiff > 0 and (Store = ?)";
-            /// <summary>
-            /// These store queries keep the raw SUM without negation, so outgoing quantities come
-            /// back negative, unlike the company-wide versions.
-            /// </summary>
-            public const string SoldInStore         = "select  SUM(QtyDiff) as SOLD from InventoryHistory where ItemSID=? and DocType in (0,1) and QtyDiff < 0 and (Store = ?)";
+            public const string SoldInStore         = "select  -SUM(QtyDiff) as SOLD from InventoryHistory where ItemSID=? and DocType in (0,1) and QtyDiff < 0 and (Store = ?)";
             public const string NetSalesInStore     = "select (IsNull(a.NS1, 0) - IsNull(b.NS2, 0)) as NETSALES from (select SUM(ExtPrice) as NS1 from InventoryHistory where ItemSID=? and DocType=0 and Store = ?) a,(select SUM(ExtPrice) as NS2 from InventoryHistory where ItemSID=? and DocType=1 and Store = ?) b";
             public const string CostOfGoodsInStore  = "select -SUM(CostDiff) as COGS from InventoryHistory where ItemSID=? and DocType in (0,1) and (Store = ?)";
             public const string ReceivedInStore     = "select SUM(QtyDiff) as RECEIVED from InventoryHistory where ItemSID=? and DocType in (2,3) and QtyDiff > 0 and (Store = ?)";
-            public const string VendorReturnsInStore= "select SUM(QtyDiff) as VENDOR_RETURN from InventoryHistory where ItemSID=? and DocType in (2,3) and QtyDiff < 0 and (Store = ?)";
+            public const string VendorReturnsInStore= "select -SUM(QtyDiff) as VENDOR_RETURN from InventoryHistory where ItemSID=? and DocType in (2,3) and QtyDiff < 0 and (Store = ?)";
             public const string AdjustmentInStore   = "select SUM(QtyDiff) as ADJUSTMENT_IN from InventoryHistory where ItemSID=? and DocType=4 and QtyDiff > 0 and (Store = ?)";
-            public const string AdjustmentOutInStore= "select SUM(QtyDiff) as ADJUSTMENT_OUT from InventoryHistory where ItemSID=? and DocType=4 and QtyDiff < 0 and (Store = ?)";
+            public const string AdjustmentOutInStore= "select -SUM(QtyDiff) as ADJUSTMENT_OUT from InventoryHistory where ItemSID=? and DocType=4 and QtyDiff < 0 and (Store = ?)";
             public const string TransferInStore     = "select SUM(QtyDiff) as TRANSFER_IN from InventoryHistory where ItemSID=? and DocType in (6,7) and QtyDiff > 0 and (Store = ?)";
-            public const string TransferOutInStore  = "select SUM(QtyDiff) as TRANSFER_OUT from InventoryHistory where ItemSID=? and DocType in (6,7) and QtyDiff < 0 and (Store = ?)";
+            public const string TransferOutInStore  = "select -SUM(QtyDiff) as TRANSFER_OUT from InventoryHistory where ItemSID=? and DocType in (6,7) and QtyDiff < 0 and (Store = ?)";
         }
 
         public int ItemImageCount()

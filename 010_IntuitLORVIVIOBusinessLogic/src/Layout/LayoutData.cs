@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Intuit.LORVIVIO.BusinessLogic.Model;
 using Intuit.LORVIVIO.BusinessLogic.PetaPoco;
-using Intuit.LORVIVIO.BusinessLogic.Sales;
 
 namespace Intuit.LORVIVIO.BusinessLogic.Layout
 {
@@ -27,7 +26,7 @@ namespace Intuit.LORVIVIO.BusinessLogic.Layout
         /// NUMERIC(18,2) so they come back with two decimals.
         /// </summary>
         private const string _itemSql =
-            @"select QBPOS.QuickPickItem.ItemPos, QBPOS.Inventory.ItemSID , CAST(QBPOS.Inventory.QtyStore1 AS NUMERIC(18,2)),CAST(Price1 AS NUMERIC(18,2)),QBPOS.Inventory.Size,CAST(QBPOS.Inventory.Cost AS NUMERIC(18,2)),QBPOS.Inventory.Desc1,QBPOS.Inventory.DeptName,QBPOS.QuickPickGroup.DataState From QBPOS.Inventory JOIN QBPOS.QuickPickItem ON QBPOS.Inventory.ItemSID = QBPOS.QuickPickItem.ItemSID Join QBPOS.QuickPickGroup ON  QBPOS.QuickPickGroup.SID = QBPOS.QuickPickItem.SID where QBPOS.QuickPickGroup.SID=? and QBPOS.QuickPickGroup.DataState= 0";
+            @"select QBPOS.QuickPickItem.ItemPos, QBPOS.Inventory.ItemSID , CAST(QBPOS.Inventory.QtyStore1 AS NUMERIC(18,2)) AS QtyStore1,CAST(Price1 AS NUMERIC(18,2)) AS Price1,QBPOS.Inventory.Size,CAST(QBPOS.Inventory.Cost AS NUMERIC(18,2)) AS Cost,QBPOS.Inventory.Desc1,QBPOS.Inventory.DeptName,QBPOS.QuickPickGroup.DataState From QBPOS.Inventory JOIN QBPOS.QuickPickItem ON QBPOS.Inventory.ItemSID = QBPOS.QuickPickItem.ItemSID Join QBPOS.QuickPickGroup ON  QBPOS.QuickPickGroup.SID = QBPOS.QuickPickItem.SID where QBPOS.QuickPickGroup.SID=? and QBPOS.QuickPickGroup.DataState= 0";
 
         private Database _db;
         private readonly ZenvoVel.Logging.Logger _logger;

@@ -104,9 +104,8 @@ namespace Intuit.LORVIVIO.BusinessLogic.MTLProcessor
                 mtltxns = _db.Query<MTLReceiptProcess>(string.Format(sql, whereclause)).Take(limit).ToList();
                 _logger.Debug("MTLProcess: In GetRecordsForDocServiceProcess, total fresh records = " + mtltxns.Count);
 
-                // Retries only fill space left under MAX_COUNT, not under limit, so with limit 10
-                // and 10 fresh rows up to 40 retry rows are still added, giving 50.
-                if (mtltxns.Count < MAX_COUNT)
+                // Retries only fill the space left under limit.
+                if (mtltxns.Count < limit)
                 {
                     whereclause = new SqlWhereClause();
                     whereclause.AddWhereField("MTLSyncStatus", "=", 0);
@@ -118,7 +117,7 @@ namespace Intuit.LORVIVIO.BusinessLogic.MTLProcessor
                     whereclause.AddWhereField("ComputerIdentifier", "=", Environment.MachineName);
                     // Fresh rows (RetryCount 0) always come before retried rows, so receipts that
                     // keep failing cannot starve new ones.
-                    var retry_mtltxns = _db.Query<MTLReceiptProcess>(string.Format(sql, whereclause)).Take(MAX_COUNT - mtltxns.Count).ToList();
+                    var retry_mtltxns = _db.Query<MTLReceiptProcess>(string.Format(sql, whereclause)).Take(limit - mtltxns.Count).ToList();
                     if (retry_mtltxns.Count > 0)
                     {
                         mtltxns = mtltxns.Concat(retry_mtltxns).ToList();

@@ -1,0 +1,11 @@
+namespace Intuit.LORVIVIO.BusinessLogic.Model
+{
+   /// <summary>
+   /// Row shape for employee records, looked up by login name.
+   /// </summary>
+   public class Employee
+    {
+       public long SID { get; set; }
+       public string LoginName { get; set; }
+    }
+}
