@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 using QboSharp;
 using QboSharp.Model;
 
@@ -19,8 +20,8 @@ namespace Intuit.LORVIVIO.QBOEConnector
             var result = data
                   .ToObservable()
                   .SelectMany<T, T>(oeRest.PostAsync<T>)
-                  .Start();
-            result.Run();
+                  .ToListObservable();
+            result.Wait();
             return result;
         }
     }

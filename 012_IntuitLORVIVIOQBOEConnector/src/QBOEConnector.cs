@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reactive.Linq;
 using System.Runtime.InteropServices;
 using Intuit.LORVIVIO.Logging;
 using Intuit.LORVIVIO.QBOEConnector.Model;

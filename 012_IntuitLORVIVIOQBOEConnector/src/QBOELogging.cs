@@ -119,13 +119,15 @@ namespace Intuit.LORVIVIO.QBOEConnector
         /// <param name="content">The content to log</param>
         private static void Output(string level, string title, Exception exception, object content)
         {
+            // Under a native COM host there is no managed entry assembly; name this one instead.
+            var assembly = (System.Reflection.Assembly.GetEntryAssembly() ?? typeof(DebugLog).Assembly).GetName();
             var combinedOutput = String.Concat( 
                 " ", 
                 "[",                
                 level, 
                 "] ", 
                 "[",
-                System.Reflection.Assembly.GetEntryAssembly().GetName().Name + ":" + System.Reflection.Assembly.GetEntryAssembly().GetName().Version,
+                assembly.Name + ":" + assembly.Version,
                 "] ",
                 "[",
                 QboeConstants.EventerName,

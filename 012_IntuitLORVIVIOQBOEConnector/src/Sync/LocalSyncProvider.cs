@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 using Intuit.LORVIVIO.QBOEConnector.Model;
 using SyncSharp;
 
@@ -17,7 +18,7 @@ namespace Intuit.LORVIVIO.QBOEConnector.Sync
         public DateTime Marker1 { get; set; }
         public DateTime Marker2 { get; set; }
 
-        public IEnumerable<T> SyncResults { get { return Enumerable.Empty<T>(); } }
+        public IEnumerable<T> SyncResults { get { return _syncResults; } }
         /// <summary>
         /// Deferred, so records added by AddMap appear when this is enumerated.
         /// </summary>

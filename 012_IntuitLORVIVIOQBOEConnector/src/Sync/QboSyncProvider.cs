@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
 using Intuit.LORVIVIO.QBOEConnector.Model;
 using QboSharp;
 using QboSharp.Model;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Xml.Linq;
 using Intuit.LORVIVIO.QBOEConnector.Model;
 using QboSharp;
