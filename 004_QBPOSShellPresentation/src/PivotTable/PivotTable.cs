@@ -351,7 +351,7 @@ namespace QBPOSShell.Presentation.PivotTable {
             // lookup returns null add nothing.
             var sel = InternalChildren.OfType<PivotTableDataCell>().Where(x => x.IsSelected).SelectMany(x =>
             {
-                var items = this._matrix.GetItems(x.AxisX.VisualIndex, x.AxisY.VisualIndex);
+                var items = this._matrix.GetItems(x.AxisX.MatrixIndex, x.AxisY.MatrixIndex);
                 if (items == null)
                 {
                     return Enumerable.Empty<object>();
@@ -432,7 +432,7 @@ namespace QBPOSShell.Presentation.PivotTable {
                     this.SelectedX = cell.AxisX.VisualIndex;
                     this.SelectedY = cell.AxisY.VisualIndex;
                     _selectedCell.IsSelected = true;
-                    UpdateSelectedItems(new MatrixKey() {IndexX = (ushort) SelectedX, IndexY = (ushort) SelectedY});
+                    UpdateSelectedItems(new MatrixKey() {IndexX = cell.AxisX.MatrixIndex, IndexY = cell.AxisY.MatrixIndex});
                     break;
             }
         }

@@ -28,6 +28,10 @@ namespace QBPOSShell.Presentation.PivotTable
         TotalsX,
         TotalsY,
         Data,
+        TopLeftCorner,
+        TopRightCorner,
+        BottomLeftCorner,
+        BottomRightCorner,
     }
 
     public enum PivotTableDataArea

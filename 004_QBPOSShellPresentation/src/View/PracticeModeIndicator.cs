@@ -32,7 +32,7 @@ namespace QBPOSShell.Presentation.View
         {
             get
             {
-                return _sb != null && _sb.GetIsPaused();
+                return _sb != null && !_sb.GetIsPaused();
             }
             set
             {

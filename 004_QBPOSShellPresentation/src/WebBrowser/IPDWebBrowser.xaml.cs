@@ -37,7 +37,8 @@ namespace QBPOSShell.Presentation.WebBrowser
         private void BrowserDocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
             // Attached only after the first document completes, so the page given in Source loads
-            // inside the control. Each completed document attaches the handler again.
+            // inside the control. Removed first, so repeated completions attach it only once.
+            browser.Navigating -= BrowserNavigating;
             browser.Navigating += BrowserNavigating;
             // Read by SourcePropertyChanged to decide whether to detach before the next
             // navigation.
@@ -62,8 +63,7 @@ namespace QBPOSShell.Presentation.WebBrowser
         private static void SourcePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var iPbrowser = d as IPDWebBrowser;
-            // Detached so the new Source can load inside the control. One removal undoes only one
-            // of the subscriptions that repeated DocumentCompleted events may have added.
+            // Detached so the new Source can load inside the control.
             if (iPbrowser.EventsAttached)
             {
                 iPbrowser.browser.Navigating -= BrowserNavigating;

@@ -70,7 +70,7 @@ namespace QBPOSShell.Presentation.PivotTable.MatrixData
         private T _maxValue;
         private bool _includeMin;
         private bool _includeMax;
-        internal DimensionElementRange(T min, T max, bool incMin, bool incMax)
+        public DimensionElementRange(T min, T max, bool incMin, bool incMax)
         {
             _minValue = min;
             _maxValue = max;
@@ -137,7 +137,7 @@ namespace QBPOSShell.Presentation.PivotTable.MatrixData
         T _boundary;
         bool _upperBoundary;
         bool _includeBoundary;
-        internal DimensionElementOpenRange(T boundary, bool upperBoundary, bool incBoundary)
+        public DimensionElementOpenRange(T boundary, bool upperBoundary, bool incBoundary)
         {
             _boundary = boundary;
             _upperBoundary = upperBoundary;

@@ -2,20 +2,6 @@ using System;
 
 namespace QBPOSShell.Presentation.PivotTable.MatrixData
 {
-    /// <summary>
-    /// None and Null are separate values, so an absent dimension and a null dimension are told
-    /// apart.
-    /// </summary>
-    public enum DimensionType
-    {
-        None,
-        Null,
-        Other,
-        Single,
-        Range,
-        OpenRange,
-    }
-
     public interface IDimension
     {
         /// <summary>

@@ -14,6 +14,9 @@ namespace QBPOSShell.Presentation.PivotTable.MatrixData
         OpenRange,
         Null,
         Other,
-        AllDimValue
+        AllDimValue,
+        Node,
+        AdditionNode,
+        InsertNode
     }
 }
