@@ -10,7 +10,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Autofac;
 using Intuit.LORVIVIO.Common;
-using Intuit.LORVIVIO.Common.EntityValidation;
 using Intuit.LORVIVIO.OAuthHelper;
 using Intuit.LORVIVIO.QBPOSInterop;
 using ZenvoVel;

@@ -8,11 +8,9 @@ namespace QBPOSShell.ViewModel.Sale
     using Intuit.LORVIVIO.Esd.Payment;
     using Intuit.LORVIVIO.Esd.Payment.Data;
     using QBPOSShell.ViewModel.Payments;
-    using Intuit.LORVIVIO.Common.Localization;    
     using System.Linq.Expressions;
     using System.Windows.Controls;
     using QBPOSShell.Presentation.Sale;
-    using Intuit.LORVIVIO.Common.Payment.Data;
     using QBPOSShell.Presentation.ViewModel.Payments;
 
     public static class PaymentsFunctions

@@ -1,6 +1,5 @@
 using Autofac;
 using Intuit.LORVIVIO.Common;
-using Intuit.LORVIVIO.Common.DataTable;
 using Intuit.LORVIVIO.Esd;
 using Intuit.LORVIVIO.QBPOSInterop;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Xml.Linq;
 using Intuit.LORVIVIO.QBPOSInterop;
-using Intuit.LORVIVIO.Common.DataTable;
 namespace QBPOSShell.ViewModel.Sale
 {
     /// <summary>
