@@ -247,6 +247,7 @@ namespace Intuit.LORVIVIO.OAuthHelper
 
         public async Task DeleteAuthSessionData()
         {
+            WebEnvironment = (WebEnvironment)Enum.Parse(typeof(WebEnvironment), Environment);
             await SignOut();
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             await Task.Run(() => DeleteAllData());

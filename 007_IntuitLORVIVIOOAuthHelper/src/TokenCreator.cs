@@ -215,13 +215,14 @@ namespace Intuit.LORVIVIO.OAuthHelper
                     return Constants.APP_PRE_PROD_IDENTITY + _consumerKey;
                 #endregion
                 default:
-                    return Constants.OAUTH2_PROD_APPTOKEN + _consumerKey;
+                    return Constants.APP_PROD_IDENTITY + _consumerKey;
             }
         }
 
         public void SignOut()
         {
-            signOutClient();
+            if (_authClient != null)
+                signOutClient();
         }
 
 

@@ -97,7 +97,7 @@ namespace Intuit.LORVIVIO.WebStorage
                 return null;
             }
 
-            return serializer.Deserialize(responseStream) as QBMSXMLResponce;
+            using (response) return serializer.Deserialize(responseStream) as QBMSXMLResponce;
         }
 
         private static SignonMsgsRq CreateSignon(string ticket)
@@ -135,7 +135,7 @@ namespace Intuit.LORVIVIO.WebStorage
                     merchantAccountUrl = "https://merchantaccount.stgq.quickbooks.com/j/AppGateway";
                     break;
                 case WebEnvironment.STGV:
-                    merchantAccountUrl = "https://merchantaccount.stqv.quickbooks.com/j/AppGateway";
+                    merchantAccountUrl = "https://merchantaccount.stgv.quickbooks.com/j/AppGateway";
                     break;
                 case WebEnvironment.Prod:
                     merchantAccountUrl = "https://merchantaccount.quickbooks.com/j/AppGateway";
@@ -149,6 +149,7 @@ namespace Intuit.LORVIVIO.WebStorage
                 default:
                     throw new ArgumentOutOfRangeException();
             }
+            if (!string.IsNullOrEmpty(_rest.CustomUri)) merchantAccountUrl = _rest.CustomUri + new Uri(merchantAccountUrl).AbsolutePath;
 
             // Sets a process-wide protocol, which affects every later connection in the app
             // domain, not just this one.
@@ -188,8 +189,7 @@ namespace Intuit.LORVIVIO.WebStorage
 
                 // GetResponse throws WebException on non-success HTTP statuses, so those end up in
                 // the catch block, not in the else branch.
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 if (response != null && response.StatusCode == HttpStatusCode.OK)
                 {
                     return "Set Batch close hour successfully updated. RealmId-" + realmId + " BatchCloseHour:" + requiredHour;
@@ -219,7 +219,7 @@ namespace Intuit.LORVIVIO.WebStorage
             {
                 HttpWebRequest request = GetBatchCloseRequestClient("GET", realmId, bearerToken);
 
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 if (response != null && response.StatusCode == HttpStatusCode.OK)
                 {
                     StreamReader sr = new StreamReader(response.GetResponseStream());
@@ -257,7 +257,7 @@ namespace Intuit.LORVIVIO.WebStorage
             {
                 HttpWebRequest request = GetBatchCloseRequestClient("DELETE", realmId, bearerToken);
 
-                HttpWebResponse resp = (HttpWebResponse)request.GetResponse();
+                using (HttpWebResponse resp = (HttpWebResponse)request.GetResponse())
                 if (resp != null && resp.StatusCode == HttpStatusCode.OK)
                 {
                     response = true;
@@ -315,6 +315,7 @@ namespace Intuit.LORVIVIO.WebStorage
                 default:
                     throw new ArgumentOutOfRangeException();
             }
+            if (!string.IsNullOrEmpty(_rest.CustomUri)) batchCloseHourURL = _rest.CustomUri + new Uri(batchCloseHourURL).AbsolutePath;
 
             return batchCloseHourURL;
         }

@@ -5,7 +5,7 @@ using System.Reactive.Subjects;
 using System.Xml.Linq;
 using RestSharp;
 using Intuit.LORVIVIO.Common;
-using RestSharp.Contrib;
+using System.Web;
 
 namespace Intuit.LORVIVIO.WebStorage
 {
@@ -49,9 +49,9 @@ namespace Intuit.LORVIVIO.WebStorage
         /// <summary>
         /// Emits the raw body on 200 OK, otherwise errors with an auth or REST exception.
         /// </summary>
-        public static IObservable<string> ExecuteAsync(this RestClient client, RestRequest request)
+        public static IObservable<string> ExecuteRx(this RestClient client, RestRequest request)
         {
-            Action<RestRequest, Action<RestResponse>> callback = (r, a)=> client.ExecuteAsync(r, a);
+            Action<RestRequest, Action<IRestResponse>> callback = (r, a)=> client.ExecuteAsync(r, (x, h) => a(x));
             return FromCallbackPattern(request, callback)
                 .Select(x =>
                     {
@@ -99,10 +99,10 @@ namespace Intuit.LORVIVIO.WebStorage
         /// <summary>
         /// Typed variant; any non-200 status becomes a POSRestException with no auth check.
         /// </summary>
-        public static IObservable<T> ExecuteAsync<T>(this RestClient client, RestRequest request)
+        public static IObservable<T> ExecuteRx<T>(this RestClient client, RestRequest request)
             where T : new()
         {
-            Action<RestRequest, Action<RestResponse<T>>> callback = (r, a)=> client.ExecuteAsync<T>(r, a);
+            Action<RestRequest, Action<IRestResponse<T>>> callback = (r, a)=> client.ExecuteAsync<T>(r, (x, h) => a(x));
             return FromCallbackPattern(request, callback)
                     .Select(x =>
                     {
@@ -155,7 +155,7 @@ namespace Intuit.LORVIVIO.WebStorage
         public string Description { get; private set; }
         public string ErrorCode { get; private set; }
 
-        public POSRestException(RestResponseBase responce)
+        public POSRestException(IRestResponse responce)
         {
             XNamespace con = XdomHelper.POSResource;
             Code = responce.StatusCode;

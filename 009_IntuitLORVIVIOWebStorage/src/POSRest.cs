@@ -9,12 +9,11 @@ using DevDefined.OAuth.Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Intuit.LORVIVIO.Common;
-using Intuit.LORVIVIO.Common.Flow.Impl;
 using Intuit.LORVIVIO.WebStorage.Model;
 using Intuit.LORVIVIO.WebStorage.Serializers;
 using RestSharp;
 using RestSharp.Authenticators;
-using RestSharp.Contrib;
+using System.Web;
 using RestSharp.Deserializers;
 using RestSharp.Extensions;
 using RestSharp.Serializers;
@@ -128,7 +127,7 @@ namespace Intuit.LORVIVIO.WebStorage
         {
             var restClient = OAuthClient();
             var restRequest = new RestRequest(string.Format("oauth/v1/create_consumer?appToken={0}", AppToken()), Method.GET);
-            return restClient.ExecuteAsync(restRequest).Select(x =>
+            return restClient.ExecuteRx(restRequest).Select(x =>
                                                {
                                                    // Activate surfaces the raw server reply as the
                                                    // exception message when no consumer keys come back.
@@ -182,7 +181,7 @@ namespace Intuit.LORVIVIO.WebStorage
             var restRequest = new RestRequest("oauth/v1/get_access_token_by_intuit_credentials", Method.GET);
             restClient.Authenticator = OAuth1Authenticator.ForClientAuthentication(
                 _consumerKS.Key, _consumerKS.Secret, userName, password);
-            return restClient.ExecuteAsync(restRequest)
+            return restClient.ExecuteRx(restRequest)
                 .Select(x =>
                             {
                                 var response = ParseKeys(x, "oauth_token", "oauth_token_secret");
@@ -236,7 +235,7 @@ namespace Intuit.LORVIVIO.WebStorage
         {
             var request = new RestRequest("user/v1/info");
             // A 401 here raises WhenAuthFailure as well as erroring the sequence.
-            return RestClient().ExecuteAsync<User>(request).Do(x => { }, CommunicationError);
+            return RestClient().ExecuteRx<User>(request).Do(x => { }, CommunicationError);
         }
 
         public IObservable<User> GetBoundUserInfo()
@@ -287,7 +286,7 @@ namespace Intuit.LORVIVIO.WebStorage
             // default realmidFilter ACTIVE's not working, so explicitly sending ALL.
             request.AddParameter("realmIdRealmFilter", "ALL");
             request.AddParameter("roleTypesRoleFilter", "QBN, OFFERING, FEATURE");
-            return AccountsRestClient().ExecuteAsync(
+            return AccountsRestClient().ExecuteRx(
                 request).Do(
                     x =>
                     {
@@ -498,7 +497,7 @@ namespace Intuit.LORVIVIO.WebStorage
         public IObservable<PaymentsUserInfo> GetPaymentsUserName()
         {
             var request = new RestSharp.RestRequest("v1/users/me");
-            return AccountsRestClient().ExecuteAsync(
+            return AccountsRestClient().ExecuteRx(
                 request).Do(
                     x => { }, CommunicationError).Select(
                         response => JsonConvert.DeserializeObject<PaymentsUserInfo>(response));
@@ -522,6 +521,7 @@ namespace Intuit.LORVIVIO.WebStorage
 
         private RestClient OAuthClient()
         {
+            if (!string.IsNullOrEmpty(CustomOAuthUri)) return new RestClient(CustomOAuthUri);
             switch (WebEnvironment)
             {
                 case WebEnvironment.QA:
@@ -536,6 +536,7 @@ namespace Intuit.LORVIVIO.WebStorage
 
         private string OAuthUrl()
         {
+            if (!string.IsNullOrEmpty(CustomOAuthUri)) return CustomOAuthUri;
             switch (WebEnvironment)
             {
                 case WebEnvironment.QA:
@@ -622,6 +623,7 @@ namespace Intuit.LORVIVIO.WebStorage
                     // An unknown environment fails here, before any request is made.
                     throw new ArgumentOutOfRangeException();
             }
+            if (!string.IsNullOrEmpty(CustomUri)) baseUrl = CustomUri + new Uri(baseUrl).AbsolutePath;
 
             var client = new RestClient(baseUrl) { Timeout = TimeoutValue };
             // Blocks on the bearer token while the client is built. The header is an empty string
@@ -664,6 +666,7 @@ namespace Intuit.LORVIVIO.WebStorage
                     // Unlisted environments throw rather than fall back to production.
                     throw new ArgumentOutOfRangeException();
             }
+            if (!string.IsNullOrEmpty(CustomUri)) baseUrl = CustomUri + new Uri(baseUrl).AbsolutePath;
 
             var client = new RestClient(baseUrl) {Timeout = TimeoutValue};
             // Every call builds a new client, so the token is read fresh each time and default
@@ -695,7 +698,7 @@ namespace Intuit.LORVIVIO.WebStorage
             var request = NewRequest(Method.POST, serializer.ResourceName, template);
             request.XmlSerializer = serializer;
             request.AddBody(content);
-            return RestClient().ExecuteAsync<T>(request);
+            return RestClient().ExecuteRx<T>(request);
         }
 
         public IObservable<POSCollections<CdmObject>> PostAsync<T>(POSCollections<T> content)
@@ -705,7 +708,7 @@ namespace Intuit.LORVIVIO.WebStorage
             var request = NewRequest(Method.POST, serializer.ResourceNamePlural, "{EntityName}/v1/{CompanyId}");
             request.XmlSerializer = serializer;
             request.AddBody(content);
-            return RestClient().ExecuteAsync<POSCollections<CdmObject>>(request);
+            return RestClient().ExecuteRx<POSCollections<CdmObject>>(request);
         }
 
         public IObservable<POSCollections<CdmObject>> PostAsyncWithJson<T>(POSCollections<T> content)
@@ -724,7 +727,7 @@ namespace Intuit.LORVIVIO.WebStorage
             client.AddHandler("application/json", deserializer);
             request.RequestFormat = DataFormat.Json;
             request.AddParameter("application/json", serializer.Serialize(content), ParameterType.RequestBody);
-            return client.ExecuteAsync<POSCollections<CdmObject>>(request);
+            return client.ExecuteRx<POSCollections<CdmObject>>(request);
         }
 
 
@@ -750,7 +753,7 @@ namespace Intuit.LORVIVIO.WebStorage
             // page and then stops. For example, 250 items come as pages of 100, 100 and 50, which
             // is three requests. Exactly 200 items take a third request that returns an empty
             // page.
-            return Observable.Repeat(Observable.Defer(() => client.ExecuteAsync<QueryResponce<T>>(getRequest(pageNum))
+            return Observable.Repeat(Observable.Defer(() => client.ExecuteRx<QueryResponce<T>>(getRequest(pageNum))
                                                                             .Do(x => pageNum++, CommunicationError)))
                         .TakeWhileInclusive(x => x.CdmCollections != null && x.CdmCollections.Count == 100)
                         .SelectMany(x => x.CdmCollections ?? Enumerable.Empty<T>());
@@ -797,7 +800,7 @@ namespace Intuit.LORVIVIO.WebStorage
             };
 
             return
-                Observable.Defer(() => client.ExecuteAsync<POSCollections<T>>(getRequest(offset)).Do(x => offset++, CommunicationError))
+                Observable.Defer(() => client.ExecuteRx<POSCollections<T>>(getRequest(offset)).Do(x => offset++, CommunicationError))
                            .SelectMany(x => x ?? Enumerable.Empty<T>())
                 ;
         }
@@ -820,7 +823,7 @@ namespace Intuit.LORVIVIO.WebStorage
             };
 
             return
-                client.ExecuteAsync<POSCollections<SalesReceipt>>((getRequest())).FirstOrDefault();
+                client.ExecuteRx<POSCollections<SalesReceipt>>((getRequest())).FirstOrDefault();
         }
 
         private void CommunicationError(Exception exception)
@@ -859,6 +862,7 @@ namespace Intuit.LORVIVIO.WebStorage
         /// <returns></returns>
         private string OAuth2URL()
         {
+            if (!string.IsNullOrEmpty(CustomOAuthUri)) return CustomOAuthUri;
             switch (WebEnvironment)
             {
                 case WebEnvironment.QA:
@@ -880,6 +884,7 @@ namespace Intuit.LORVIVIO.WebStorage
         /// <returns></returns>
         private string OAuth2AccountsURL()
         {
+            if (!string.IsNullOrEmpty(CustomOAuthUri)) return CustomOAuthUri;
             switch (WebEnvironment)
             {
                 case WebEnvironment.QA:
@@ -1004,7 +1009,7 @@ namespace Intuit.LORVIVIO.WebStorage
 
                 // A transport error raises a migration failure here and also reaches the
                 // subscriber as OnError.
-                return client.ExecuteAsync(request).Do(x =>
+                return client.ExecuteRx(request).Do(x =>
                 {
                 }, e =>
                 {

@@ -25,7 +25,7 @@ namespace Intuit.LORVIVIO.WebStorage.Serializers
             jsonResolver.RenameProperty(typeof (ItemImages), "Images", "ProductImage");
             jsonResolver.RenameProperty(typeof (ItemImage), "Image", "ImageBytes");
             // Listed names are not dropped outright; the resolver decides per instance, and for
-            // ItemImage it keeps them.
+            // ItemImage it drops them.
             jsonResolver.IgnoreProperty(typeof (ItemImage), "DataState");
             jsonResolver.RenameProperty(typeof (ItemImage), "ItemRef", "ProductId");
 

@@ -31,7 +31,7 @@ namespace Intuit.LORVIVIO.WebStorage.Serializers
         /// T1 is not used for conversion; the result of GetData is returned as the caller's type
         /// and fails at runtime if they differ.
         /// </summary>
-        public T1 Deserialize<T1>(RestSharp.RestResponse response) where T1 : new()
+        public T1 Deserialize<T1>(RestSharp.IRestResponse response)
         {
             dynamic data = JsonConvert.DeserializeObject(response.Content);
             var dataItems = GetData(data);

@@ -3,8 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using RestSharp.Serializers;
 using Intuit.LORVIVIO.WebStorage.Model;
-using Intuit.LORVIVIO.WebStorage.Model.TimeTracking;
-using Intuit.LORVIVIO.WebStorage.Model.Appointment;
 
 
 

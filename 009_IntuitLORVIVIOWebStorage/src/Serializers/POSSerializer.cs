@@ -30,7 +30,7 @@ namespace Intuit.LORVIVIO.WebStorage.Serializers
             var namNamespaces = new XmlSerializerNamespaces();
             namNamespaces.Add("cdm", _cdm.ToString());
             namNamespaces.Add("xsi", _xmlNs.ToString());
-            var serializer = new XmlSerializer(obj.GetType(), _defNs.ToString());
+            var serializer = new System.Xml.Serialization.XmlSerializer(obj.GetType(), _defNs.ToString());
             // Serialize flushes the writer before returning, so ToArray sees the full output
             // without disposing the stream.
             serializer.Serialize(new StreamWriter(memoryStream), obj, namNamespaces);

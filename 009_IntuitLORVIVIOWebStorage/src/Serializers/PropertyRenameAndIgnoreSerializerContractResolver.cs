@@ -85,7 +85,7 @@ namespace Intuit.LORVIVIO.WebStorage.Serializers
         }
 
         /// <summary>
-        /// Returns true to serialize, false to omit. For MetaData, Department, Item and Images
+        /// Returns true to serialize, false to omit. For MetaData, Department, Item and ItemImage
         /// every listed property is always omitted; other types keep it.
         /// </summary>
         private bool IsPropertyNeedRenameAndIgnore(Type type, object instance, JsonProperty property)
@@ -121,9 +121,9 @@ namespace Intuit.LORVIVIO.WebStorage.Serializers
                 var item = (Item) instance;
                 return false;
             }
-            else if (type == typeof (Images))
+            else if (type == typeof (ItemImage))
             {
-                var images = (Images) instance;
+                var images = (ItemImage) instance;
                 return false;
             }
 

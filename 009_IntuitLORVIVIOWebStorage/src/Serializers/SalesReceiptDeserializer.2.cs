@@ -1,8 +1,0 @@
-using Intuit.LORVIVIO.WebStorage.Model;
-
-namespace Intuit.LORVIVIO.WebStorage.Serializers
-{
-    public partial class SalesReceiptDeserializer : JsonDeserializer<SalesReceipt>
-    {
-    }
-}

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Intuit.LORVIVIO.WebStorage.Model;
+using Intuit.LORVIVIO.WebStorage.Serializers;
+using Newtonsoft.Json.Linq;
+using RestSharp;
+using Xunit;
+
+namespace UnitTests.WebStorage
+{
+    [Collection("Logger")]
+    public class SerializerTests
+    {
+        private static POSCollections<T> Read<T>(JsonDeserializer<T> deserializer, string json) where T : POSEntity
+        {
+            return deserializer.Deserialize<POSCollections<T>>(new RestResponse { Content = json });
+        }
+
+        [Fact]
+        public void ProductsAreRenamedAndDatesCarryTheLocalOffsetWithoutColon()
+        {
+            var changed = new DateTime(2015, 3, 4, 10, 20, 30, DateTimeKind.Local);
+            var raw = new ItemJsonSerializer().Serialize(new Items(new[]
+            {
+                new Item { Name = "Boot", Desc = "Leather", DepartmentRef = 7, SID = 3,
+                    Prices = new List<ItemPrice> { new ItemPrice { PriceLevel = 2, Amount = 9.5 } },
+                    MetaData = new MetaData { LastUpdatedTime = changed } }
+            }));
+            var json = JObject.Parse(raw);
+
+            var product = (JObject)json["Products"]["Product"][0];
+            Assert.Equal("Leather", (string)product["Description"]);
+            Assert.Equal(7, (int)product["CategoryId"]);
+            Assert.Equal(9.5, (double)product["ProductPriceList"][0]["Price"]);
+            Assert.Contains("\"ClientLastUpdatedTime\":\"" + changed.ToString("yyyy-MM-ddTHH:mm:sszzz").Remove(22, 1) + "\"", raw);
+            Assert.Null(product["SID"] ?? product["Id"] ?? product["SyncToken"] ?? product["Desc"] ?? product["Metadata"]["LastUpdatedTimeSpecified"]);
+        }
+
+        [Fact]
+        public void ImagesSendBytesAndProductButNeitherDataStateNorItemName()
+        {
+            var json = JObject.Parse(new ItemImageJsonSerializer().Serialize(new Images(new[]
+            {
+                new ItemImage { Id = 4, SyncToken = 1, ItemRef = 9, Image = "AQID", DataState = "Active", ItemName = "Boot",
+                    MetaData = new MetaData { CreateTime = DateTime.Now, ServerLastUpdatedTime = DateTime.Now } }
+            })));
+
+            var image = (JObject)json["Images"]["ProductImage"][0];
+            Assert.Equal(new object[] { 4L, 1L, 9L, "AQID" }, new object[] { (long)image["Id"], (long)image["SyncToken"], (long)image["ProductId"], (string)image["ImageBytes"] });
+            Assert.NotNull(image["MetaData"]["ClientLastUpdatedTime"]);
+            Assert.Null(image["DataState"] ?? image["ItemName"] ?? image["MetaData"]["ServerLastUpdatedTime"]);
+        }
+
+        [Fact]
+        public void ProductsAreReadAsTheStoreSendsThemAndABadOneKeepsItsError()
+        {
+            var items = Read(new ItemDeserializer(), @"{Products: {Product: [
+                {Id: 5, SyncToken: 2, Name: 'Boot', CategoryId: 7, Description: 'Leather', Taxable: true, UseForMobile: true, ItemNumber: 12,
+                 Metadata: {ClientLastUpdatedTime: '2015-03-04T10:20:30+01:00'}, ProductPrice: [{Price: 9.5, PriceLevel: 2}]},
+                {Id: 6, Name: 'Odd', ItemNumber: 'twelve'}]}}");
+
+            Assert.Equal(new object[] { 5UL, 2U, 7UL, "Leather", 12, 9.5, 2 }, new object[] { items[0].Id, items[0].SyncToken,
+                items[0].DepartmentRef, items[0].Desc, items[0].ItemNumber, items[0].Prices[0].Amount, items[0].Prices[0].PriceLevel });
+            Assert.Equal(new DateTime(2015, 3, 4, 9, 20, 30, DateTimeKind.Utc), items[0].MetaData.LastUpdatedTime);
+            Assert.Null(items[0].Error);
+            Assert.Equal(new object[] { 6UL, "Odd" }, new object[] { items[1].Id, items[1].Name });
+            Assert.NotNull(items[1].Error);
+        }
+
+        [Fact]
+        public void BulkRepliesAndReceiptsAreMapped()
+        {
+            var results = Read(new PostDeserializer(), @"[{ExternalKey: 'a', Id: 3, SyncToken: 0, ErrorCode: 0},
+                {ExternalKey: 'b', ErrorCode: 20007, Message: 'too large', Cause: 'size'}]");
+            Assert.Equal(new object[] { "a", 3UL, 0U, 0 }, new object[] { results[0].ExternalKey, results[0].Id, results[0].SyncToken, results[0].ErrorCode });
+            Assert.Equal(new object[] { 20007, "too large", "size", null }, new object[] { results[1].ErrorCode, results[1].Message, results[1].Cause, results[1].Id });
+
+            var receipt = Read(new SalesReceiptDeserializer(), @"{Receipts: {Receipt: [{Id: 8, SyncToken: 1, Type: 'Return',
+                Metadata: {ServerLastUpdatedTime: '2020-01-02T03:04:05Z'}, SalesReceiptHeader: {DocNumber: 44, ReceiptStatus: 'Voided'},
+                Line: [{Amount: 5, Discount: {DiscountType: 'Loyal', Amount: {Amount: 1.5}}}]}]}}").Single();
+            Assert.Equal(new object[] { 8UL, "Return", 44, "Voided", 1.5 }, new object[] { receipt.Id, receipt.Type,
+                receipt.SalesReceiptHeader.DocNumber, receipt.SalesReceiptHeader.ReceiptStatus, receipt.Lines[0].Discount.Amount.Amount });
+            Assert.Empty(Read(new SalesReceiptDeserializer(), "{}"));
+        }
+    }
+}
