@@ -15,6 +15,19 @@ namespace Intuit.LORVIVIO.WebStorage
         PTC,
         Perf,
         STGF,
-        STGL
+        STGL,
+
+        // The names the connection wizard's callers use, each with the environment whose URLs it selects.
+        Production = Prod,
+        ProductionReady = PRDQ,
+        ProductionSandbox = PRDV,
+        ProductionStaging = STGQ,
+        Production_Legacy = STGV,
+        Production_Final = STGF,
+        Production_Last = STGL,
+        Preproduction = Perf,
+        Sandbox = QA,
+        SandboxQA2 = QA2,
+        SandboxE2E = PTC
     }
 }
