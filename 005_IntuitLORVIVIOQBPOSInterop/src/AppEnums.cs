@@ -12,6 +12,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
     [Flags]
     public enum ApplicationActions : uint
     {
+        None                    = 0,
         MarkedForShutdown       = 0x0001,
         UpdateApplication       = 0x0002,
         UpdateDatabase          = 0x0004,

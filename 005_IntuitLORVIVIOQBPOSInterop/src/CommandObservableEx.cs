@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Linq;
 
-using LORVIVIO.RepoManager;
 // ReSharper disable CheckNamespace
 
 namespace Intuit.LORVIVIO.QBPOSInterop

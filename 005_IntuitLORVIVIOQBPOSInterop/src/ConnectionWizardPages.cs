@@ -253,7 +253,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
             if (DoRemoteStore)
             {
-                if (StoreNumber.HasValue && (StoreNumber.Value < 2 || StoreNumber.Value > 20))
+                if (StoreNumber.HasValue && (StoreNumber.Value < 2 || StoreNumber.Value > 999))
                 {
                     return false;
                 }

@@ -15,7 +15,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
         public static ServiceDataCache GetEntityCache(POSService posService, SchemaType entityType)
         {
-            if (entityType == SchemaType.Invalid)
+            if (entityType == SchemaType.Unknown)
                 return null;
 
             // Subscribes once, on the first request. The first POSService passed supplies the

@@ -15,6 +15,12 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// </summary>
         private readonly Subject<MessageBoxResult> _whenMessageResult = new Subject<MessageBoxResult>();
 
+        public MessageBoxDlgVM(string message, bool needsCancel)
+            : base(null, new MessageVM { Message = message })
+        {
+            _needsCancel = needsCancel;
+        }
+
         public override void OKExecute(object obj)
         {
             base.OKExecute(obj);

@@ -59,9 +59,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         // return true when in input (i.e. dialog) mode
         public bool IsInputMode
         {
-            // _lastInput is only set by the merged input stream, so reading this before any state
-            // or input event sees the default value.
-            get { return !string.IsNullOrEmpty(_lastInput.InputName); }
+            // _lastInput is only set by the merged input stream; before any state or input event
+            // there is no input.
+            get { return _lastInput != null && !string.IsNullOrEmpty(_lastInput.InputName); }
         }
 
         #endregion
@@ -772,7 +772,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
                     changes.ForEach(change =>
                     {
-                        if (change.EntityType == SchemaType.None)
+                        if (change.EntityType == SchemaType.Unknown)
                             _logger.Debug(string.Format("Unprocessable entity in the change log: probably PO or SO"));
                         else
                             _logger.Debug(string.Format("Changes processed: {0}/{1}/{2}", change.ID, SchemaHelper.GetEntityName(change.EntityType), change.SID));

@@ -221,11 +221,13 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         private void OpenPosShellConnection(string connectionString)
         {
             // Any previous connection is closed first, so a failed Init leaves no connection open
-            // and raises no opened notification.
+            // and raises no opened notification. The business logic is set up on the new
+            // connection before anyone hears of it.
             DbConnectionManager.Instance.CloseConnection();
 
             if (DbConnectionManager.Instance.Init(connectionString))
             {
+                this._context.Resolve<BusinessLogicProvider>().Init();
                 this._whenPOSShellConnectionOpened.OnNext(default(Unit));
             }
         }

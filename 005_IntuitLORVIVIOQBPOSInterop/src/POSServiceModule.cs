@@ -1,6 +1,8 @@
 using System;
 using Autofac;
+using Intuit.LORVIVIO.BusinessLogic;
 using Intuit.LORVIVIO.Common;
+using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using Intuit.LORVIVIO.QBPOSInterop.View;
 
@@ -55,6 +57,10 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 			builder.RegisterType<Jinxer>().SingleInstance();
 			builder.RegisterType<AddonLoader>().SingleInstance();
 			builder.RegisterType<KeyValueStorage>().SingleInstance();
+			builder.RegisterType<Preferences>().SingleInstance();
+			builder.RegisterType<AccessControlList>().SingleInstance();
+			builder.RegisterType<POSCommands>().SingleInstance();
+			builder.RegisterType<BusinessLogicProvider>().SingleInstance();
 		}
 	}
 }

@@ -5,7 +5,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Xml.Linq;
-using LORVIVIO.RepoManager;
 using ReportColumnDescriptor = Intuit.LORVIVIO.QBPOSInterop.ReportColumnDescriptor;
 // ReSharper disable CheckNamespace
 

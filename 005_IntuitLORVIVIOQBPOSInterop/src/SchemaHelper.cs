@@ -272,7 +272,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// <summary>
         /// Create or get service schema for the Item entity 
         /// </summary>
-        public static ServiceSchema GetInventorySchema(POSService service)
+        public static ServiceSchema GetInventorySchema(this POSService service)
         {
             return GetEntitySchema(service, SchemaType.Item);
         }

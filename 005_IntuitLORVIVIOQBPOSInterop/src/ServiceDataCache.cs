@@ -8,7 +8,6 @@ using ZenvoVel.Logging;
 using System.Linq;
 using Intuit.LORVIVIO.BusinessLogic;
 using Intuit.LORVIVIO.BusinessLogic.Customers;
-using Intuit.LORVIVIO.BusinessLogic.ItemStores;
 using Intuit.LORVIVIO.BusinessLogic.Model;
 using Intuit.LORVIVIO.BusinessLogic.Invntory;
 using System.Xml.Linq;

@@ -6,7 +6,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop.Addons
   public static class AddonMapper
   {
     /// <summary>
-    /// Maps an entity and its area kind to the add-on area. A worksheet gives the edit area; any
+    /// Maps an entity and its area kind to the add-on area. The edit area type gives the edit area; any
     /// other kind gives the view, parked or open area.
     /// </summary>
     public static POSArea SchemaToArea(SchemaType entity, EntityAreaType areaType)
@@ -14,22 +14,22 @@ namespace Intuit.LORVIVIO.QBPOSInterop.Addons
       switch (entity)
       {
         case SchemaType.Customer:
-          return areaType == EntityAreaType.Worksheet ? POSArea.CustomerEdit : POSArea.CustomerView;
+          return areaType == EntityAreaType.Edit ? POSArea.CustomerEdit : POSArea.CustomerView;
         case SchemaType.Vendor:
-          return areaType == EntityAreaType.Worksheet ? POSArea.VendorEdit : POSArea.VendorView;
+          return areaType == EntityAreaType.Edit ? POSArea.VendorEdit : POSArea.VendorView;
         case SchemaType.Item:
-          return areaType == EntityAreaType.Worksheet ? POSArea.InventoryEdit : POSArea.InventoryView;
+          return areaType == EntityAreaType.Edit ? POSArea.InventoryEdit : POSArea.InventoryView;
         case SchemaType.Receipt:
-          return areaType == EntityAreaType.Worksheet ? POSArea.InvoiceEdit : POSArea.InvoiceParked;
+          return areaType == EntityAreaType.Edit ? POSArea.InvoiceEdit : POSArea.InvoiceParked;
         case SchemaType.Voucher:
-          return areaType == EntityAreaType.Worksheet ? POSArea.PurchaseOrderEdit : POSArea.PurchaseOrderOpen;
+          return areaType == EntityAreaType.Edit ? POSArea.PurchaseOrderEdit : POSArea.PurchaseOrderOpen;
         // Entities with no add-on area map to Unknown instead of throwing.
         default:
           return POSArea.Unknown;
       }
     }
 
-    public static POSSchemaType SchemaToAddonSchema(SchemaType schemaType)
+    public static POSSchemaType SchemaToAddonSchema(this SchemaType schemaType)
     {
       switch (schemaType)
       {
