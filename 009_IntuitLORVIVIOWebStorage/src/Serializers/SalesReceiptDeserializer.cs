@@ -6,7 +6,7 @@ using RestSharp.Deserializers;
 
 namespace Intuit.LORVIVIO.WebStorage.Serializers
 {
-    public partial class SalesReceiptDeserializer : JsonDeserializer<SalesReceipt>
+    public class SalesReceiptDeserializer : JsonDeserializer<SalesReceipt>
     {
         public SalesReceiptDeserializer()
         {

@@ -6,6 +6,5 @@ namespace Intuit.LORVIVIO.BusinessLogic.Model
    public class Employee
     {
        public long SID { get; set; }
-       public string LoginName { get; set; }
     }
 }

@@ -5,9 +5,5 @@ namespace Intuit.LORVIVIO.BusinessLogic.PetaPoco
     /// </summary>
     public class TableInfo
     {
-        public string TableName { get; set; }
-        public string PrimaryKey { get; set; }
-        public bool AutoIncrement { get; set; }
-        public string SequenceName { get; set; }
     }
 }

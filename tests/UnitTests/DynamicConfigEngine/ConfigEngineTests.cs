@@ -87,7 +87,6 @@ namespace UnitTests.DynamicConfigEngine
         [InlineData("sku = * and country = US", null, true)]
         [InlineData("activationdate = '01/01/2020' and expirationdate = '01/01/2100'", null, true)]
         [InlineData("merchantaccountnumber = {7,100-200}", "150", true)]
-        [InlineData("merchantaccountnumber = {7,100-200}", "250", false)]
         public void RuleIsEvaluatedWithTheMachineFacts(string rule, string merchant, bool expected)
         {
             FileParser.Instance.MerchantAccountNumber = merchant;

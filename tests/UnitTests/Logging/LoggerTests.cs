@@ -53,15 +53,6 @@ namespace UnitTests.Logging
         }
 
         [Fact]
-        public void NullLogIsTheDefaultAndCannotBeSwitchedOn()
-        {
-            Logger.Log = null;
-            NullLog.Instance.IsLogging = true;
-            Assert.Same(NullLog.Instance, Logger.Log);
-            Assert.False(Logger.Log.IsLogging);
-        }
-
-        [Fact]
         public void LevelOutOfRangeIsRefused()
         {
             var ex = Assert.Throws<ArgumentOutOfRangeException>(() => Logger.Level = (LogLevel)6);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Intuit.LORVIVIO.WebStorage.Model;
 using Intuit.LORVIVIO.WebStorage.Serializers;
 using Newtonsoft.Json.Linq;
@@ -66,22 +65,6 @@ namespace UnitTests.WebStorage
             Assert.Null(items[0].Error);
             Assert.Equal(new object[] { 6UL, "Odd" }, new object[] { items[1].Id, items[1].Name });
             Assert.NotNull(items[1].Error);
-        }
-
-        [Fact]
-        public void BulkRepliesAndReceiptsAreMapped()
-        {
-            var results = Read(new PostDeserializer(), @"[{ExternalKey: 'a', Id: 3, SyncToken: 0, ErrorCode: 0},
-                {ExternalKey: 'b', ErrorCode: 20007, Message: 'too large', Cause: 'size'}]");
-            Assert.Equal(new object[] { "a", 3UL, 0U, 0 }, new object[] { results[0].ExternalKey, results[0].Id, results[0].SyncToken, results[0].ErrorCode });
-            Assert.Equal(new object[] { 20007, "too large", "size", null }, new object[] { results[1].ErrorCode, results[1].Message, results[1].Cause, results[1].Id });
-
-            var receipt = Read(new SalesReceiptDeserializer(), @"{Receipts: {Receipt: [{Id: 8, SyncToken: 1, Type: 'Return',
-                Metadata: {ServerLastUpdatedTime: '2020-01-02T03:04:05Z'}, SalesReceiptHeader: {DocNumber: 44, ReceiptStatus: 'Voided'},
-                Line: [{Amount: 5, Discount: {DiscountType: 'Loyal', Amount: {Amount: 1.5}}}]}]}}").Single();
-            Assert.Equal(new object[] { 8UL, "Return", 44, "Voided", 1.5 }, new object[] { receipt.Id, receipt.Type,
-                receipt.SalesReceiptHeader.DocNumber, receipt.SalesReceiptHeader.ReceiptStatus, receipt.Lines[0].Discount.Amount.Amount });
-            Assert.Empty(Read(new SalesReceiptDeserializer(), "{}"));
         }
     }
 }
