@@ -26,11 +26,6 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
         public object ViewModel { get; private set; }
 
-        /// <summary>
-        /// REPL state of the view model shown.
-        /// </summary>
-        public string State { get; private set; }
-
         public event EventHandler ViewModelChanged;
 
         public bool IsShellSwitching { get; set; }
@@ -50,7 +45,6 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         public void ShowViewModel(string state, object viewModel)
         {
             Unhook();
-            State = state;
             ViewModel = viewModel;
             var dlg = viewModel as ViewModelDlgBase;
             if (dlg != null)
@@ -74,7 +68,6 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 return;
             Unhook();
             ViewModel = null;
-            State = null;
             RaiseViewModelChanged();
         }
 

@@ -9,11 +9,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
     {
         public WizardGenericException(Exception exception)
         {
-            Exception = exception;
             PageDescription = "Error";
             ErrorMessage = exception.Message;
         }
-
-        public Exception Exception { get; private set; }
     }
 }

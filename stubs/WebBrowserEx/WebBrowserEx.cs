@@ -29,7 +29,7 @@ namespace WebBrowserEx.Windows.Forms
                 var handler = DocumentCompleted;
                 if (handler != null)
                 {
-                    handler(this, new WebBrowserDocumentCompletedEventArgs(e.Url));
+                    handler(this, new WebBrowserDocumentCompletedEventArgs());
                 }
             };
             Controls.Add(_browser);
@@ -68,11 +68,5 @@ namespace WebBrowserEx.Windows.WebBrowser
 
     public class WebBrowserDocumentCompletedEventArgs : EventArgs
     {
-        public WebBrowserDocumentCompletedEventArgs(Uri url)
-        {
-            Url = url;
-        }
-
-        public Uri Url { get; private set; }
     }
 }

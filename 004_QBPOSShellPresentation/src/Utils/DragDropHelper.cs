@@ -66,17 +66,6 @@ namespace QBPOSShell.Presentation.Utils
             items.Drop += OnDrop;
         }
 
-        public static void RemovePreviewDroppedHandler(DependencyObject d, RoutedEventHandler handler)
-        {
-            var items = d as ItemsControl;
-            if (items == null)
-                return;
-            items.RemoveHandler(PreviewDroppedEvent, handler);
-            items.PreviewMouseLeftButtonDown -= OnPreviewMouseLeftButtonDown;
-            items.PreviewMouseMove -= OnPreviewMouseMove;
-            items.Drop -= OnDrop;
-        }
-
         private static int RowAt(ItemsControl items, object element)
         {
             var container = element is DependencyObject ? ItemsControl.ContainerFromElement(items, (DependencyObject)element) : null;

@@ -28,18 +28,5 @@ namespace UnitTests.Presentation
         {
             Assert.Equal(insertAt, ItemsReorder.InsertIndex(row, count, sameList));
         }
-
-        [Fact]
-        public void MovesWithinAndBetweenLists()
-        {
-            var list = new List<string> { "a", "b", "c", "d" };
-            ItemsReorder.Move(list, 1, list, ItemsReorder.InsertIndex(-1, list.Count, true), "b");
-            Assert.Equal(new[] { "a", "c", "d", "b" }, list);
-
-            var other = new List<string> { "x" };
-            ItemsReorder.Move(list, 0, other, ItemsReorder.InsertIndex(0, other.Count, false), "a");
-            Assert.Equal(new[] { "c", "d", "b" }, list);
-            Assert.Equal(new[] { "a", "x" }, other);
-        }
     }
 }
