@@ -3,6 +3,7 @@
 using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Markup;
+using System.Windows.Media.Animation;
 
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/expression/2010/interactivity", "System.Windows.Interactivity")]
 
@@ -13,6 +14,68 @@ namespace System.Windows.Interactivity
         DependencyObject AssociatedObject { get; }
         void Attach(DependencyObject dependencyObject);
         void Detach();
+    }
+
+    /// <summary>
+    /// What behaviours, triggers and actions share: the element they are attached to, once at a time.
+    /// </summary>
+    public abstract class AttachableObject : Animatable, IAttachedObject
+    {
+        private DependencyObject _associatedObject;
+
+        internal AttachableObject()
+        {
+        }
+
+        protected DependencyObject AssociatedObject
+        {
+            get { return _associatedObject; }
+        }
+
+        DependencyObject IAttachedObject.AssociatedObject
+        {
+            get { return _associatedObject; }
+        }
+
+        public void Attach(DependencyObject dependencyObject)
+        {
+            if (dependencyObject == _associatedObject)
+            {
+                return;
+            }
+            _associatedObject = dependencyObject;
+            AttachParts(dependencyObject);
+            OnAttached();
+        }
+
+        public void Detach()
+        {
+            OnDetaching();
+            _associatedObject = null;
+            DetachParts();
+        }
+
+        // A trigger attaches its actions with itself.
+        internal virtual void AttachParts(DependencyObject dependencyObject)
+        {
+        }
+
+        internal virtual void DetachParts()
+        {
+        }
+
+        protected virtual void OnAttached()
+        {
+        }
+
+        protected virtual void OnDetaching()
+        {
+        }
+
+        protected override Freezable CreateInstanceCore()
+        {
+            return (Freezable)Activator.CreateInstance(GetType());
+        }
     }
 
     /// <summary>
@@ -29,26 +92,26 @@ namespace System.Windows.Interactivity
 
         public static TriggerCollection GetTriggers(DependencyObject obj)
         {
-            var triggers = (TriggerCollection)obj.GetValue(TriggersProperty);
-            if (triggers == null)
-            {
-                triggers = new TriggerCollection();
-                obj.SetValue(TriggersProperty, triggers);
-                triggers.Attach(obj);
-            }
-            return triggers;
+            return GetCollection<TriggerCollection>(obj, TriggersProperty);
         }
 
         public static BehaviorCollection GetBehaviors(DependencyObject obj)
         {
-            var behaviors = (BehaviorCollection)obj.GetValue(BehaviorsProperty);
-            if (behaviors == null)
+            return GetCollection<BehaviorCollection>(obj, BehaviorsProperty);
+        }
+
+        // The collection is made on first use and attached to the element.
+        private static T GetCollection<T>(DependencyObject obj, DependencyProperty property)
+            where T : Freezable, IAttachedObject, new()
+        {
+            var collection = (T)obj.GetValue(property);
+            if (collection == null)
             {
-                behaviors = new BehaviorCollection();
-                obj.SetValue(BehaviorsProperty, behaviors);
-                behaviors.Attach(obj);
+                collection = new T();
+                obj.SetValue(property, collection);
+                collection.Attach(obj);
             }
-            return behaviors;
+            return collection;
         }
     }
 

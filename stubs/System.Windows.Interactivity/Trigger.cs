@@ -1,19 +1,16 @@
 // Stand-in for System.Windows.Interactivity (Blend SDK): triggers and the actions they invoke.
 using System.Windows.Markup;
-using System.Windows.Media.Animation;
 
 namespace System.Windows.Interactivity
 {
     [ContentProperty("Actions")]
-    public abstract class TriggerBase : Animatable, IAttachedObject
+    public abstract class TriggerBase : AttachableObject
     {
         private static readonly DependencyPropertyKey ActionsPropertyKey =
             DependencyProperty.RegisterReadOnly("Actions", typeof(TriggerActionCollection), typeof(TriggerBase),
                 new FrameworkPropertyMetadata());
 
         public static readonly DependencyProperty ActionsProperty = ActionsPropertyKey.DependencyProperty;
-
-        private DependencyObject _associatedObject;
 
         internal TriggerBase()
         {
@@ -25,40 +22,14 @@ namespace System.Windows.Interactivity
             get { return (TriggerActionCollection)GetValue(ActionsProperty); }
         }
 
-        protected DependencyObject AssociatedObject
+        internal override void AttachParts(DependencyObject dependencyObject)
         {
-            get { return _associatedObject; }
-        }
-
-        DependencyObject IAttachedObject.AssociatedObject
-        {
-            get { return _associatedObject; }
-        }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (dependencyObject == _associatedObject)
-            {
-                return;
-            }
-            _associatedObject = dependencyObject;
             Actions.Attach(dependencyObject);
-            OnAttached();
         }
 
-        public void Detach()
+        internal override void DetachParts()
         {
-            OnDetaching();
-            _associatedObject = null;
             Actions.Detach();
-        }
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
-        {
         }
 
         protected void InvokeActions(object parameter)
@@ -67,11 +38,6 @@ namespace System.Windows.Interactivity
             {
                 action.CallInvoke(parameter);
             }
-        }
-
-        protected override Freezable CreateInstanceCore()
-        {
-            return (Freezable)Activator.CreateInstance(GetType());
         }
     }
 
@@ -83,45 +49,9 @@ namespace System.Windows.Interactivity
         }
     }
 
-    public abstract class TriggerAction : Animatable, IAttachedObject
+    public abstract class TriggerAction : AttachableObject
     {
-        private DependencyObject _associatedObject;
-
         internal TriggerAction()
-        {
-        }
-
-        protected DependencyObject AssociatedObject
-        {
-            get { return _associatedObject; }
-        }
-
-        DependencyObject IAttachedObject.AssociatedObject
-        {
-            get { return _associatedObject; }
-        }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (dependencyObject == _associatedObject)
-            {
-                return;
-            }
-            _associatedObject = dependencyObject;
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            OnDetaching();
-            _associatedObject = null;
-        }
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
         {
         }
 
@@ -131,11 +61,6 @@ namespace System.Windows.Interactivity
         }
 
         protected abstract void Invoke(object parameter);
-
-        protected override Freezable CreateInstanceCore()
-        {
-            return (Freezable)Activator.CreateInstance(GetType());
-        }
     }
 
     public abstract class TriggerAction<T> : TriggerAction where T : DependencyObject
