@@ -108,9 +108,10 @@ namespace Intuit.LORVIVIO.BusinessLogic.PetaPoco
                 using (var r = cmd.ExecuteReader())
                 {
                     var first = PocoData.ForType(typeof(T1));
-                    int split = first.FindSplitPoint(r, PocoData.ForType(typeof(T2)));
+                    var second = PocoData.ForType(typeof(T2));
+                    int split = first.FindSplitPoint(r, second);
                     var factory1 = first.GetFactory(r, 0, split);
-                    var factory2 = PocoData.ForType(typeof(T2)).GetFactory(r, split, r.FieldCount - split);
+                    var factory2 = second.GetFactory(r, split, r.FieldCount - split);
                     while (r.Read())
                     {
                         var ret = cb((T1)factory1(r), (T2)factory2(r));
