@@ -82,7 +82,7 @@ namespace ZenvoVel.Logging
 
         private Boolean IsLogging(LogLevel level)
         {
-            return level.Valid("level") <= _level && _log.IsLogging;
+            return level <= _level && _log.IsLogging;
         }
 
         private void Write(LogLevel level, String message)
