@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Reactive.Linq;
+using System.Windows;
+using Autofac;
+using Intuit.LORVIVIO.Common;
+using Intuit.LORVIVIO.Common.AnalyticsLogging;
+using Intuit.LORVIVIO.QBPOSInterop;
+using Intuit.LORVIVIO.QBPOSInterop.Addons;
+using Intuit.LORVIVIO.WebStorage;
+using QBPOSShell.Presentation.View;
+using QBPOSShell.Properties;
+using QBPOSShell.ViewModel;
+using ZenvoVel.Logging;
+using ZenvoVel.Logging.Logs;
+
+namespace QBPOSShell
+{
+    /// <summary>
+    /// Builds the shell: the log, the container, the splash and the main window, then connects to
+    /// the engine. Runs inside Application.Run, so it starts no dispatcher loop of its own.
+    /// </summary>
+    public class Bootstrapper
+    {
+        /// <summary>
+        /// The workstation's data folder (shared by every login), created when missing; ends with a
+        /// separator.
+        /// </summary>
+        public static string DataFolder()
+        {
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Intuit", "QBPOSShell");
+            Directory.CreateDirectory(folder);
+            return folder + Path.DirectorySeparatorChar;
+        }
+
+        public void Run()
+        {
+            var log = new LogMultiplexor();
+            log.RegisterLog(new TimedRollingFileLog(DataFolder() + "QBPOSShell", TimedRollingSchedule.Daily, TimedRollingTimeBasis.Local));
+            Logger.Log = log;
+
+            var shell = new Shell();
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<POSServiceModule>();
+            builder.RegisterInstance(shell).As<Window>().As<IShellProxy>();
+            builder.RegisterType<ShellVM>().SingleInstance();
+            builder.RegisterType<ProgressBar>().As<IProgressBar>().SingleInstance();
+            builder.RegisterType<POSRest>().SingleInstance();
+            builder.RegisterType<MASProcessor>();
+            builder.RegisterType<IPDController>().SingleInstance();
+            builder.RegisterInstance(new AnalyticsLogger { EnableAnalyticsLogging = Settings.Default.AnalyticsLogging }).As<IAnalyticsLogger>();
+            var container = builder.Build();
+            ComponentContextProvider.Context = container;
+
+            var service = container.Resolve<POSService>();
+            service.analyticsLogger = container.Resolve<IAnalyticsLogger>();
+            var shellVM = container.Resolve<ShellVM>();
+            // A decorator waits for the next view model of its type that the overlay shows.
+            container.Resolve<Jinxer>().Decorators
+                .SelectMany(decorator => Observable.FromEventPattern(shellVM.Overlay, "ViewModelChanged")
+                    .Select(_ => shellVM.Overlay.ViewModel)
+                    .Where(vm => decorator.Item2.IsInstanceOfType(vm))
+                    .Take(1)
+                    .Select(vm => Tuple.Create(decorator.Item1, vm)))
+                .Subscribe(d => d.Item1(d.Item2));
+
+            var splash = new Splash();
+            splash.Show();
+            shell.DataContext = shellVM;
+            Application.Current.MainWindow = shell;
+            Application.Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
+            shell.Show();
+
+            container.Resolve<POSServiceAppHandler>().ApplicationSplash = splash;
+            container.Resolve<AddonLoader>().LoadAddons();
+            service.AttachCallbacks();
+        }
+    }
+}
