@@ -258,7 +258,7 @@ namespace Intuit.LORVIVIO.BusinessLogic.Invntory
                                                    " ON inv.ItemSID = invStats.ItemSID) as invDataWithStats " +
                                                    " LEFT JOIN InventoryLongDesc as invdesc" +
                                                    " ON invDataWithStats.ItemSID = invdesc.ItemSID) as invoverall  LEFT JOIN InventoryStore as invstr ON invoverall.ItemSID = invstr.ItemSID " +
-                                                   " where (invoverall.ItemSID IN( {0} ))", ToSafeSidList(itemSids));
+                                                   " where (invoverall.ItemSID IN( {0} )) order by invoverall.ItemSID", ToSafeSidList(itemSids));
                 List<Inventory> itemMultiStore = _db.Fetch<Inventory, InventoryStore, Inventory>(new InventoryAndStoreRelator().MapIt, itemQuery);
                 return itemMultiStore;
             }

@@ -91,6 +91,19 @@ namespace UnitTests.BusinessLogic
         }
 
         [Fact]
+        public void MultiStoreItemsComeBackOnceWithAllTheirStoresWhenStoreRowsWereAddedInTurn()
+        {
+            _cd.Db.Execute("delete from InventoryStore");
+            foreach (var row in new[] { "101, 1", "102, 1", "101, 2", "102, 2", "101, 3" })
+                _cd.Db.Execute("insert into InventoryStore(ItemSID, Store) values (" + row + ")");
+
+            var items = _cd.Logic.InventoryLogic.GetMultipleItemsWithItemStores("101,102", true);
+
+            Assert.Equal(new long[] { 101, 102 }, items.Select(i => i.ItemSID).OrderBy(s => s));
+            Assert.Equal(new[] { 1, 2, 3 }, items.Single(i => i.ItemSID == 101).Stores.Select(s => s.Store).OrderBy(s => s));
+        }
+
+        [Fact]
         public void VendorDetailsAreGroupedByItem()
         {
             _cd.Db.Execute("delete from InventoryVendor");
