@@ -2,6 +2,7 @@
 -- Only the tables and columns the SQL and the model classes use. Loaded by .ci/pg into a fresh
 -- database by its owner, with the citext extension already there; unquoted names fold to lower
 -- case, so QBPOS.X and upper-case table names resolve as on SQL Anywhere.
+-- Text columns are citext, since SQL Anywhere compares strings without case (=, LIKE, keys).
 -- Primary keys keep PostgreSQL's default name <table>_pkey: the SQL Anywhere stand-in turns
 -- "insert ... on existing update" into "on conflict on constraint <table>_pkey".
 CREATE SCHEMA qbpos;
@@ -15,14 +16,14 @@ CREATE TABLE Inventory (
   ItemSID bigint PRIMARY KEY, ItemNO integer, DataState integer, InvenFlag integer, ItemScale integer,
   QBItemType integer, TaxCode integer, SerialFlag integer, PrintTag smallint, NoCommission smallint,
   NewInvnItem smallint, BelowReorder smallint, PriceChanged smallint, ReorderNotNull smallint,
-  QtyChanged smallint, HasImages smallint, TrackRewards smallint, Comments varchar, UDF1 varchar,
-  UDF2 varchar, UDF3 varchar, UDF4 varchar, UDF5 varchar, UnitOfMeasure varchar, OrderByUnit varchar,
-  SellByUnit varchar, VendSID bigint, VendCode varchar, VendName varchar, DeptSID bigint,
-  DeptCode varchar, DeptName varchar, Desc1 varchar, Desc2 varchar, DescWeb varchar, Attr varchar,
-  Size varchar, IsEcommerce smallint, OnlineStoreNames varchar, QBFSStatus integer, QBListID varchar,
-  QBName varchar, QBIncomeListID varchar, QBCOGSListID varchar, QBAssetListID varchar,
-  QBIncomeName varchar, QBCOGSName varchar, QBAssetName varchar, UPC bigint, ALU varchar,
-  WebItem smallint, WebItemNo integer, WebSKU varchar, Manufacturer varchar, Weight numeric,
+  QtyChanged smallint, HasImages smallint, TrackRewards smallint, Comments citext, UDF1 citext,
+  UDF2 citext, UDF3 citext, UDF4 citext, UDF5 citext, UnitOfMeasure citext, OrderByUnit citext,
+  SellByUnit citext, VendSID bigint, VendCode citext, VendName citext, DeptSID bigint,
+  DeptCode citext, DeptName citext, Desc1 citext, Desc2 citext, DescWeb citext, Attr citext,
+  Size citext, IsEcommerce smallint, OnlineStoreNames citext, QBFSStatus integer, QBListID citext,
+  QBName citext, QBIncomeListID citext, QBCOGSListID citext, QBAssetListID citext,
+  QBIncomeName citext, QBCOGSName citext, QBAssetName citext, UPC bigint, ALU citext,
+  WebItem smallint, WebItemNo integer, WebSKU citext, Manufacturer citext, Weight numeric,
   Length numeric, Width numeric, Height numeric, Cost numeric, LastCost numeric, ExtCost numeric,
   CompanyOHQty numeric, QtyStore1 numeric, QtyStore2 numeric, QtyStore3 numeric, QtyStore4 numeric,
   QtyStore5 numeric, QtyStore6 numeric, QtyStore7 numeric, QtyStore8 numeric, QtyStore9 numeric,
@@ -36,76 +37,76 @@ CREATE TABLE Inventory (
   LastUpdateMobile timestamp, MobileSyncToken integer, MobileSyncStatus integer);
 CREATE TABLE InventoryHistory (
   HistorySID bigint PRIMARY KEY, ItemSID bigint NOT NULL, DocSID bigint NOT NULL, Store integer NOT NULL,
-  DocNumber integer, DocType integer, DocTxnStatus integer, Purged smallint, DocDetails varchar,
+  DocNumber integer, DocType integer, DocTxnStatus integer, Purged smallint, DocDetails citext,
   QtyNew numeric, QtyDiff numeric, CostNew numeric, CostDiff numeric, ExtPrice numeric, DocDate timestamp);
 CREATE TABLE InventoryStatistics (
   ItemSID bigint PRIMARY KEY, This_Qty_Value numeric, Last_Qty_Value numeric, This_Profit_Value numeric,
   Last_Profit_Value numeric, This_Sales_Value numeric, Last_Sales_Value numeric, This_Turn_Value numeric,
   Last_Turn_Value numeric, This_AvgQty_Value numeric, Last_AvgQty_Value numeric,
   This_AvgCost_Value numeric, Last_AvgCost_Value numeric);
-CREATE TABLE InventoryLongDesc (ItemSID bigint PRIMARY KEY, Desc2 varchar);
+CREATE TABLE InventoryLongDesc (ItemSID bigint PRIMARY KEY, Desc2 citext);
 CREATE TABLE InventoryStore (
   ItemSID bigint, Store integer, OrderedQty numeric, CustOrdQty numeric, HeldQty numeric,
   PendingQty numeric, CustOrdQtyRem numeric, HeldQtyRem numeric, PendQtyRem numeric,
   ReorderPoint numeric, ReorderNotNull smallint, PRIMARY KEY (ItemSID, Store));
 CREATE TABLE InventoryPictures (ItemSID bigint, PictureNum integer, DataState integer, PRIMARY KEY (ItemSID, PictureNum));
 CREATE TABLE InventoryVendor (
-  ItemSID bigint, VendorPos integer, VendSID bigint, VendName varchar, UPC bigint, ALU varchar,
+  ItemSID bigint, VendorPos integer, VendSID bigint, VendName citext, UPC bigint, ALU citext,
   OrderCost numeric, PRIMARY KEY (ItemSID, VendorPos));
 
 CREATE TABLE Customer (
-  SID bigint PRIMARY KEY, Type varchar, Title varchar, FName varchar, LName varchar, IsCompany smallint,
-  Company varchar, Address1 varchar, Address2 varchar, City varchar, State varchar, ZIP varchar,
-  Country varchar, ShipAddrName varchar, ShipCompany varchar, ShipFullName varchar, ShipAddress varchar,
-  ShipAddress2 varchar, ShipCity varchar, ShipState varchar, ShipZIP varchar, ShipCountry varchar,
-  Phone1 varchar, Phone2 varchar, Phone3 varchar, Phone4 varchar, Email varchar, Comments varchar,
-  UDF1 varchar, UDF2 varchar, UDF3 varchar, UDF4 varchar, UDF5 varchar, UDF6 varchar, UDF7 varchar,
-  TaxArea varchar, DataState integer, Store integer, PriceLevel integer, DiscType integer,
-  TrackRewards smallint, CustomerID varchar, EarnBalance numeric, RewardSales numeric,
+  SID bigint PRIMARY KEY, Type citext, Title citext, FName citext, LName citext, IsCompany smallint,
+  Company citext, Address1 citext, Address2 citext, City citext, State citext, ZIP citext,
+  Country citext, ShipAddrName citext, ShipCompany citext, ShipFullName citext, ShipAddress citext,
+  ShipAddress2 citext, ShipCity citext, ShipState citext, ShipZIP citext, ShipCountry citext,
+  Phone1 citext, Phone2 citext, Phone3 citext, Phone4 citext, Email citext, Comments citext,
+  UDF1 citext, UDF2 citext, UDF3 citext, UDF4 citext, UDF5 citext, UDF6 citext, UDF7 citext,
+  TaxArea citext, DataState integer, Store integer, PriceLevel integer, DiscType integer,
+  TrackRewards smallint, CustomerID citext, EarnBalance numeric, RewardSales numeric,
   RewardEarned numeric, RewardUsed numeric, EarnStart timestamp, RewardCount integer,
-  RewardMargin numeric, WebNumber integer, WebFullNumber varchar, EmailNotify smallint, AR smallint,
+  RewardMargin numeric, WebNumber integer, WebFullNumber citext, EmailNotify smallint, AR smallint,
   UseAccCharge smallint, AcceptChecks smallint, DefaultShipTo integer, NoShipToBill smallint,
-  QBFSStatus integer, QBListID varchar, QBName varchar, CreditLimit numeric, CreditUsed numeric,
+  QBFSStatus integer, QBListID citext, QBName citext, CreditLimit numeric, CreditUsed numeric,
   Credit30Overdue numeric, Credit60Overdue numeric, Credit90Overdue numeric, DiscAllowed numeric,
   StExchStatus integer, LastSale timestamp, LastEdit timestamp, CreationDate timestamp);
 CREATE TABLE CustomerStatistics (CustSID bigint PRIMARY KEY, This_Profit_Value numeric, This_Sales_Value numeric);
-CREATE TABLE Employee (SID bigint PRIMARY KEY, LoginName varchar);
+CREATE TABLE Employee (SID bigint PRIMARY KEY, LoginName citext);
 
 CREATE TABLE EMVParameter (
-  ID integer PRIMARY KEY, DeviceSerialNumber varchar, Content varchar, Timestamp varchar,
-  IsContactLess smallint, DeviceName varchar);
+  ID integer PRIMARY KEY, DeviceSerialNumber citext, Content citext, Timestamp citext,
+  IsContactLess smallint, DeviceName citext);
 -- SQL Anywhere's DEFAULT AUTOINCREMENT: one more than the largest ID, also after an explicit ID.
 CREATE FUNCTION emvparameter_next_id() RETURNS integer LANGUAGE sql AS 'SELECT coalesce(max(ID), 0) + 1 FROM qbpos.EMVParameter';
 ALTER TABLE EMVParameter ALTER ID SET DEFAULT emvparameter_next_id();
 CREATE TABLE WorkstationInfo (
-  ComputerName varchar PRIMARY KEY, WSNo integer, Preference varchar, AuthMigrated smallint,
-  PreMFACounters varchar);
-CREATE TABLE WorkstationLayout (ComputerName varchar, Area varchar, Layout varchar, PRIMARY KEY (ComputerName, Area));
+  ComputerName citext PRIMARY KEY, WSNo integer, Preference citext, AuthMigrated smallint,
+  PreMFACounters citext);
+CREATE TABLE WorkstationLayout (ComputerName citext, Area citext, Layout citext, PRIMARY KEY (ComputerName, Area));
 CREATE TABLE QuickPickGroup (SID bigint PRIMARY KEY, DataState integer, CreationDate timestamp);
 CREATE TABLE QuickPickItem (SID bigint, ItemPos integer, ItemSID bigint, PRIMARY KEY (SID, ItemPos));
-CREATE TABLE KeyValueStorage (EntryKey varchar PRIMARY KEY, Value varchar);
+CREATE TABLE KeyValueStorage (EntryKey citext PRIMARY KEY, Value citext);
 CREATE TABLE Department (
-  SID bigint PRIMARY KEY, DataState integer, DeptName varchar, DeptCode varchar, MobileId bigint,
+  SID bigint PRIMARY KEY, DataState integer, DeptName citext, DeptCode citext, MobileId bigint,
   MobileSyncToken integer, MobileSyncStatus integer, LastUpdateMobile timestamp);
 CREATE TABLE NavigationTrace (
-  SID bigint PRIMARY KEY, DataState integer, CreationDate timestamp, Area varchar, ComputerName varchar,
-  DocSID bigint, LeftBehind smallint, Caption varchar, Extras varchar);
+  SID bigint PRIMARY KEY, DataState integer, CreationDate timestamp, Area citext, ComputerName citext,
+  DocSID bigint, LeftBehind smallint, Caption citext, Extras citext);
 CREATE TABLE PaymentsAuthData (
-  SID bigint PRIMARY KEY, EmployeeSID bigint, WebLogin varchar, UserID varchar, WSInfo varchar,
+  SID bigint PRIMARY KEY, EmployeeSID bigint, WebLogin citext, UserID citext, WSInfo citext,
   CreatedDTTM timestamp, LastModifiedDTTM timestamp);
 
 CREATE TABLE Receipt (
   SID bigint PRIMARY KEY, ReceiptNum integer, Store integer, Workstation integer, TenderType integer,
-  Cashier varchar, Total numeric, ReceiptDate timestamp, ReceiptTime timestamp, TaxAmount numeric,
+  Cashier citext, Total numeric, ReceiptDate timestamp, ReceiptTime timestamp, TaxAmount numeric,
   BillToSID bigint, DataState integer, IsMobile smallint, CreationDate timestamp);
 CREATE TABLE ReceiptShipTo (SID bigint PRIMARY KEY, ShipCarrier integer);
 CREATE TABLE EftRecord (
-  EftSID bigint PRIMARY KEY, ReceiptSID bigint, EftCardNumber varchar, EftCrdType integer,
-  EftStatus integer, EftAuth varchar, EftMisc varchar, EftAmount numeric);
-CREATE TABLE DocumentDesigns (Type integer, DesignFileName varchar, ImageName varchar, DesignText varchar);
+  EftSID bigint PRIMARY KEY, ReceiptSID bigint, EftCardNumber citext, EftCrdType integer,
+  EftStatus integer, EftAuth citext, EftMisc citext, EftAmount numeric);
+CREATE TABLE DocumentDesigns (Type integer, DesignFileName citext, ImageName citext, DesignText citext);
 CREATE TABLE MTLReceiptProcess (
-  TxnID varchar PRIMARY KEY, AuthCode varchar, ComputerIdentifier varchar, CreationDate timestamp,
-  ModifiedDate timestamp, DataState integer, DocumentID varchar, MTLSyncStatus integer, RetryCount integer);
+  TxnID citext PRIMARY KEY, AuthCode citext, ComputerIdentifier citext, CreationDate timestamp,
+  ModifiedDate timestamp, DataState integer, DocumentID citext, MTLSyncStatus integer, RetryCount integer);
 
 CREATE VIEW sysobjects AS
   SELECT table_name::citext AS name, 'U'::varchar AS type FROM information_schema.tables

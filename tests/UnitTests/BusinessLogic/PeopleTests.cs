@@ -39,6 +39,16 @@ namespace UnitTests.BusinessLogic
         }
 
         [Fact]
+        public void TextComparesWithoutCaseAsOnSqlAnywhere()
+        {
+            _cd.Db.Execute("delete from KeyValueStorage; insert into Employee(SID, LoginName) values (7, 'sysadmin'); insert into KeyValueStorage(EntryKey, Value) values ('Realm', '9')");
+
+            Assert.Equal("Ann", _cd.Logic.CustomerLogic.GetEmailMatchingCustomers("ANN@SHOP").Single().FName);
+            Assert.Equal(7, _cd.Logic.Employee.GetEmployeeDetail("Sysadmin").SID);
+            Assert.Equal("9", _cd.Logic.MobileSyncLogic.GetValueFromKey("REALM"));
+        }
+
+        [Fact]
         public void PaymentsAuthDataIsInsertedUpdatedAndRead()
         {
             var logic = _cd.Logic.PaymentsAuthInfo;
