@@ -16,6 +16,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         private REPLCommand _currentCommand;
         private bool _preserveinstance;
         private string _filterParameter;
+        // Read from the first page and kept for the pages that follow.
+        private ReportColumn[] columns;
+        private ReportColumn[] detailColumns;
 
         public IReportProcess CurrentReport { get; set; }
 
@@ -52,8 +55,6 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// <param name="readCount">number of rows read in the range</param>
         public virtual void ReportREST(string query, ref int pos, int fetchCount, out int readCount)
         {
-            ReportColumn[] columns = null;
-            ReportColumn[] detailColumns = null;
             readCount = 0;
             // With pos -1 no range is sent at all, and fetchCount is then ignored even when it is
             // set.
@@ -132,9 +133,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                     if(CurrentReport != null)
                         CurrentReport.ProcessReportColumns(columns, detailColumns);
                 }
-                // columns is a local that is set only when pos is 0, so every page after the first
-                // ends here as a failure. A first page with a null or empty column list fails as
-                // well.
+                // Later pages use the columns read from the first page; with none read, the page
+                // fails.
                 if(columns == null)
                 {
                     ReportInProgress = false;
