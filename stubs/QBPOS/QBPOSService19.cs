@@ -4,7 +4,8 @@
 // input on "init" and accepts the users of Users, raises "SYS:LoginToDatabase" with the connection
 // string of the setting QBPOS_DB_CONNECTION (environment), and answers the REST paths with the
 // plainest XML the interop layer's parsers accept. Its licence answer reports no licence. Like the
-// engine, it writes key values and navigation traces into that company database.
+// engine, it writes key values and navigation traces into that company database, and keeps what the
+// program writes under setup/ in the company preferences.
 // Callbacks come on a background thread, one after another, as the engine's do.
 using System;
 using System.Collections.Concurrent;
@@ -35,6 +36,7 @@ namespace QBPOS
         public static readonly ConcurrentDictionary<string, XElement> Reports = new ConcurrentDictionary<string, XElement>();
 
         static readonly List<XElement> ChangeLog = new List<XElement>();
+        static readonly XElement CompanyPrefs = new XElement("x");
         static int _reportInstances;
 
         readonly Regex _inputAnswer = new Regex(@"^(.*)\\(\w+)\?([^>]*)>(.*)$", RegexOptions.Singleline);
@@ -233,12 +235,13 @@ namespace QBPOS
                     // Feature/Search without a command is the feature list, which is empty here.
                     return parameters.ContainsKey("command") ? Simple("enabled") : "<x/>";
                 case "databases":
+                    // The real databases name their computer; the current and last one their server.
                     return new XElement("x", new XElement("Database", new XAttribute("name", "Company"),
-                        new XAttribute("server", Environment.MachineName), "QBPOS")).ToString();
+                        new XAttribute(rest == "real" ? "computer" : "server", Environment.MachineName), "QBPOS")).ToString();
                 case "files":
                     return rest == "help" ? Simple("") : "<x/>";
                 case "setup":
-                    return Setup(verb, rest);
+                    return Setup(verb, rest, body);
                 case "changes":
                     return Changes(rest, parameters);
                 case "kvs":
@@ -246,7 +249,7 @@ namespace QBPOS
                         Execute("insert into KeyValueStorage (EntryKey, Value) values (?, ?)", rest, body);
                     return Simple("");
                 case "report":
-                    return Report(rest, parameters);
+                    return rest == "schema" ? Entity(parts[0], rest, parameters) : Report(rest, parameters);
                 case "navigationtrace":
                     if (verb == "post")
                         SaveTrace(XElement.Parse(body));
@@ -300,14 +303,28 @@ namespace QBPOS
                     (string)trace.Element("Caption"), (string)trace.Element("Extras"));
         }
 
-        static string Setup(string verb, string name)
+        static string Setup(string verb, string name, string body)
         {
+            // XML the program puts under setup/ (saveaddons' add-on list) goes into the company
+            // preferences, each element in place of the one of its name.
+            if (verb == "put" && body.StartsWith("<"))
+            {
+                lock (CompanyPrefs)
+                    foreach (var e in XElement.Parse(body).Elements())
+                    {
+                        CompanyPrefs.Elements(e.Name).Remove();
+                        CompanyPrefs.Add(e);
+                    }
+                return Simple("");
+            }
             switch (name.ToLowerInvariant())
             {
                 case "license":
                     // No licence: the edition is the free one and registration is not enabled.
                     return "<x Status=\"Disabled\" Edition=\"0\" IsTrial=\"false\" IsRealTrial=\"false\" TrialDaysLeft=\"0\"/>";
                 case "company":
+                    lock (CompanyPrefs)
+                        return CompanyPrefs.ToString();
                 case "taxes":
                 case "accounting":
                 case "workstation":
@@ -355,6 +372,20 @@ namespace QBPOS
             return page.ToString();
         }
 
+        /// <summary>
+        /// A parameter naming a field of the record keeps it when the field holds one of the listed
+        /// values, ignoring case ("StyleSID=[3,4]", "Name=Boots"); an empty list ("DataState=()") keeps all.
+        /// </summary>
+        static bool Matches(XElement record, IDictionary<string, string> parameters)
+        {
+            return parameters.All(p =>
+            {
+                var field = record.Element(p.Key);
+                var values = p.Value.Trim('[', ']', '(', ')').Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                return field == null || values.Length == 0 || values.Any(v => string.Equals(v.Trim(), field.Value, StringComparison.OrdinalIgnoreCase));
+            });
+        }
+
         static string Entity(string entity, string rest, IDictionary<string, string> parameters)
         {
             XElement schema;
@@ -366,8 +397,16 @@ namespace QBPOS
                 case "idsearch":
                     return new XElement("x", records.Keys.OrderBy(k => k).Select(k => new XElement("SID", k))).ToString();
                 case "search":
+                    return new XElement("x", records.OrderBy(r => r.Key).Select(r => r.Value).Where(r => Matches(r, parameters))).ToString();
                 case "fullsearch":
-                    return new XElement("x", records.OrderBy(r => r.Key).Select(r => r.Value)).ToString();
+                    // The SIDs of the records with a field holding the term, ignoring case: limit
+                    // caps the list, hitcount counts every hit.
+                    string term, limit;
+                    parameters.TryGetValue("term", out term);
+                    var hits = records.OrderBy(r => r.Key).Where(r => r.Value.Descendants()
+                        .Any(e => !e.HasElements && e.Value.IndexOf(term ?? "", StringComparison.OrdinalIgnoreCase) >= 0)).Select(r => r.Key).ToList();
+                    return new XElement("x", new XAttribute("hitcount", hits.Count),
+                        hits.Take(parameters.TryGetValue("limit", out limit) ? int.Parse(limit) : int.MaxValue).Select(k => new XElement("SID", k))).ToString();
             }
 
             long sid;
