@@ -1,7 +1,9 @@
 // Stands in for the sign-in library Intuit.Spc.Authorization (the client of the identity service behind
 // 007 TokenCreator/OauthTokenCreator and 009 POSRest). The identity service is not rebuilt: this plain
 // stand-in keeps each identity slot's session in the process, signs in without a server, and hands out
-// "Bearer <token>" headers; a web sign-in takes the code of its redirect as the token.
+// "Bearer <token>" headers. A sign-in takes its authorization code as the token and the account's id from
+// it (the identity service issues "<account id>.<secret>"); a web sign-in lasts the x_expiration_seconds
+// its request asked for.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -45,7 +47,7 @@ namespace Intuit.Spc.Authorization
 
         // Stored data of every slot in this process, as the library keeps it per scope and identity.
         private static readonly Dictionary<string, Session> Store = new Dictionary<string, Session>();
-        private static readonly Dictionary<string, string> PendingWebSignIns = new Dictionary<string, string>();
+        private static readonly Dictionary<string, TimeSpan> PendingWebSignIns = new Dictionary<string, TimeSpan>();
         private static readonly TimeSpan UserSignInLifetime = TimeSpan.FromDays(100);
         private static readonly TimeSpan ClientSignInLifetime = TimeSpan.FromHours(1);
 
@@ -88,7 +90,7 @@ namespace Intuit.Spc.Authorization
         public Task SignInWithAuthorizationCodeAsync(string authorizationCode, Uri redirectUri)
         {
             if (string.IsNullOrEmpty(authorizationCode)) throw new AuthorizationException("No authorization code");
-            Save(new Session { Token = authorizationCode, Expires = DateTime.UtcNow + UserSignInLifetime });
+            Save(new Session { Token = authorizationCode, UserId = AccountOf(authorizationCode), Expires = DateTime.UtcNow + UserSignInLifetime });
             return Task.FromResult(0);
         }
 
@@ -99,23 +101,24 @@ namespace Intuit.Spc.Authorization
             query.Add(queryParameters);
             query["client_id"] = "client-" + _appToken;
             query["state"] = state;
-            lock (Store) PendingWebSignIns[state] = Uri.UnescapeDataString(queryParameters["username"] ?? "");
+            int seconds;
+            lock (Store) PendingWebSignIns[state] = int.TryParse(queryParameters["x_expiration_seconds"], out seconds) ? TimeSpan.FromSeconds(seconds) : UserSignInLifetime;
             return Task.FromResult(new UriBuilder(signInPage) { Query = query.ToString() }.Uri);
         }
 
         public Task<SignInResult> SignInWithWebAuthorizationResponseAsync(Uri response)
         {
             var query = HttpUtility.ParseQueryString(response.Query);
-            string userId;
+            TimeSpan lifetime;
             if (!string.IsNullOrEmpty(query["error"])) throw new AuthorizationException(query["error"]);
             lock (Store)
             {
-                if (query["state"] == null || !PendingWebSignIns.TryGetValue(query["state"], out userId))
+                if (query["state"] == null || !PendingWebSignIns.TryGetValue(query["state"], out lifetime))
                     throw new AuthorizationException("The response answers no sign-in request");
                 PendingWebSignIns.Remove(query["state"]);
             }
             if (string.IsNullOrEmpty(query["code"])) throw new AuthorizationException("No authorization code");
-            Save(new Session { Token = query["code"], UserId = userId, Expires = DateTime.UtcNow + UserSignInLifetime });
+            Save(new Session { Token = query["code"], UserId = AccountOf(query["code"]), Expires = DateTime.UtcNow + lifetime });
             return Task.FromResult(new SignInResult { AuthorizationState = AuthorizationState.SignedIn });
         }
 
@@ -163,6 +166,12 @@ namespace Intuit.Spc.Authorization
         public bool HasAuthorizationFailureResponse(HttpStatusCode statusCode, NameValueCollection headers)
         {
             return statusCode == HttpStatusCode.Unauthorized;
+        }
+
+        private static string AccountOf(string code)
+        {
+            var dot = code.LastIndexOf('.');
+            return dot < 0 ? null : code.Substring(0, dot);
         }
 
         private Session Current()

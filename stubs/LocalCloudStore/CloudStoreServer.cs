@@ -84,14 +84,15 @@ namespace LocalCloudStore
         }
 
         /// <summary>What the web sign-in page does: signs the user in and returns the authorization code of
-        /// the session, which the sign-in library turns into the bearer token.</summary>
+        /// the session (the account's id, a dot and a secret), which the sign-in library turns into the
+        /// bearer token.</summary>
         public string SignIn(string login, string password)
         {
             lock (_lock)
             {
                 var account = _accounts.FirstOrDefault(a => a.Login == login && a.Password == password);
                 if (account == null) return null;
-                var code = NewSecret();
+                var code = account.UserId + "." + NewSecret();
                 _bearers["Bearer " + code] = account;
                 return code;
             }
@@ -229,7 +230,7 @@ namespace LocalCloudStore
                 || Signature(request, parameters, consumerSecret, token.Item1) != parameters["oauth_signature"])
                 return Json(401, new { error = "invalid_token" });
             if (string.IsNullOrEmpty(HttpUtility.ParseQueryString(body)["client_id"])) return Json(400, new { error = "invalid_client" });
-            var code = NewSecret();
+            var code = token.Item2.UserId + "." + NewSecret();
             _bearers["Bearer " + code] = token.Item2;
             return Json(200, new { code });
         }

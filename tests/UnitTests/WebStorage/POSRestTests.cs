@@ -103,6 +103,7 @@ namespace UnitTests.WebStorage
 
             Assert.Contains("\"code\"", rest.MigrateTokenToAuth2().Wait());
             Assert.True(rest.SignInWithAuthorizationCode().Result);
+            Assert.Equal("oii-ann", rest.OIIUserId);
             Assert.Equal("ann", rest.GetUserInfo().Wait().LoginName);
         }
 
@@ -122,6 +123,19 @@ namespace UnitTests.WebStorage
             Assert.Equal("ann@shop.example", realms[0].EmailAddress);
             Assert.Equal(new[] { "Intuit.ims.gopayment.GoPayment_Core.admin" }, realms[0].Persona[0].Role.Select(x => x.RoleId));
             Assert.True(realms[0].Persona[0].IsGoPaymentRoleAvailable);
+        }
+
+        [Fact]
+        public void WebSignInWithTheLoginNameKeepsTheAccountIdAndTheExpirationAskedFor()
+        {
+            var rest = new POSRest { CustomUri = _cloud.Server.BaseUri, CustomOAuthUri = _cloud.Server.BaseUri, POSCompanyName = "login",
+                OAuthTokensExpiration = 2 * 24 * 3600 };
+            var state = HttpUtility.ParseQueryString(new Uri(rest.GetOAuth2LoginUrl("ann", true).Result).Query)["state"];
+            var code = _cloud.Server.SignIn("ann", "secret");
+            Assert.True(rest.SignInWithWebAuthorizationResponse(new Uri(rest.NativeRedirectUri + "?code=" + code + "&state=" + state)).Result);
+
+            Assert.Equal(2, rest.GetRealms().Wait().RealmList.Count);
+            Assert.Equal(1, rest.GetTokenExpiryDuration().Result);
         }
 
         [Fact]
