@@ -12,7 +12,9 @@ namespace SyncSharp
     /// Two-way sync of side 1 (local) and side 2 (remote). A change whose version is the one the
     /// map holds is left alone; a change with no map is created on the other side; a mapped change
     /// updates the other side, and a record changed on both sides is merged. Every write adds its
-    /// map, and each marker moves to the latest change read on its side.
+    /// map, and each marker moves to the latest change read on its side. For a side-2 change whose
+    /// side-1 record the batch lacks, the host is asked for it: one it knows by the side-2 key is
+    /// updated rather than created, and one changed since the map's version is merged.
     /// </summary>
     public class SyncOrchestrator<TData1, TData2, TKey1, TKey2, TVersion1, TVersion2, TMarker1, TMarker2>
         where TVersion1 : struct
@@ -82,12 +84,15 @@ namespace SyncSharp
                 var key2 = _side2.GetKey(data2);
                 if (_meta.GetVersion2(key2) == null)
                 {
-                    writes.Add(Create1(data2));
+                    var known = Held1("GetSingleEntityByQboKey", key2);
+                    writes.Add(known == null ? Create1(data2) : Update1(_side1.GetKey(known), _side1.GetVersion(known), data2));
                     continue;
                 }
 
                 var key1 = _meta.GetKey1(key2);
-                writes.Add(Update1(key1, _meta.GetVersion1(key1).Value, data2));
+                var version1 = _meta.GetVersion1(key1).Value;
+                var data1 = changes1.Any(x => Equals(_side1.GetKey(x.Data), key1)) ? default(TData1) : Held1("GetSingleEntityByPosKey", key1);
+                writes.Add(data1 != null && !Equals(_side1.GetVersion(data1), version1) ? Merge(key1, data1, key2, data2) : Update1(key1, version1, data2));
             }
 
             return writes.Concat()
@@ -97,6 +102,16 @@ namespace SyncSharp
                              _meta.Marker1 = Latest(_meta.Marker1, changes1.Select(x => _side1.GetMarker(x.Data)));
                              _meta.Marker2 = Latest(_meta.Marker2, changes2.Select(x => _side2.GetMarker(x.Data)));
                          });
+        }
+
+        /// <summary>
+        /// Side 1's record as the host holds it, from the metadata helper the convertor is too (012's
+        /// Synchronizer); default when there is none or the host lacks the record.
+        /// </summary>
+        private TData1 Held1(string lookup, object key)
+        {
+            var method = _convertor.GetType().GetMethod(lookup);
+            return method == null ? default(TData1) : (TData1)method.Invoke(_convertor, new[] { key });
         }
 
         private IObservable<Unit> Create2(TData1 data1)

@@ -25,12 +25,24 @@ namespace UnitTests.QBOEConnector
             _connector.Rest.Service = _service;
         }
 
+        /// <summary>
+        /// The plug-in's callback: answers from the POS records it holds besides the batch.
+        /// </summary>
         private class Callback : IQBOESyncCallback
         {
-            public string GetSingleEntryBySid(long sid) { return null; }
-            public string GetSingleEntryByQboId(uint qboId) { return null; }
+            public readonly XElement Held = new XElement("posdata");
+            public string GetSingleEntryBySid(long sid) { return Answer(x => (long)x.Element("SID") == sid); }
+            public string GetSingleEntryByQboId(uint qboId) { return Answer(x => (uint?)x.Element("QboId") == qboId); }
             public void ReportProgress(string stage, int value) { }
+
+            private string Answer(Func<XElement, bool> match)
+            {
+                var e = Held.Elements().FirstOrDefault(match);
+                return e == null ? null : new XElement("syncresults", new XElement("posdata", e)).ToString();
+            }
         }
+
+        private readonly Callback _pos = new Callback();
 
         /// <summary>
         /// As the plug-in does: activate, log in, select the first company, sync the customers.
@@ -41,7 +53,7 @@ namespace UnitTests.QBOEConnector
             _connector.SetAccessToken(_connector.GetAccessToken("ann", "pw"));
             var company = XElement.Parse(_connector.AvailableCompanies()).Element("Company");
             _connector.SetCompany(company.Element("BaseUri").Value, company.Element("Id").Value);
-            return XElement.Parse(_connector.Synchronize(SyncArea.Customers, input, new Callback()));
+            return XElement.Parse(_connector.Synchronize(SyncArea.Customers, input, _pos));
         }
 
         private static string Pos(long sid, string first, string last, DateTime updated)
@@ -144,6 +156,25 @@ namespace UnitTests.QBOEConnector
             var output = Sync("<syncdata />");
 
             Assert.Equal("<syncresults><posdata /><meta /></syncresults>", output.ToString(SaveOptions.DisableFormatting));
+        }
+
+        [Fact]
+        public void PosRecordsTheBatchLacksAreAskedOfTheHost()
+        {
+            var bob = Online("Bob", "Online");
+            var cy = Online("Cy", "Old");
+            _now = T0.AddHours(2);
+            _service.Save("7", new Customer { Id = cy.Id, GivenName = "Cy", FamilyName = "Online" });
+            _now = T0.AddHours(4);
+            // The POS knows Bob by his online id, and changed Cy after the last sync.
+            _pos.Held.Add(XElement.Parse(Pos(9, "Bob", "Pos", T0).Replace("</customer>", "<QboId>" + bob.Id + "</QboId></customer>")),
+                          XElement.Parse(Pos(3, "Cy", "Pos", T0.AddHours(3))));
+
+            var output = Sync(string.Format("<syncdata><meta>{0}</meta></syncdata>", Meta(3, T0, cy.Id, 0)));
+
+            Assert.Equal(new[] { "9 Bob Online", "3 Cy Pos" },
+                         output.Element("posdata").Elements().Select(x => string.Join(" ", x.Elements().Select(e => e.Value))));
+            Assert.Equal("Pos", OnlineCustomers().Single(x => x.Id == cy.Id).FamilyName);
         }
 
         [Fact]
