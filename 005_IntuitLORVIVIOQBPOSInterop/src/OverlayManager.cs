@@ -62,6 +62,14 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             return viewModel;
         }
 
+        /// <summary>
+        /// The form some callers use with a view model already made; the type argument is not used.
+        /// </summary>
+        public void ShowViewModel<T>(string state, object viewModel)
+        {
+            ShowViewModel(state, viewModel);
+        }
+
         public void ClearViewModel()
         {
             if (ViewModel == null)

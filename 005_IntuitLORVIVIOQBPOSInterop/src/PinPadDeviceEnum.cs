@@ -15,8 +15,13 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
         // telium
         TeliumBELRANIX300,
-        TeliumLane5000
+        TeliumLane5000,
 
+        // The names the shell's callers use for the two Telium pads.
+        BELRANIXPinPad = TeliumBELRANIX300,
+        Lane5000PinPad = TeliumLane5000,
+        Lane5000 = TeliumLane5000,
+        Lane_5000 = TeliumLane5000
 
     }
 }

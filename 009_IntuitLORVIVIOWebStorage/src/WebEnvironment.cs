@@ -28,6 +28,15 @@ namespace Intuit.LORVIVIO.WebStorage
         Preproduction = Perf,
         Sandbox = QA,
         SandboxQA2 = QA2,
-        SandboxE2E = PTC
+        SandboxE2E = PTC,
+
+        // The production names the PIN pad update checks (UpdatePinPadVM), which give those the production EMV data.
+        Int = Prod,
+        Beta = Prod,
+        Dev = Prod,
+        P2 = Prod,
+        Ie2 = Prod,
+        Ie21 = Prod,
+        Ie4 = Prod
     }
 }

@@ -1,6 +1,5 @@
 using Autofac;
 using Intuit.LORVIVIO.BusinessLogic;
-using Intuit.LORVIVIO.BusinessLogic.Model;
 using Intuit.LORVIVIO.BusinessLogic.WorkstationInformation;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;

@@ -7,7 +7,7 @@ using Intuit.LORVIVIO.BusinessLogic;
 using Intuit.LORVIVIO.BusinessLogic.WorkstationInformation;
 using System.Linq;
 using Intuit.LORVIVIO.QBPOSInterop;
-using Intuit.LORVIVIO.BusinessLogic.Model;
+using WorkstationInfo = Intuit.LORVIVIO.BusinessLogic.Model.WorkstationInfo;
 using QBPOSShell.ViewModel.EMV;
 using ZenvoVel.Logging;
 

@@ -3,7 +3,6 @@ using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.Esd;
 using Intuit.LORVIVIO.QBPOSInterop;
 using ZenvoVel.Logging;
-using QBPOSShell.Common;
 using System;
 using System.Collections;
 using System.Collections.Generic;

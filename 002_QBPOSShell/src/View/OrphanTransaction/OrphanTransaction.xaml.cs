@@ -3,13 +3,10 @@ using System.Windows.Controls;
 using Intuit.LORVIVIO.BusinessLogic.Receipt;
 using Intuit.LORVIVIO.Esd;
 using QBPOSShell.Presentation.ListDataGrid;
-using Intuit.LORVIVIO.QBPOSInterop.Purchasing;
 using System.Reactive;
 using QBPOSShell.Presentation;
-using Intuit.LORVIVIO.Interop;
 using Intuit.LORVIVIO.BusinessLogic;
 using Intuit.LORVIVIO.Common;
-using Intuit.LORVIVIO.BusinessLogic.Settings;
 using Intuit.LORVIVIO.QBPOSInterop;
 
 namespace QBPOSShell.View.OrphanTransaction

@@ -41,7 +41,7 @@ namespace QBPOSShell.ViewModel.EMV
         {
             get
             {
-                return OK;
+                return base.OK;
             }
         }
 

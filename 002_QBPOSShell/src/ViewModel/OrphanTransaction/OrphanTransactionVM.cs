@@ -4,7 +4,6 @@ using Intuit.LORVIVIO.BusinessLogic.Receipt;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
 using ZenvoVel.Logging;
-using QBPOSShell.Common;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -78,7 +77,7 @@ namespace QBPOSShell.ViewModel.OrphanTransaction
             // Called again by GetOrphanTxnCount, so the collection is rebuilt from scratch each
             // time rather than appended to.
             OrphanTransactionsCollection.Clear();
-            IReceiptBusinessLogic _receipt = _context.Resolve<BusinessLogicProvider>(ComponentContextProvider.Context).Receipt;
+            IReceiptBusinessLogic _receipt = _context.Resolve<BusinessLogicProvider>().Receipt;
             List<Intuit.LORVIVIO.BusinessLogic.Model.OrphanReceipt> _orphans = _receipt.GetOrphanReceipts();
             // Rows sharing a receipt SID are grouped: the first row with all three EFT fields
             // creates the transaction, and later rows only add card records to it. A first row
