@@ -8,6 +8,8 @@ using Intuit.LORVIVIO.Common.AnalyticsLogging;
 using Intuit.LORVIVIO.QBPOSInterop;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using Intuit.LORVIVIO.WebStorage;
+using QBPOSShell.CloudSync;
+using QBPOSShell.CloudSync.Authentication;
 using QBPOSShell.Presentation.View;
 using QBPOSShell.Properties;
 using QBPOSShell.ViewModel;
@@ -49,11 +51,27 @@ namespace QBPOSShell
             builder.RegisterType<MASProcessor>();
             builder.RegisterType<IPDController>().SingleInstance();
             builder.RegisterInstance(new AnalyticsLogger { EnableAnalyticsLogging = Settings.Default.AnalyticsLogging }).As<IAnalyticsLogger>();
+            // Cloud sync, payments and e-commerce.
+            builder.RegisterType<RealmFlow>().SingleInstance();
+            builder.RegisterType<SessionFlow>().SingleInstance();
+            builder.RegisterType<CredentialsFlow>().SingleInstance();
+            builder.RegisterType<ActivationFlow>().SingleInstance();
+            builder.RegisterType<AuthenticationFlow>().SingleInstance();
+            builder.RegisterType<GPSynchronizer>().SingleInstance();
+            builder.RegisterType<MTLProcessor>().SingleInstance();
+            builder.RegisterType<DocServiceAPI>().SingleInstance();
+            builder.RegisterType<DataExchangerAPI>().SingleInstance();
+            builder.RegisterType<QuickBaseAPI>().SingleInstance();
+            builder.RegisterType<EcommerceAuthentication>().SingleInstance();
+            builder.RegisterType<CloudSyncWidgetVM>().SingleInstance();
+            builder.RegisterType<PaymentsWidgetVM>().SingleInstance();
             var container = builder.Build();
             ComponentContextProvider.Context = container;
 
             var service = container.Resolve<POSService>();
             service.analyticsLogger = container.Resolve<IAnalyticsLogger>();
+            // Its constructor watches the engine's connection, on which the hourly e-commerce check starts.
+            container.Resolve<EcommerceAuthentication>();
             var shellVM = container.Resolve<ShellVM>();
             // A decorator waits for the next view model of its type that the overlay shows.
             container.Resolve<Jinxer>().Decorators

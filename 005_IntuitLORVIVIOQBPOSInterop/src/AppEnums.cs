@@ -56,7 +56,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Connect,
         Disconnect,
         Login,
-        Logout
+        Logout,
+        Connected = Connect
     }
 
     public enum ConnectionWizardType

@@ -16,6 +16,10 @@ namespace Intuit.LORVIVIO.WebStorage
         Perf,
         STGF,
         STGL,
+        // Two environments only the e-commerce views name: a test environment past the ones above,
+        // and the one that selects the partner's development host.
+        Alpha15,
+        Dev,
 
         // The names the connection wizard's callers use, each with the environment whose URLs it selects.
         Production = Prod,
@@ -28,6 +32,24 @@ namespace Intuit.LORVIVIO.WebStorage
         Preproduction = Perf,
         Sandbox = QA,
         SandboxQA2 = QA2,
-        SandboxE2E = PTC
+        SandboxE2E = PTC,
+
+        // The names of the shell's cloud services, by the hosts each selects (qal, e2e, prf, stgl, stgf).
+        E2E = PTC,
+        Prodint = QA,
+        Sdecert = QA2,
+        Vendelink = PTC,
+        Prf = Perf,
+        SteelLabs = STGL,
+        Staging = STGF,
+
+        // The three e-commerce vocabularies: the names that pick the partner's staging host take the
+        // test and staging environments (and Alpha15), those that pick its development host Dev, and
+        // the production names Prod, so that one setting picks the same partner host in all three.
+        Alpha = QA, Alpha3 = QA2, Alpha4 = PTC, Alpha5 = Perf, Alpha7 = STGQ, Alpha11 = STGV, Alpha13 = STGF, Alpha14 = STGL,
+        Demo = Dev, None = Prod,
+        Stage = STGQ, PerfBeta = STGV, Rye = QA, Eagle = QA2, Wombat = PTC, Penguin = STGF, Dodo = STGL, Falcon = Alpha15,
+        SAND = QA2, DIT = STGQ, PREPROD = PTC, ITG = STGV, DEV = STGF, PERF = Perf, ITTBUGBASH = STGL, ET = Alpha15,
+        Dev_Bugbash = Dev, PROD = Prod
     }
 }

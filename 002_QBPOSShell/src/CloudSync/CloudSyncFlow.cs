@@ -6,7 +6,6 @@ using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
 using Intuit.LORVIVIO.WebStorage;
 using ZenvoVel.Logging;
-using QBPOSShell.Presentation.Authentication;
 using QBPOSShell.Properties;
 
 namespace QBPOSShell.CloudSync

@@ -11,10 +11,10 @@ using System.Xml.XPath;
 using ZenvoVel.Logging;
 using Autofac;
 using Intuit.LORVIVIO.OAuthHelper;
-using POSService;
 using Newtonsoft.Json;
 using Intuit.LORVIVIO.WebStorage;
 using Newtonsoft.Json.Linq;
+using WebEnvironment = Intuit.LORVIVIO.WebStorage.WebEnvironment;
 
 namespace QBPOSShell.CloudSync
 {

@@ -10,7 +10,6 @@ using System.Security.Cryptography;
 using ZenvoVel.Logging;
 using Autofac;
 using Intuit.LORVIVIO.OAuthHelper;
-using POSService;
 
 namespace QBPOSShell.CloudSync
 	{

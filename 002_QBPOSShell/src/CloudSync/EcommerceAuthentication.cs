@@ -671,8 +671,8 @@ namespace QBPOSShell.CloudSync
 
             string SubscriberId = _kvs["Ecommerce_SubScriberId"];
 
-            // Only a null id stops the query. An empty string still produces a query.
-            if (SubscriberId == null)
+            // A missing id (storage answers "" for a missing key) stops the query.
+            if (string.IsNullOrEmpty(SubscriberId))
             {
                 _logger.Error("Exception : QuickBase Ecommerce subscriber ID is empty it is exiting from the API_DoQuery");
                 return null;

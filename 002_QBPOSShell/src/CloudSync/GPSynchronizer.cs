@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Globalization;
 using System.Linq;
+using System.Reactive;
 using System.Reactive.Linq;
 using System.Xml.Linq;
 using Autofac;
@@ -15,9 +16,9 @@ using Intuit.LORVIVIO.QBPOSInterop;
 using Intuit.LORVIVIO.WebStorage;
 using Intuit.LORVIVIO.WebStorage.Model;
 using ZenvoVel.Logging;
-using QBPOSShell.Presentation.Events;
 using QBPOSShell.Properties;
 using Department = Intuit.LORVIVIO.WebStorage.Model.Department;
+using KeyValueStorage = Intuit.LORVIVIO.QBPOSInterop.KeyValueStorage;
 
 namespace QBPOSShell.CloudSync
 {
@@ -1304,7 +1305,7 @@ namespace QBPOSShell.CloudSync
         {
             // Settings are posted one at a time rather than in chunks. A failed post counts one
             // error and does not stop the others.
-            return Observable.SelectMany(
+            return Observable.Select(
                 Observable.ToObservable(settings).SelectMany(PostSetting).ToList(),
                 _ => Unit.Default);
         }

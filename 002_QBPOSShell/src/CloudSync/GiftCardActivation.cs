@@ -28,13 +28,6 @@ namespace QBPOSShell.CloudSync
         public GiftCardActivationStatusCode giftCardActivationStatusCode { get; set; }
     }
 
-    public enum GiftCardActivationStatusCode
-    {
-        SubscribedGiftCardAccountFound = 1,
-        NoGiftCardAccounts = 2,
-        AllGiftCardAccountsCancelled = 3
-    }
-
     /// <summary>
     /// This is the entry point for Gift Card Activation.
     /// This call reaches out to the payment account service & retrieves the Gift Card Store Id.
@@ -75,7 +68,7 @@ namespace QBPOSShell.CloudSync
                 // status variable is overwritten by each parsed response and then emitted.
                 return uaResult
                     .SelectMany(
-                    user => posRest.CreateGiftActivateRequest(user, posRest.WebEnvironment, bearerToken).ProcessRequest(TimeSpan.FromMinutes(1))
+                    user => user.CreateGiftActivateRequest(posRest.WebEnvironment, bearerToken).ProcessRequest(TimeSpan.FromMinutes(1))
                     .Select(x => giftCardActivationStatus = x.ParseGiftActivationResponse()),
                     (user, uaResponse) => giftCardActivationStatus);
             }

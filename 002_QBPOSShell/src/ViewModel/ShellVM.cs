@@ -1,11 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Autofac;
+using Intuit.LORVIVIO.BusinessLogic;
+using Intuit.LORVIVIO.BusinessLogic.PaymentsAuthInfo;
 using Intuit.LORVIVIO.Common;
+using Intuit.LORVIVIO.Common.AnalyticsLogging;
 using Intuit.LORVIVIO.QBPOSInterop;
+using Intuit.LORVIVIO.WebStorage;
+using QBPOSShell.CloudSync;
+using QBPOSShell.CloudSync.Authentication;
+using QBPOSShell.ViewModel.Ecommerce;
+using KeyValueStorage = Intuit.LORVIVIO.QBPOSInterop.KeyValueStorage;
 using QBPOSShell.ViewModel.Shared;
 using ZenvoVel.Logging;
 
@@ -128,5 +137,152 @@ namespace QBPOSShell.ViewModel
         {
             Application.Current.MainWindow.Close();
         }
+
+        #region Cloud sync and payments
+
+        private CloudSyncWidgetVM _cloudSyncWidget;
+        private ICommand _openSyncWidget;
+        private bool _isPaymentConnected;
+        private bool _isPaymentsWidgetOpen;
+
+        /// <summary>
+        /// The cloud sync widget (sync, statistics, MTL upload), one for the shell's life.
+        /// </summary>
+        public CloudSyncWidgetVM CloudSyncWidget
+        {
+            get { return _cloudSyncWidget ?? (_cloudSyncWidget = _context.Resolve<CloudSyncWidgetVM>()); }
+        }
+
+        /// <summary>
+        /// Shows the cloud sync widget on the dialog layer.
+        /// </summary>
+        public ICommand OpenSyncWidget
+        {
+            get { return _openSyncWidget ?? (_openSyncWidget = new DelegatingCommand { ExecuteRequested = _ => DlgOverlay.ShowViewModel("", CloudSyncWidget) }); }
+        }
+
+        /// <summary>
+        /// Cloud sync needs the payments account signed in with a valid realm.
+        /// </summary>
+        public bool CanSyncToCloud
+        {
+            get { return IsPaymentConnected; }
+        }
+
+        /// <summary>
+        /// The company's merchant account is attached to the cloud (Preferences.Merchant).
+        /// </summary>
+        public bool ConnectedToMerchantAccount { get; set; }
+
+        public bool IsPaymentConnected
+        {
+            get { return _isPaymentConnected; }
+            set
+            {
+                _isPaymentConnected = value;
+                RaisePropertyChanged("IsPaymentConnected");
+                RaisePropertyChanged("CanSyncToCloud");
+            }
+        }
+
+        /// <summary>
+        /// The payments widget, shown on the dialog layer while IsPaymentsWidgetOpen; opening it
+        /// reads the payments connection again.
+        /// </summary>
+        public PaymentsWidgetVM PaymentsWidget
+        {
+            get { return _context.Resolve<PaymentsWidgetVM>(); }
+        }
+
+        public bool IsPaymentsWidgetOpen
+        {
+            get { return _isPaymentsWidgetOpen; }
+            set
+            {
+                _isPaymentsWidgetOpen = value;
+                if (value)
+                {
+                    DlgOverlay.ShowViewModel("", PaymentsWidget);
+                    Messenger.SendMessage(new PaymentsMessage());
+                }
+                else if (DlgOverlay.ViewModel is PaymentsWidgetVM)
+                    DlgOverlay.ClearViewModel();
+                RaisePropertyChanged("IsPaymentsWidgetOpen");
+            }
+        }
+
+        /// <summary>
+        /// Orphan receipts are run once, on the first payments connection after it is set.
+        /// </summary>
+        public bool CanRunOrphanTransaction { get; set; } = true;
+
+        /// <summary>
+        /// After a payments sign-out: payments are disconnected (which stops cloud sync), and the
+        /// sign-out goes to the analytics log.
+        /// </summary>
+        public void RecordPaymentsSignOutAction()
+        {
+            IsPaymentConnected = false;
+            _context.Resolve<IAnalyticsLogger>().LogInfoAsync((args, result) => _logger.Debug("Sent:" + result),
+                NameValuePair.NewPair("appcontext", "PaymentsSignOut"), NameValuePair.NewPair("realmid", _context.Resolve<KeyValueStorage>()["Realm"]));
+        }
+
+        /// <summary>
+        /// Sets POSRest's payments login for the POS user: the user's own when this workstation is
+        /// among the user's, else Sysadmin's, else the stored WebLogin.
+        /// </summary>
+        public void LoadPaymentsAuthInfo(string posUserName)
+        {
+            var posRest = _context.Resolve<POSRest>();
+            var kvs = _context.Resolve<KeyValueStorage>();
+            var logic = _context.Resolve<BusinessLogicProvider>();
+            try
+            {
+                var info = logic.PaymentsAuthInfo.GetPaymentsAuthData(logic.Employee.GetEmployeeDetail(posUserName).SID);
+                if (info != null && new WorkStations(info.WSInfo).WS.Any(ws => ws.WSName.ToUpper() == Environment.MachineName.ToUpper()))
+                {
+                    posRest.POSUserNameForPayments = posUserName;
+                    posRest.PaymentsWebLogin = info.WebLogin;
+                }
+                else
+                {
+                    info = logic.PaymentsAuthInfo.GetPaymentsAuthData(logic.Employee.GetEmployeeDetail("Sysadmin").SID);
+                    posRest.POSUserNameForPayments = "Sysadmin";
+                    posRest.PaymentsWebLogin = info != null ? info.WebLogin : kvs["WebLogin"];
+                }
+                posRest.RealmId = kvs["Realm"];
+            }
+            catch (Exception e)
+            {
+                _logger.Error("LoadPaymentsAuthInfo: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Whether this workstation's payments sign-in was migrated to OAuth2.
+        /// </summary>
+        public bool IsAuthMigrated()
+        {
+            try
+            {
+                var info = _context.Resolve<BusinessLogicProvider>().Workstation.GetWorkstationInfo();
+                return info != null && info.AuthMigrated != 0;
+            }
+            catch (Exception e)
+            {
+                _logger.Error("IsAuthMigrated: " + e.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Shows the e-commerce subscription details (the main menu's e-commerce entry).
+        /// </summary>
+        public void ExecuteEcommerceDiscoveryFlow(object obj)
+        {
+            DlgOverlay.ShowViewModel("", new EcommerceDiscoveryFlowVM(_context));
+        }
+
+        #endregion
     }
 }

@@ -360,6 +360,7 @@ namespace QBPOSShell.CloudSync.Authentication
                 KillProcess(LoginWebBrowser.CoreWebView2.BrowserProcessId);
                 _logger.Inform("CloseBrowser KillProcess completed");
                 DirectoryInfo dir = new DirectoryInfo(userDataFolder);
+                RecursiveDelete(dir);
                 _logger.Inform("CloseBrowser RecursiveDelete completed");
             }
             catch (Exception ex)

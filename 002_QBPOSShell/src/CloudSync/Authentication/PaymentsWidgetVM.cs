@@ -210,7 +210,7 @@ namespace QBPOSShell.CloudSync.Authentication
             var message = ("If you sign out, you won't be able to process credit or debit card payments on this workstation.<LineBreak/><LineBreak/>Do you want to sign out anyway?");
 
             _context.Resolve<IMessageBox>().ShowMessageAsync(message, showCancel: true, cancelText: "Cancel", okText: "OK")
-                .Where(y => y == MessageBoxResult.Cancel)
+                .Where(y => y == MessageBoxResult.OK)
                 .Subscribe(_ =>
                 {
                     Task.Run(() =>

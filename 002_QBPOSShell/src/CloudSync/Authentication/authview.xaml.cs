@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace QBPOSShell.CloudSync.Authentication
@@ -10,6 +11,14 @@ namespace QBPOSShell.CloudSync.Authentication
         public AuthView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The sign-in page reports a completed sign-in through its view model's login command.
+        /// </summary>
+        private void OnLoginDone(object sender, System.EventArgs e)
+        {
+            ((OAuthLoginWebView2VM)((FrameworkElement)sender).DataContext).LoginCommand.Execute(null);
         }
     }
 }

@@ -35,5 +35,13 @@ namespace QBPOSShell.ViewModel.Ecommerce
             }
             set { this._expirationSeconds = value; }
         }
+
+        /// <summary>
+        /// The dialog's Cancel, by the name the view calls it.
+        /// </summary>
+        public System.Windows.Input.ICommand CancelCommand
+        {
+            get { return Cancel; }
+        }
     }
 }

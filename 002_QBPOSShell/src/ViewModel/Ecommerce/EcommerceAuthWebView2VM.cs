@@ -68,5 +68,13 @@ namespace QBPOSShell.ViewModel.Ecommerce
 
             return flag;
         }
+
+        /// <summary>
+        /// The dialog's Cancel, by the name the view calls it.
+        /// </summary>
+        public System.Windows.Input.ICommand CancelCommand
+        {
+            get { return Cancel; }
+        }
     }
 }
