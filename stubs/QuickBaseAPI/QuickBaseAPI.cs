@@ -53,11 +53,12 @@ namespace QBPOSShell.CloudSync
         {
             lock (_tables)
             {
-                var request = XElement.Parse(QueryParameter);
-                var terms = Regex.Matches((string)request.Element("query") ?? "", @"\{'(\d+)'\.EX\.'?([^'}]*)'?\}").Cast<Match>().ToList();
+                // Read as text: the request's user token may be a placeholder that is no XML.
+                var query = Regex.Match(QueryParameter, "<query>(.*?)</query>").Groups[1].Value;
+                var terms = Regex.Matches(query, @"\{'(\d+)'\.EX\.'?([^'}]*)'?\}").Cast<Match>().ToList();
                 if (terms.Count == 0)
                     return Reply("API_DoQuery", 31, "Bad query");
-                bool rids = (string)request.Element("includeRids") == "1";
+                bool rids = QueryParameter.Contains("<includeRids>1</includeRids>");
                 var found = Table(dataBaseId).Where(r => terms.All(t => Value(r, t.Groups[1].Value) == t.Groups[2].Value));
                 return Reply("API_DoQuery", 0, "No error", found.Select(r => new XElement("record",
                     rids ? new XAttribute("rid", r["rid"]) : null,
