@@ -77,7 +77,10 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         New,
         Success,
         Fail,
-        Progress
+        Progress,
+
+        // The name the shell's header uses for the failure reported when the engine can't be called.
+        CommandResponseCallbackError = Fail
     }
 
     /// <summary>
@@ -156,7 +159,11 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Boolean,
         Double,
         Date,
-        String
+        String,
+
+        // The names the shell's report table uses.
+        DateTime = Date,
+        Decimal = Double
     }
 
     public enum FldSetSetProgress

@@ -25,6 +25,11 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// Internal use. The LogBook has been cleared because of a change in
         /// schemas (POS data independent change)
         /// </summary>
-        Reset
+        Reset,
+
+        /// <summary>
+        /// The name the shell's reports widget uses for Insert.
+        /// </summary>
+        Add = Insert
     }
 }

@@ -14,6 +14,11 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Subtotal,
 
         // TOTAL - Report Grand Total row
-        Total
+        Total,
+
+        // The names the shell's report runner uses.
+        Detail = Data,
+        Grandtotal = Total,
+        Other = None
     }
 }

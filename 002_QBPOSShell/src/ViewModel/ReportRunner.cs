@@ -28,6 +28,9 @@ namespace QBPOSShell.ViewModel
         private readonly Subject<Unit> m_whenFinished = new Subject<Unit>();
         private readonly Subject<ReportHeading> m_whenHeading = new Subject<ReportHeading>();
         private readonly Subject<ReportColumns> m_whenColumns = new Subject<ReportColumns>();
+        // Read from the first page and kept for the pages that follow.
+        private ReportColumn[] columns;
+        private ReportColumn[] detailColumns;
 
         public ReportRunner(POSService service)
         {
@@ -116,8 +119,6 @@ namespace QBPOSShell.ViewModel
         /// </summary>
         public void ReportREST(string query, ref int pos, int fetchCount, out int readCount)
         {
-            ReportColumn[] columns = null;
-            ReportColumn[] detailColumns = null;
             readCount = 0;
             string restRequest = pos == -1 ? null :
                                 string.Format("&rowstart={0}", pos) + (fetchCount == -1 ? null : string.Format("&rowend={0}", fetchCount));
@@ -133,8 +134,8 @@ namespace QBPOSShell.ViewModel
                     return;
                 }
 
-                // Heading and column layout are parsed only on the first page; on later pages
-                // columns stays null and the method returns before reading rows.
+                // Heading and column layout are parsed only on the first page; later pages use the
+                // columns read there.
                 if (pos == 0)
                 {
                     XElement xReportTitle = xTop.Elements("ReportTitle").FirstOrDefault();
@@ -229,7 +230,7 @@ namespace QBPOSShell.ViewModel
         /// <summary>
         /// Queues a report run; the work happens on the subscriber chain built in the constructor.
         /// </summary>
-        public void ExecuteReport(long sid, string filterParameter)
+        public void ExecuteReport(long sid, string filterParameter = null)
         {
             this.m_whenReportOrdered.OnNext(new ReportSeed() { SID = sid, Filter = filterParameter });
         }

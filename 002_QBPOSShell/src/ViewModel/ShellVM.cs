@@ -15,6 +15,7 @@ using QBPOSShell.CloudSync;
 using QBPOSShell.CloudSync.Authentication;
 using QBPOSShell.ViewModel.Ecommerce;
 using KeyValueStorage = Intuit.LORVIVIO.QBPOSInterop.KeyValueStorage;
+using QBPOSShell.PreMFA;
 using QBPOSShell.ViewModel.Shared;
 using ZenvoVel.Logging;
 
@@ -52,9 +53,15 @@ namespace QBPOSShell.ViewModel
             _commands.RegisterUICommand("LogInOut", new DelegatingCommand { ExecuteRequested = _ => ExecuteLogOutCommand() });
 
             _service.StateSub.Subscribe(ShowStateScreen);
+            TopBar = new TopBarVM(context);
         }
 
         public OverlayManager Overlay { get; private set; }
+
+        /// <summary>
+        /// The header: store and user name, log out, switch user, override, clock in/out.
+        /// </summary>
+        public TopBarVM TopBar { get; private set; }
 
         public OverlayManager DlgOverlay
         {
@@ -122,6 +129,15 @@ namespace QBPOSShell.ViewModel
             if (switchable != null)
                 switchable.GetGoHomeCommand().Execute(null);
             else
+                Overlay.ClearViewModel();
+        }
+
+        /// <summary>
+        /// Takes the sign-in security prompt off the overlay, e.g. once another user has switched in.
+        /// </summary>
+        public void RemovePreMFAWindow()
+        {
+            if (Overlay.ViewModel is PreMFAVM)
                 Overlay.ClearViewModel();
         }
 

@@ -94,7 +94,7 @@ namespace QBPOSShell.ViewModel.AskPermission
             xmlResponse += ">";
             xmlResponse += "</Preferences>";
             //Send a request to One QBPOS to Turn on/Off the User Study
-            Service.SimpleRESTQuery(xmlResponse, answerNeeded: false);
+            Service.SimpleRESTQuery(xmlResponse, ignoreFailures: true);
             // Saving follows the put so the changed preference is written to the company setup.
             Service.REPLCommand(new REPLCommand("", "SaveSetupPrefs company"));
         }

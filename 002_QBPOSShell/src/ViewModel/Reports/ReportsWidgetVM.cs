@@ -5,6 +5,9 @@ namespace QBPOSShell.ViewModel.Reports
     using System.Collections.Generic;
     using System.Collections.Specialized;
     using System.Linq;
+    using System.Reactive;
+    using System.Reactive.Linq;
+    using System.Reactive.Subjects;
     using System.Windows.Input;
     using Autofac;
     using Intuit.LORVIVIO.Common;
@@ -810,7 +813,7 @@ namespace QBPOSShell.ViewModel.Reports
                 "SalesTrendsChartState", "SalesTrend"));
 
             // The customer trend is offered only when the ACL has customer features enabled.
-            if (Acl.Vcl["Feature/Customers/"] == VisibilityAccesEnum.Enabled)
+            if (Acl.Vcl["Feature/Customers/"] == System.Windows.Visibility.Visible)
             {
                 this._availableReports.Add(new ReportStateDefinition("New Customers Graph",
                     "CustomerTrendsChartState", "CustomersTrend"));
