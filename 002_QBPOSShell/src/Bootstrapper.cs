@@ -82,6 +82,9 @@ namespace QBPOSShell
                     .Select(vm => Tuple.Create(decorator.Item1, vm)))
                 .Subscribe(d => d.Item1(d.Item2));
 
+            // Setup interview: the screen of the engine's setup state (the "setup" command).
+            shellVM.RegisterStateScreen(@"QBPOS\Setup", () => shellVM.CreateSetupInterview(@"QBPOS\Setup"));
+
             var splash = new Splash();
             splash.Show();
             shell.DataContext = shellVM;

@@ -21,6 +21,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         BackupRequired          = 0x0020,
         SetupRequired           = 0x0040,
         LicenseCheckIsNeeded    = 0x0080,
+        VoiceAuth               = 0x0100,
     }
 
     /// <summary>
@@ -32,7 +33,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Connected,
         Verified,
         Ready,
-        Locked
+        Locked,
+        SyncServicesInProgress
     }
 
     internal enum ConnectionState

@@ -28,6 +28,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 case ApplicationStateType.Verified: return "Verified";
                 case ApplicationStateType.Ready: return "Ready";
                 case ApplicationStateType.Locked: return "Locked";
+                case ApplicationStateType.SyncServicesInProgress: return "SyncServicesInProgress";
                 default :return "";
 
             }
@@ -88,6 +89,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 case ApplicationActions.BackupRequired: return "BackupRequired";
                 case ApplicationActions.SetupRequired: return "SetupRequired";
                 case ApplicationActions.LicenseCheckIsNeeded: return "LicenseCheckIsNeeded";
+                case ApplicationActions.VoiceAuth: return "VoiceAuth";
                 default: return "";
             }
         }

@@ -5,6 +5,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// <summary>
         /// Active is 0, so an unset MASStatus reads as Active.
         /// </summary>
-        Active, Trial, Declined
+        Active, Trial, Declined,
+        TRIAL = Trial
     }
 }

@@ -20,4 +20,11 @@ namespace Intuit.LORVIVIO.Common
 
         public bool IsUpgraded { get; private set; }
     }
+
+    /// <summary>
+    /// Sent when the gift card account was found and activated.
+    /// </summary>
+    public class GiftCardStatusInvalidatedMessage
+    {
+    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Media;
+using Autofac;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
 
@@ -14,9 +15,11 @@ namespace QBPOSShell.ViewModel
 		POSCommands _posCommands;
 		POSService _posService;
 
+		public EFTCardProcessStatus() : this( ComponentContextProvider.Context.Resolve<POSCommands>(), ComponentContextProvider.Context.Resolve<POSService>() ) { }
+
 		public EFTCardProcessStatus( POSCommands commands, POSService posService )
 		{
-			TenderCommandStatus = CommandStatus.cmdOk;
+			TenderCommandStatus = CommandStatus.Success;
 			_posCommands = commands;
 			_posService = posService;
 
@@ -46,7 +49,7 @@ namespace QBPOSShell.ViewModel
 
 				// The hide link can show only while busy or empty, and only when CanShowHideLabel
 				// is also true.
-				HideLabelVisible = _tenderCommandStatus == CommandStatus.cmdBusy || _tenderCommandStatus == CommandStatus.cmdEmpty;
+				HideLabelVisible = _tenderCommandStatus == CommandStatus.Progress || _tenderCommandStatus == CommandStatus.New;
 			}
 		}
 		void ExecuteEFTTroubleshooter( object obj )
@@ -63,7 +66,8 @@ namespace QBPOSShell.ViewModel
 		public Brush TenderCommandStatusColor
 		{ get
 			{
-				return new SolidColorBrush( PaymentVM.GetCommandStatusColor( TenderCommandStatus, IgnoreStatusColor ) );
+				return new SolidColorBrush( TenderCommandStatus == CommandStatus.Progress ? Colors.Navy : IgnoreStatusColor ? Colors.Black
+					: TenderCommandStatus == CommandStatus.Success ? Colors.Green : TenderCommandStatus == CommandStatus.Fail ? Colors.Red : Colors.Black );
 			}
 		}
 
@@ -147,7 +151,7 @@ namespace QBPOSShell.ViewModel
 
 		public void Reset()
 		{
-			TenderCommandStatus = CommandStatus.cmdOk;
+			TenderCommandStatus = CommandStatus.Success;
 			CardProcessStatus = "";
 		}
 

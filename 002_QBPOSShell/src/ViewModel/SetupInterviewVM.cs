@@ -19,12 +19,13 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Linq;
 using Intuit.LORVIVIO.WebStorage;
-using QBPOSShell.ViewModel.Sale;
 using System.ComponentModel;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Diagnostics;
 using System.Security;
+using ObservableHelper = Intuit.LORVIVIO.Common.ObservableHelper;
+using ApplicationActionFlag = Intuit.LORVIVIO.QBPOSInterop.ApplicationActions;
 
 namespace QBPOSShell.ViewModel
 {

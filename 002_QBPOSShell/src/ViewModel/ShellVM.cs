@@ -14,6 +14,9 @@ using Intuit.LORVIVIO.WebStorage;
 using QBPOSShell.CloudSync;
 using QBPOSShell.CloudSync.Authentication;
 using QBPOSShell.ViewModel.Ecommerce;
+using QBPOSShell.ViewModel.OrphanTransaction;
+using QBPOSShell.Properties;
+using QBPOSShell.Welcome;
 using KeyValueStorage = Intuit.LORVIVIO.QBPOSInterop.KeyValueStorage;
 using QBPOSShell.ViewModel.Shared;
 using ZenvoVel.Logging;
@@ -52,6 +55,7 @@ namespace QBPOSShell.ViewModel
             _commands.RegisterUICommand("LogInOut", new DelegatingCommand { ExecuteRequested = _ => ExecuteLogOutCommand() });
 
             _service.StateSub.Subscribe(ShowStateScreen);
+            _service.ConnectionStateChanges.Where(change => change == ConnectionStateChange.Login).ObserveOnDispatcher().Subscribe(_ => ShowWelcomeScreenAtLogon());
         }
 
         public OverlayManager Overlay { get; private set; }
@@ -281,6 +285,53 @@ namespace QBPOSShell.ViewModel
         public void ExecuteEcommerceDiscoveryFlow(object obj)
         {
             DlgOverlay.ShowViewModel("", new EcommerceDiscoveryFlowVM(_context));
+        }
+
+        #endregion
+
+        #region Setup interview and welcome
+
+        /// <summary>
+        /// The page the next setup interview opens on (the card dialogs ask for the payments page).
+        /// </summary>
+        public int SetupInterviewPageNumber { get; set; }
+
+        /// <summary>
+        /// The screen of the engine's setup state, on the page asked for; the next one opens on the first page.
+        /// </summary>
+        public object CreateSetupInterview(string replState)
+        {
+            var setup = new SetupInterviewVM(_context, replState) { CurrentSelectedPage = SetupInterviewPageNumber };
+            SetupInterviewPageNumber = 0;
+            return setup;
+        }
+
+        /// <summary>
+        /// Shows the welcome page over the main window until it is closed.
+        /// </summary>
+        public void ShowWelcomeScreen()
+        {
+            new WelcomeScreen { Owner = Application.Current.MainWindow, DataContext = new WelcomeScreenVM(_context) }.ShowDialog();
+        }
+
+        private void ShowWelcomeScreenAtLogon()
+        {
+            if (Settings.Default.ShowWelcomeScreen)
+                ShowWelcomeScreen();
+        }
+
+        /// <summary>
+        /// After the engine has run the orphan receipts, the card transactions still left orphaned
+        /// are listed to be confirmed or reversed.
+        /// </summary>
+        public void ShowOrphanTransactions()
+        {
+            Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+            {
+                var orphans = new OrphanTransactionVM(_context);
+                if (orphans.GetOrphanTxnCount() > 0)
+                    DlgOverlay.ShowViewModel("", orphans);
+            }));
         }
 
         #endregion

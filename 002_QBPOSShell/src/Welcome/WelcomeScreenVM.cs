@@ -9,6 +9,7 @@ using QBPOSShell.Properties;
 using System.Collections.Generic;
 using QBPOSShell.Utils;
 using Settings = QBPOSShell.Properties.Settings;
+using MessageBox = System.Windows.MessageBox;
 
 namespace QBPOSShell.Welcome
 {

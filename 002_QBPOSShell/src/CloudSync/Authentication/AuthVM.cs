@@ -42,6 +42,16 @@ namespace QBPOSShell.CloudSync.Authentication
         /// </summary>
         public object CurrentContent { get; private set; }
 
+        /// <summary>
+        /// A new user ID is made on the hosted sign-in page, so the sign-in leaves the user ID editable.
+        /// </summary>
+        public void CreateAccount()
+        {
+            var login = CurrentContent as OAuthLoginWebView2VM;
+            if (login != null)
+                login.IsUserIdReadonly = false;
+        }
+
         private void LoginDone()
         {
             _logger.Debug("Payments sign-in done from " + _source);

@@ -149,7 +149,7 @@ namespace QBPOSShell.CloudSync.Authentication
                                             // The command is sent only when a token exists and the
                                             // service was resolved; otherwise the loop goes on to
                                             // the next attempt.
-                                            _service.REPLCommand(new REPLCommand("QBPOS", "ProcessOrphanReceipts"));
+                                            _service.REPLCommand(new REPLCommand("QBPOS", "ProcessOrphanReceipts")).OnComplete().Subscribe(_ => _context.Resolve<ShellVM>().ShowOrphanTransactions());
                                             break;
                                         }
                                     }
