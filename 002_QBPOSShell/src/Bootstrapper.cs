@@ -8,9 +8,11 @@ using Intuit.LORVIVIO.Common.AnalyticsLogging;
 using Intuit.LORVIVIO.QBPOSInterop;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using Intuit.LORVIVIO.WebStorage;
+using QBPOSShell.Lookup;
 using QBPOSShell.Presentation.View;
 using QBPOSShell.Properties;
 using QBPOSShell.ViewModel;
+using QBPOSShell.ViewModel.Shared;
 using ZenvoVel.Logging;
 using ZenvoVel.Logging.Logs;
 
@@ -49,8 +51,14 @@ namespace QBPOSShell
             builder.RegisterType<MASProcessor>();
             builder.RegisterType<IPDController>().SingleInstance();
             builder.RegisterInstance(new AnalyticsLogger { EnableAnalyticsLogging = Settings.Default.AnalyticsLogging }).As<IAnalyticsLogger>();
+            // Lists
+            builder.RegisterType<CustomerLookup>().SingleInstance();
+            builder.RegisterType<InventoryLookup>().SingleInstance();
+            builder.RegisterType<VendorLookup>().SingleInstance();
+            builder.RegisterType<DepartmentLookup>().SingleInstance();
             var container = builder.Build();
             ComponentContextProvider.Context = container;
+            LookupInitializer.InitializeLookups(container);
 
             var service = container.Resolve<POSService>();
             service.analyticsLogger = container.Resolve<IAnalyticsLogger>();

@@ -25,6 +25,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// Internal use. The LogBook has been cleared because of a change in
         /// schemas (POS data independent change)
         /// </summary>
-        Reset
+        Reset,
+        // Other versions' names.
+        NewEntry = Insert, ChangeEntry = Update, DeleteEntry = Delete, FullReload = Reset
     }
 }

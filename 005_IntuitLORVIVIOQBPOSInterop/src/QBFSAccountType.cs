@@ -23,6 +23,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// <summary>
         /// NonPosting is last, value 15; adding members before it shifts its value.
         /// </summary>
-        NonPosting
+        NonPosting,
+        // Other versions' names.
+        Accounts_Payable = AccountsPayable, Accounts_Receivable = AccountsReceivable, Credit_Card = CreditCard, Other_Income = OtherIncome
     }
 }

@@ -5,6 +5,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// <summary>
         /// Unknown is 0 and the default; later members are positional, ending with TimeCard at 14.
         /// </summary>
-        Unknown, Department, Vendor, Customer, Item, Receipt, Voucher, Note, Style, Report, InventoryHistory, NavigationTrace,SalesOrder,PurchaseOrder,TimeCard
+        Unknown, Department, Vendor, Customer, Item, Receipt, Voucher, Note, Style, Report, InventoryHistory, NavigationTrace,SalesOrder,PurchaseOrder,TimeCard,
+        // Other versions' names: departments are listed as categories; item and customer fields as back office and deployment.
+        Category = Department, Items = Item, BackOffice = Item, Deployment = Customer
     }
 }

@@ -5,6 +5,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// <summary>
         /// Cash is 0 and thus the default; Deposit is 7.
         /// </summary>
-        Cash, Check, Credit, Debit, Gift, GiftCard, Account, Deposit
+        Cash, Check, Credit, Debit, Gift, GiftCard, Account, Deposit,
+        GiftCertificate = Gift
     }
 }

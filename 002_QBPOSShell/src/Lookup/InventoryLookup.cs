@@ -11,6 +11,7 @@ using Intuit.LORVIVIO.BusinessLogic.Invntory;
 using Intuit.LORVIVIO.BusinessLogic.Model;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
+using Preferences = Intuit.LORVIVIO.QBPOSInterop.Preferences;
 
 namespace QBPOSShell.Lookup
 {
