@@ -131,7 +131,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Time,
         Enum,
         Memo,
-        Picture
+        Picture,
+        Formula
     }
 
     /// <summary>
@@ -155,7 +156,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Boolean,
         Double,
         Date,
-        String
+        String,
+        // Other versions' names.
+        Number = Double, FixedPoint = Double
     }
 
     public enum FldSetSetProgress

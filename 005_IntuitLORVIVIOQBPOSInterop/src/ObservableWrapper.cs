@@ -14,6 +14,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
     public class ObservableWrapper<T> : IList<T>, INotifyCollectionChanged, IRaiseCollectionChanged
     {
         private readonly List<T> _list;
+        public ObservableWrapper() : this(null) { }
         public ObservableWrapper(List<T> list)
         {
             // A null list is replaced by a private empty list, so no member needs a null check on

@@ -7,6 +7,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// </summary>
         Unknown, Department, Vendor, Customer, Item, Receipt, Voucher, Note, Style, Report, InventoryHistory, NavigationTrace,SalesOrder,PurchaseOrder,TimeCard,
         // Other versions' names: departments are listed as categories; item and customer fields as back office and deployment.
-        Category = Department, Items = Item, BackOffice = Item, Deployment = Customer
+        Category = Department, Items = Item, BackOffice = Item, Deployment = Customer,
+        // Held documents and sales are receipts and vouchers; store-quantity (invoice) lists are item lists.
+        Sale = Receipt, HeldReceipt = Receipt, HeldVoucher = Voucher, AEPTimeCard = TimeCard, Invoice = Item
     }
 }

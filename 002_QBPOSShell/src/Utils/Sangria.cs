@@ -2,7 +2,6 @@ using ZenvoVel.Logging;
 using QBPOSShell.Properties;
 using QBPOSShell.ViewModel.Vendors;
 using OAuth;
-using QBPOSShell.ViewModel.MyDevicesView;
 using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.Common;
 using Autofac;

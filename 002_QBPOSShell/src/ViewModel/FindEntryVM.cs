@@ -10,7 +10,6 @@ using QBPOSShell.Lookup;
 using Intuit.LORVIVIO.QBPOSInterop;
 using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using QBPOSShell.Utils;
-using Intuit.LORVIVIO.QBPOSInterop.Batch;
 
 namespace QBPOSShell.ViewModel
 {

@@ -7,6 +7,8 @@ namespace QBPOSShell.ViewModel.Shared
         /// </summary>
         None,
         List,
-        FixedList
+        FixedList,
+        // Other versions' names: a field's own values, or values a formula makes.
+        BasicLookup = List, CalculatedLookup = FixedList
     }
 }
