@@ -172,7 +172,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
     {
         None,
         Default,
-        Intrusive
+        Intrusive,
+        // Other versions' names for Default: a button shown unless the layout hides it.
+        PrimaryAction = Default, Primary = Default, Secondary = Default, Positive = Default, Normal = Default, One = Default
     }
 
 }

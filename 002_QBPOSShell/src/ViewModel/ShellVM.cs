@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Autofac;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
+using QBPOSShell.ViewModel.Department;
 using QBPOSShell.ViewModel.Shared;
 using ZenvoVel.Logging;
 
@@ -41,6 +42,7 @@ namespace QBPOSShell.ViewModel
             };
             GoInventoryList = new DelegatingCommand { ExecuteRequested = _ => _commands.ExecuteUICommand("Inventory") };
             _commands.RegisterUICommand("LogInOut", new DelegatingCommand { ExecuteRequested = _ => ExecuteLogOutCommand() });
+            RegisterListAreas();
 
             _service.StateSub.Subscribe(ShowStateScreen);
         }
@@ -115,6 +117,14 @@ namespace QBPOSShell.ViewModel
             else
                 Overlay.ClearViewModel();
         }
+
+        #region Lists
+        /// <summary>The list areas, each opening its list on the overlay.</summary>
+        private void RegisterListAreas()
+        {
+            _commands.RegisterUICommand("departments", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new DepartmentsVM(_context, 0)) });
+        }
+        #endregion
 
         public void ExecuteLogOutCommand()
         {

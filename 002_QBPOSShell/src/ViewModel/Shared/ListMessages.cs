@@ -9,3 +9,19 @@ namespace QBPOSShell.ViewModel.Shared
         public InventoryLookupEntry Entry { get; private set; }
     }
 }
+
+namespace QBPOSShell.ViewModel
+{
+    /// <summary>A list screen opened; Area is its navigation trace area.</summary>
+    public class ViewOpened
+    {
+        public string Area { get; set; }
+    }
+
+    /// <summary>A list's detail pane switched views (e.g. "main", "receipt").</summary>
+    public class DetailVisualStateChangedMessage
+    {
+        public DetailVisualStateChangedMessage(string state) { State = state; }
+        public string State { get; private set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Intuit.LORVIVIO.QBPOSInterop.ACL
+{
+    /// <summary>
+    /// Named indexes into the security control list (AccessControlList.Scl). Departments are
+    /// created, edited and deleted under the inventory rights that the item list checks (42-44).
+    /// </summary>
+    public static class ScopeItem
+    {
+        public const int CreateDepartment = 42;
+        public const int EditDepartment = 43;
+        public const int DeleteDepartment = 44;
+    }
+}
