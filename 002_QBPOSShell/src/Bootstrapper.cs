@@ -10,9 +10,11 @@ using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using Intuit.LORVIVIO.WebStorage;
 using QBPOSShell.CloudSync;
 using QBPOSShell.CloudSync.Authentication;
+using QBPOSShell.Lookup;
 using QBPOSShell.Presentation.View;
 using QBPOSShell.Properties;
 using QBPOSShell.ViewModel;
+using QBPOSShell.ViewModel.Shared;
 using ZenvoVel.Logging;
 using ZenvoVel.Logging.Logs;
 
@@ -65,8 +67,14 @@ namespace QBPOSShell
             builder.RegisterType<EcommerceAuthentication>().SingleInstance();
             builder.RegisterType<CloudSyncWidgetVM>().SingleInstance();
             builder.RegisterType<PaymentsWidgetVM>().SingleInstance();
+            // Lists
+            builder.RegisterType<CustomerLookup>().SingleInstance();
+            builder.RegisterType<InventoryLookup>().SingleInstance();
+            builder.RegisterType<VendorLookup>().SingleInstance();
+            builder.RegisterType<DepartmentLookup>().SingleInstance();
             var container = builder.Build();
             ComponentContextProvider.Context = container;
+            LookupInitializer.InitializeLookups(container);
 
             var service = container.Resolve<POSService>();
             service.analyticsLogger = container.Resolve<IAnalyticsLogger>();

@@ -137,7 +137,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Time,
         Enum,
         Memo,
-        Picture
+        Picture,
+        Formula
     }
 
     /// <summary>
@@ -165,7 +166,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
         // The names the shell's report table uses.
         DateTime = Date,
-        Decimal = Double
+        Decimal = Double,
+        // Other versions' names.
+        Number = Double, FixedPoint = Double
     }
 
     public enum FldSetSetProgress
@@ -179,7 +182,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
     {
         None,
         Default,
-        Intrusive
+        Intrusive,
+        // Other versions' names for Default: a button shown unless the layout hides it.
+        PrimaryAction = Default, Primary = Default, Secondary = Default, Positive = Default, Normal = Default, One = Default
     }
 
 }

@@ -30,6 +30,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// <summary>
         /// The name the shell's reports widget uses for Insert.
         /// </summary>
-        Add = Insert
+        Add = Insert,
+        // Other versions' names.
+        NewEntry = Insert, ChangeEntry = Update, DeleteEntry = Delete, FullReload = Reset
     }
 }

@@ -11,6 +11,10 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         // The reports widget: posted sales are receipts, memorized reports are reports.
         TransactionHistoryMaster = Receipt,
         TransactionHistoryMasterAR = Receipt,
-        MemorizedReport = Report
+        MemorizedReport = Report,
+        // Other versions' names: departments are listed as categories; item and customer fields as back office and deployment.
+        Category = Department, Items = Item, BackOffice = Item, Deployment = Customer,
+        // Held documents and sales are receipts and vouchers; store-quantity (invoice) lists are item lists.
+        Sale = Receipt, HeldReceipt = Receipt, HeldVoucher = Voucher, AEPTimeCard = TimeCard, Invoice = Item
     }
 }

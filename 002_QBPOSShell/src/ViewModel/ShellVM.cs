@@ -19,6 +19,7 @@ using QBPOSShell.Properties;
 using QBPOSShell.Welcome;
 using KeyValueStorage = Intuit.LORVIVIO.QBPOSInterop.KeyValueStorage;
 using QBPOSShell.PreMFA;
+using QBPOSShell.ViewModel.Department;
 using QBPOSShell.ViewModel.Shared;
 using ZenvoVel.Logging;
 
@@ -54,6 +55,7 @@ namespace QBPOSShell.ViewModel
             };
             GoInventoryList = new DelegatingCommand { ExecuteRequested = _ => _commands.ExecuteUICommand("Inventory") };
             _commands.RegisterUICommand("LogInOut", new DelegatingCommand { ExecuteRequested = _ => ExecuteLogOutCommand() });
+            RegisterListAreas();
 
             _service.StateSub.Subscribe(ShowStateScreen);
             TopBar = new TopBarVM(context);
@@ -144,6 +146,14 @@ namespace QBPOSShell.ViewModel
             if (Overlay.ViewModel is PreMFAVM)
                 Overlay.ClearViewModel();
         }
+
+        #region Lists
+        /// <summary>The list areas, each opening its list on the overlay.</summary>
+        private void RegisterListAreas()
+        {
+            _commands.RegisterUICommand("departments", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new DepartmentsVM(_context, 0)) });
+        }
+        #endregion
 
         public void ExecuteLogOutCommand()
         {
