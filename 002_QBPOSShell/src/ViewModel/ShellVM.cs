@@ -37,6 +37,7 @@ namespace QBPOSShell.ViewModel
         private readonly POSService _service;
         private readonly POSCommands _commands;
         private readonly Dictionary<string, Func<object>> _stateScreens = new Dictionary<string, Func<object>>();
+        private object _stateScreen;
         private bool _showProgressBar;
         private string _progressMessageText;
 
@@ -57,7 +58,7 @@ namespace QBPOSShell.ViewModel
             _commands.RegisterUICommand("LogInOut", new DelegatingCommand { ExecuteRequested = _ => ExecuteLogOutCommand() });
             RegisterListAreas();
 
-            _service.StateSub.Subscribe(ShowStateScreen);
+            _service.StateSub.DistinctUntilChanged().Subscribe(ShowStateScreen);
             TopBar = new TopBarVM(context);
             _service.ConnectionStateChanges.Where(change => change == ConnectionStateChange.Login).ObserveOnDispatcher().Subscribe(_ => ShowWelcomeScreenAtLogon());
         }
@@ -110,7 +111,7 @@ namespace QBPOSShell.ViewModel
 
         /// <summary>
         /// Makes the screen of an engine state: shown on the overlay each time the engine enters
-        /// that state.
+        /// that state, and taken off when the engine is back at its root.
         /// </summary>
         public void RegisterStateScreen(string replState, Func<object> createScreen)
         {
@@ -120,10 +121,16 @@ namespace QBPOSShell.ViewModel
         private void ShowStateScreen(string replState)
         {
             Func<object> createScreen;
-            if (!_stateScreens.TryGetValue(replState, out createScreen))
-                return;
-            _logger.Debug("Showing the screen of " + replState);
-            Overlay.ShowViewModel(replState, createScreen());
+            if (_stateScreens.TryGetValue(replState, out createScreen))
+            {
+                _logger.Debug("Showing the screen of " + replState);
+                Overlay.ShowViewModel(replState, _stateScreen = createScreen());
+            }
+            else if (replState == "QBPOS" && Overlay.ViewModel == _stateScreen)
+            {
+                // Back at the engine's root: the state whose screen is shown has ended.
+                Overlay.ClearViewModel();
+            }
         }
 
         /// <summary>
