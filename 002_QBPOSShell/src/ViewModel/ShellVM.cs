@@ -6,8 +6,11 @@ using System.Windows.Input;
 using Autofac;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
+using Intuit.LORVIVIO.QBPOSInterop.ACL;
+using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using QBPOSShell.ViewModel.Department;
 using QBPOSShell.ViewModel.Shared;
+using QBPOSShell.ViewModel.Vendors;
 using ZenvoVel.Logging;
 
 namespace QBPOSShell.ViewModel
@@ -123,6 +126,8 @@ namespace QBPOSShell.ViewModel
         private void RegisterListAreas()
         {
             _commands.RegisterUICommand("departments", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new DepartmentsVM(_context, 0)) });
+            RegisterStateScreen(@"QBPOS\Vendor", () => new EntityEditVM(_service, @"QBPOS\Vendor",
+                new EditVendorVM(_service, _context.Resolve<AccessControlList>(), _context), _context.Resolve<AddonLoader>()));
         }
         #endregion
 

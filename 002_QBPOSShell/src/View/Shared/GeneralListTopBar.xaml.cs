@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using QBPOSShell.ViewModel;
-using QBPOSShell.ViewModel.Core;
-using Intuit.LORVIVIO.QBPOSInterop.ViewModel;
 using QBPOSShell.Presentation;
 using ZenvoVel.Logging;
 

@@ -9,7 +9,6 @@ using Intuit.LORVIVIO.Common;
 using QBPOSShell.Presentation;
 using QBPOSShell.Presentation.CustomComboBox;
 using QBPOSShell.Utils;
-using QBPOSShell.ViewModel.Products;
 using QBPOSShell.ViewModel.Vendors;
 
 namespace QBPOSShell.View.Vendors

@@ -1,6 +1,5 @@
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using QBPOSShell.Resource;
 using QBPOSShell.Utils;
 using QBPOSShell.ViewModel.Sale;
 using System;
