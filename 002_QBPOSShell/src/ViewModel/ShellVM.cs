@@ -19,8 +19,11 @@ using QBPOSShell.Properties;
 using QBPOSShell.Welcome;
 using KeyValueStorage = Intuit.LORVIVIO.QBPOSInterop.KeyValueStorage;
 using QBPOSShell.PreMFA;
+using Intuit.LORVIVIO.QBPOSInterop.ACL;
+using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using QBPOSShell.ViewModel.Department;
 using QBPOSShell.ViewModel.Shared;
+using QBPOSShell.ViewModel.Vendors;
 using ZenvoVel.Logging;
 
 namespace QBPOSShell.ViewModel
@@ -152,6 +155,8 @@ namespace QBPOSShell.ViewModel
         private void RegisterListAreas()
         {
             _commands.RegisterUICommand("departments", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new DepartmentsVM(_context, 0)) });
+            RegisterStateScreen(@"QBPOS\Vendor", () => new EntityEditVM(_service, @"QBPOS\Vendor",
+                new EditVendorVM(_service, _context.Resolve<AccessControlList>(), _context), _context.Resolve<AddonLoader>()));
         }
         #endregion
 
