@@ -12,6 +12,7 @@ using QBPOSShell.Lookup;
 using QBPOSShell.Presentation.View;
 using QBPOSShell.Properties;
 using QBPOSShell.ViewModel;
+using QBPOSShell.ViewModel.Basket;
 using QBPOSShell.ViewModel.Shared;
 using ZenvoVel.Logging;
 using ZenvoVel.Logging.Logs;
@@ -56,6 +57,8 @@ namespace QBPOSShell
             builder.RegisterType<InventoryLookup>().SingleInstance();
             builder.RegisterType<VendorLookup>().SingleInstance();
             builder.RegisterType<DepartmentLookup>().SingleInstance();
+            builder.RegisterType<BasketManager>().SingleInstance();
+            builder.RegisterType<BasketEditVM>();
             var container = builder.Build();
             ComponentContextProvider.Context = container;
             LookupInitializer.InitializeLookups(container);

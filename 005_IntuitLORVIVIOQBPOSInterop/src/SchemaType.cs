@@ -9,6 +9,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         // Other versions' names: departments are listed as categories; item and customer fields as back office and deployment.
         Category = Department, Items = Item, BackOffice = Item, Deployment = Customer,
         // Held documents and sales are receipts and vouchers; store-quantity (invoice) lists are item lists.
-        Sale = Receipt, HeldReceipt = Receipt, HeldVoucher = Voucher, AEPTimeCard = TimeCard, Invoice = Item
+        Sale = Receipt, HeldReceipt = Receipt, HeldVoucher = Voucher, AEPTimeCard = TimeCard, Invoice = Item,
+        CashReceipt = Receipt, Cofig = Unknown
     }
 }

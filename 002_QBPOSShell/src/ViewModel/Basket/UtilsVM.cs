@@ -5,7 +5,6 @@ using Intuit.LORVIVIO.Common;
 using QBPOSShell.Utils;
 using Intuit.LORVIVIO.QBPOSInterop;
 using Intuit.LORVIVIO.QBPOSInterop.ACL;
-using Intuit.LORVIVIO.QBPOSInterop.Extensions;
 using System.Xml.Linq;
 using System.Windows.Controls;
 using System.Windows;
