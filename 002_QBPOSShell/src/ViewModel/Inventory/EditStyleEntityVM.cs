@@ -10,6 +10,7 @@ using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
 using QBPOSShell.Lookup;
 using QBPOSShell.Presentation.PivotTable;
+using MatrixData = QBPOSShell.Presentation.PivotTable.MatrixData;
 
 namespace QBPOSShell.ViewModel.Inventory
 {
@@ -531,7 +532,7 @@ namespace QBPOSShell.ViewModel.Inventory
                         break;
                 }
             }
-            return bf;
+            return bf == null ? null : BitmapFrame.Create(bf);
         }
 
         public void GetPicture()

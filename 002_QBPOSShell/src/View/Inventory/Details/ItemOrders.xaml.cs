@@ -1,5 +1,4 @@
 using Intuit.LORVIVIO.Common;
-using QBPOSShell.Commands;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
