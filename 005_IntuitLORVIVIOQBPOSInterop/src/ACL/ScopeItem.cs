@@ -11,3 +11,12 @@ namespace Intuit.LORVIVIO.QBPOSInterop.ACL
         public const int DeleteDepartment = 44;
     }
 }
+
+namespace Intuit.LORVIVIO.QBPOSInterop.ACL
+{
+    /// <summary>Named indexes into the security control list: customizing document item columns is right 100, as the former receipt checks it.</summary>
+    public static class AclSclFields
+    {
+        public const int ItemCustomization = 100;
+    }
+}
