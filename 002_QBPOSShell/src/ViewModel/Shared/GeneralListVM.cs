@@ -295,7 +295,7 @@ namespace QBPOSShell.ViewModel.Shared
         protected virtual bool InternalCanEdit() { return EditingAvailable && IsSelectionValid(); }
         protected virtual void DoEdit() { ToEditState(string.Format("edit {0} {1}", DetailEntry.Id, _entityKey)); }
         protected virtual string ExtraFilter() { return null; }
-        protected virtual IEnumerable<int> FieldsToRemove() { return Enumerable.Empty<int>(); }
+        internal virtual IEnumerable<int> FieldsToRemove() { return Enumerable.Empty<int>(); }
         protected virtual string HelpEntityName() { return EntityName; }
         protected virtual bool GoBackVisible() { return false; }
         protected virtual Uri AreaImageSourceUri() { return null; }

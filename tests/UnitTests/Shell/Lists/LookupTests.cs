@@ -44,5 +44,17 @@ namespace UnitTests.Shell.Lists
             entry.IsCompany = true;
             Assert.Equal("Acme", entry.LastName);
         }
+
+        [Fact]
+        public void AVendorRecordBecomesAnEntryAndUnknownFieldsAreLeftOut()
+        {
+            var read = typeof(VendorLookup).GetMethod("ResponceElementToEntry", BindingFlags.Instance | BindingFlags.NonPublic);
+            var entry = (VendorLookupEntry)read.Invoke(Bare<VendorLookup>(), new object[] { XElement.Parse(
+                "<vendor><VndrSID>9</VndrSID><Company>Acme</Company><Phone1>555</Phone1><Notes>x</Notes></vendor>") });
+
+            Assert.Equal(9, entry.SID);
+            Assert.Equal("Acme", entry.Company);
+            Assert.Equal("555", entry.Phone);
+        }
     }
 }
