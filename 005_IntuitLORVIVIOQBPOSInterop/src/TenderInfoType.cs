@@ -6,6 +6,10 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// Cash is 0 and thus the default; Deposit is 7.
         /// </summary>
         Cash, Check, Credit, Debit, Gift, GiftCard, Account, Deposit,
-        GiftCertificate = Gift
+        GiftCertificate = Gift,
+        // The tender list's and the sale's spellings (same order: cash back is the debit tender).
+        tiCash = Cash, tiCheck = Check, tiCreditCard = Credit, tiCashBack = Debit, tiGiftCert = Gift, tiGiftCard = GiftCard,
+        tiOnCredit = Account, tiDeposit = Deposit, CreditCard = Credit, DebitCard = Debit, GIFTCERT = Gift, GIFTCARD = GiftCard,
+        AccountInfo = Account, Giftcard = GiftCard
     }
 }

@@ -109,7 +109,7 @@ namespace QBPOSShell.ViewModel
         {
             get
             {
-                return ServiceData.GetFieldValue("Desc1");
+                return (string)ServiceData.GetFieldValue("Desc1");
             }
         }
 
@@ -117,7 +117,7 @@ namespace QBPOSShell.ViewModel
         {
             get
             {
-                return ServiceData.GetFieldValue("Desc2");
+                return (string)ServiceData.GetFieldValue("Desc2");
             }
         }
 
@@ -125,28 +125,28 @@ namespace QBPOSShell.ViewModel
         {
             get
             {
-                return ServiceData.GetFieldValue("DCSName");
+                return (string)ServiceData.GetFieldValue("DCSName");
             }
         }
         public string ItemVendorName
         {
             get
             {
-                return ServiceData.GetFieldValue("VendorName");
+                return (string)ServiceData.GetFieldValue("VendorName");
             }
         }
         public string ItemAttr
         {
             get
             {
-                return ServiceData.GetFieldValue("Attr");
+                return (string)ServiceData.GetFieldValue("Attr");
             }
         }
         public string ItemSize
         {
             get
             {
-                return ServiceData.GetFieldValue("Size");
+                return (string)ServiceData.GetFieldValue("Size");
             }
         }
 

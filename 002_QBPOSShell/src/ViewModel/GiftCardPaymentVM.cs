@@ -175,7 +175,7 @@ namespace QBPOSShell.ViewModel
             if (Sale.PaymentVM.IsTrackData(TenderNumber))
             {
                 // The number is left as it is if parsing fails.
-                if (Sale.EFTPaymentVM.ParseCardNumber(Service, TenderNumber, out maskednumber, out fullCardNumber))
+                if (Sale.EFTPaymentVM.ParseCardNumber(Service, TenderNumber, out fullCardNumber, out maskednumber))
                     TenderNumber = maskednumber;
             }
         }

@@ -2,10 +2,7 @@ using System.Runtime.CompilerServices;
 using Autofac;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using Intuit.LORVIVIO.QBPOSInterop.Model;
 using System;
-using Intuit.LORVIVIO.Client.Common.Sequences;
-using ISaleItem = Intuit.LORVIVIO.QBPOSInterop.POSData.ISaleItem;
 
 namespace QBPOSShell.ViewModel
 {

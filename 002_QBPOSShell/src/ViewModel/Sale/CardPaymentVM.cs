@@ -211,11 +211,11 @@ namespace QBPOSShell.ViewModel.Sale
                     _cardAuthorizing = value;
                     RaisePropertyChanged("IsCardAuthorizing");
 
-                    // Starting an authorization marks the status as Authorized and clears any
-                    // earlier failure.
+                    // Starting an authorization marks the status as in progress (the processor has
+                    // not answered yet) and clears any earlier failure.
                     if (value == true)
                     {
-                        CardProcessStatus.TenderCommandStatus = CommandStatus.Authorized;
+                        CardProcessStatus.TenderCommandStatus = CommandStatus.Progress;
                         AuthorizeFailed = false;
                     }
 

@@ -1,7 +1,6 @@
 using Autofac;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using QBPOSShell.Common;
 using System;
 using System.ComponentModel;
 using System.Text.RegularExpressions;

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using Autofac;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using QBPOSShell.ViewModel.Tenders;
 
 namespace QBPOSShell.ViewModel.Sale
 {

@@ -1,17 +1,10 @@
 namespace QBPOSShell.ViewModel.Sale
 {
     using Intuit.LORVIVIO.Common;
-    using QBPOSShell.Presentation.PaymentDTOs;
-    using QBPOSShell.ViewModel.Sale.Payment;
     using Intuit.LORVIVIO.BusinessLogic;
     using QBPOSShell.Presentation;    
-    using Intuit.LORVIVIO.Esd.Payment;
-    using Intuit.LORVIVIO.Esd.Payment.Data;
-    using QBPOSShell.ViewModel.Payments;
     using System.Linq.Expressions;
     using System.Windows.Controls;
-    using QBPOSShell.Presentation.Sale;
-    using QBPOSShell.Presentation.ViewModel.Payments;
 
     public static class PaymentsFunctions
     {

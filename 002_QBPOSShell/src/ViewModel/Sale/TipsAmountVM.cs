@@ -42,9 +42,8 @@ namespace QBPOSShell.ViewModel.Sale
             str = dict["Total"];
             if (!string.IsNullOrEmpty(str))
                 _paymentTotal = Convert.ToDouble(str);
-            // The total starts at the payment total, even if a tip amount came in, until TipAmount
-            // or TotalAmount is set.
-            _totalAmount = _paymentTotal;
+            // The total is the payment plus the tip the input brought.
+            _totalAmount = _paymentTotal + _tipAmount;
             CanChangeClerk = Convert.ToBoolean(dict["ReceiverEnabled"]);
         }
 
