@@ -116,7 +116,11 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// <summary>
         /// Data manipulation is permitted within both main and child entity windows. The main entity save is required to update data in POS.
         /// </summary>
-        DirectWithSave
+        DirectWithSave,
+
+        // The sale's spellings: a part made in its own dialog (Create) or changing the document at once (Modify).
+        Create = Dialog,
+        Modify = Direct
     }
 
     /// <summary>

@@ -126,6 +126,24 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         }
 
         /// <summary>
+        /// Shows the dialog of one part (partName) of the document of type schemaType the engine is
+        /// editing in state, with the part view model createPart makes over the document's data.
+        /// </summary>
+        public EntityPartEditVM EditEntityPart(string state, SchemaType schemaType, string partName, EntityPartMode mode, Func<ServiceData, EntityPartVM> createPart)
+        {
+            var service = _context.Resolve<POSService>();
+            var data = new ServiceData(null, SchemaHelper.GetEntitySchema(service, schemaType), service);
+            ServiceHelper.ReadServiceData(service, data);
+            return ShowViewModel(state, () => new EntityPartEditVM(service, state, data, partName, createPart));
+        }
+
+        /// <summary>Shows the edit dialog of a document line in state, with the line layout layoutName.</summary>
+        public DocItemEditVM EditDocItem(string state, IDocItem item, string layoutName = null)
+        {
+            return ShowViewModel(state, () => new DocItemEditVM(_context.Resolve<POSService>(), item, layoutName));
+        }
+
+        /// <summary>
         /// Resolves T, or builds it with its constructor's parameters taken from the container.
         /// </summary>
         T Create<T>()
