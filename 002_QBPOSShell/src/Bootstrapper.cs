@@ -75,6 +75,8 @@ namespace QBPOSShell
             builder.RegisterType<DepartmentLookup>().SingleInstance();
             builder.RegisterType<BasketManager>().SingleInstance();
             builder.RegisterType<BasketEditVM>();
+            // Home page and menus: the update service's client, by the service's name.
+            builder.RegisterInstance(new EsdHelper(new Intuit.Spc.Esd.WinClient.Application.UpdateService.IntuitUpdateService().ServiceName));
             var container = builder.Build();
             ComponentContextProvider.Context = container;
             LookupInitializer.InitializeLookups(container);

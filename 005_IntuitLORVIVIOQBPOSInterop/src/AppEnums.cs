@@ -68,7 +68,11 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         StartNewCompany,
         BackupCompany,
         AutomaticBackup,
-        ReplaceStore
+        ReplaceStore,
+
+        // The names the main menu's connection wizard command uses (company creation, backup).
+        CompanyCreation = StartNewCompany,
+        IwtBackup = BackupCompany
     }
 
     /// <summary>

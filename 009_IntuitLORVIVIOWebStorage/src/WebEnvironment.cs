@@ -59,6 +59,9 @@ namespace Intuit.LORVIVIO.WebStorage
         P2 = Prod,
         Ie2 = Prod,
         Ie21 = Prod,
-        Ie4 = Prod
+        Ie4 = Prod,
+
+        // No environment: the main menu's PIN pad list clearing checks for it, but nothing sets it.
+        Unknown = -1
     }
 }

@@ -15,6 +15,10 @@ namespace Intuit.LORVIVIO.Common
     /// Sent when the list of documents in progress changes. SwitchToNextWindow asks to switch
     /// away from the document SwitchingFrom.
     /// </summary>
+    public class SetHomeFocusMessage
+    {
+    }
+
     public class InProgressChanged
     {
         public bool SwitchToNextWindow { get; set; }

@@ -1,7 +1,6 @@
 using Autofac;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using Intuit.LORVIVIO.QBPOSInterop.UICommand;
 using System;
 using System.Diagnostics;
 using System.Reactive;
@@ -11,7 +10,6 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using QBPOSShell.Utils;
 using QBPOSShell.View.HomePage.Navigator;
-using QBPOSShell.View.WelcomeScreen;
 using QBPOSShell.ViewModel.Receiving;
 using QBPOSShell.ViewModel.Sale;
 using QBPOSShell.ViewModel.Shared;

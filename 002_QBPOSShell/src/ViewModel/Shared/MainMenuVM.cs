@@ -11,11 +11,11 @@ using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using Intuit.LORVIVIO.WebStorage;
 using ZenvoVel.Logging;
+using KeyValueStorage = Intuit.LORVIVIO.QBPOSInterop.KeyValueStorage;
+using Preferences = Intuit.LORVIVIO.QBPOSInterop.Preferences;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using QBPOSShell.Model;
 using QBPOSShell.ViewModel.EMV;
-using QBPOSShell.ViewModel.Gen5;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -339,7 +339,7 @@ namespace QBPOSShell.ViewModel.Shared
                         if (masProcessor is object)
                         {
                             var response = string.Empty;
-                            var hour = masProcessor.GetBatchCloseHour(realmId, bearerToken, ref response);
+                            var hour = masProcessor.GetBatchCloseHour(realmId, bearerToken, out response);
                             int hourInt = 0;
                             if (Int32.TryParse(hour, out hourInt))
                             {
@@ -391,7 +391,7 @@ namespace QBPOSShell.ViewModel.Shared
                                             if (time == -1)
                                             {
                                                 // Clear 
-                                                if (masProcessor.ClearBatchCloseHour(realmId, bearerToken, ref response))
+                                                if (masProcessor.ClearBatchCloseHour(realmId, bearerToken, out response))
                                                 {
                                                     bctWin.tbCloseTime.Text = string.Empty;
                                                 }
