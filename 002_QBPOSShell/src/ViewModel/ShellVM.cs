@@ -9,6 +9,7 @@ using Intuit.LORVIVIO.QBPOSInterop;
 using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using QBPOSShell.ViewModel.Department;
+using QBPOSShell.ViewModel.Receiving;
 using QBPOSShell.ViewModel.Shared;
 using QBPOSShell.ViewModel.Vendors;
 using ZenvoVel.Logging;
@@ -126,8 +127,16 @@ namespace QBPOSShell.ViewModel
         private void RegisterListAreas()
         {
             _commands.RegisterUICommand("departments", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new DepartmentsVM(_context, 0)) });
+            _commands.RegisterUICommand("vouchers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new ReceiveHistoryVm(_context, 0)) });
+            _commands.RegisterUICommand("heldvouchers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new HeldVouchersVm(_context, 0)) });
             RegisterStateScreen(@"QBPOS\Vendor", () => new EntityEditVM(_service, @"QBPOS\Vendor",
                 new EditVendorVM(_service, _context.Resolve<AccessControlList>(), _context), _context.Resolve<AddonLoader>()));
+        }
+
+        /// <summary>Prints a former or held document again: sid, and its area ("Receipt", "HeldVoucher", …).</summary>
+        public void ExecuteReprint(string sid, string area)
+        {
+            _service.REPLCommand(new RootCommand(string.Format("RePrint {0} {1}", sid, area)));
         }
         #endregion
 

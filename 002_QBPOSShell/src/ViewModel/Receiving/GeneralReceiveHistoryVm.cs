@@ -10,7 +10,6 @@ using QBPOSShell.Lookup;
 using QBPOSShell.Presentation;
 using QBPOSShell.ViewModel.Shared;
 using QBPOSShell.Utils;
-using Intuit.LORVIVIO.QBPOSInterop.ExceptionHandling;
 using System.Printing;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;

@@ -111,6 +111,8 @@ namespace QBPOSShell.ViewModel.Shared
         public string EntityEditState { get; set; }
         public string EntityName { get; set; }
         public string EntityNamePlural { get; set; }
+        /// <summary>The entity the engine deletes, when not the list's own (e.g. "HeldVoucher").</summary>
+        public string EntityNameForDelete { get; set; }
         public string DetailCaption { get; set; }
         public string AddCaption { get; set; }
         public string EditCaption { get; set; }
@@ -283,7 +285,7 @@ namespace QBPOSShell.ViewModel.Shared
 
         void ExecuteDelete()
         {
-            POSService.REPLCommand(new RootCommand(string.Format("delete {0} {1}", ServiceHelper.SelectedSIDsToString(SelectionReceiver), _entityKey)))
+            POSService.REPLCommand(new RootCommand(string.Format("delete {0} {1}", ServiceHelper.SelectedSIDsToString(SelectionReceiver), EntityNameForDelete ?? _entityKey)))
                 .OnSuccess().ObserveOnDispatcher().Subscribe(_ => Deleted());
         }
         #endregion
