@@ -14,6 +14,7 @@ using QBPOSShell.Lookup;
 using QBPOSShell.Presentation.View;
 using QBPOSShell.Properties;
 using QBPOSShell.ViewModel;
+using QBPOSShell.ViewModel.Basket;
 using QBPOSShell.ViewModel.Shared;
 using ZenvoVel.Logging;
 using ZenvoVel.Logging.Logs;
@@ -72,6 +73,10 @@ namespace QBPOSShell
             builder.RegisterType<InventoryLookup>().SingleInstance();
             builder.RegisterType<VendorLookup>().SingleInstance();
             builder.RegisterType<DepartmentLookup>().SingleInstance();
+            builder.RegisterType<BasketManager>().SingleInstance();
+            builder.RegisterType<BasketEditVM>();
+            // Home page and menus: the update service's client, by the service's name.
+            builder.RegisterInstance(new EsdHelper(new Intuit.Spc.Esd.WinClient.Application.UpdateService.IntuitUpdateService().ServiceName));
             var container = builder.Build();
             ComponentContextProvider.Context = container;
             LookupInitializer.InitializeLookups(container);
