@@ -265,16 +265,20 @@ namespace QBPOSShell.ViewModel.Shared
             return SelectionReceiver.IsSingleSelection && DetailEntry.Id.HasValue;
         }
 
-        /// <summary>A held (DataState 1) document can be edited.</summary>
+        /// <summary>
+        /// A saved document (DataState 0, held ones are 1) that is not reversed (its receipt or
+        /// voucher status "Reversed") can have its parts edited.
+        /// </summary>
         protected bool IsEditable()
         {
-            return IsSelectionValid() && Convert.ToInt32(DetailEntry.GetFieldValue("DataState") ?? 0) == 1;
+            return IsSelectionValid() && Convert.ToInt32(DetailEntry.GetFieldValue("DataState") ?? -1) == 0
+                && !"Reversed".Equals(DetailEntry.GetFieldValue("InvcHdrRcptStatus") ?? DetailEntry.GetFieldValue("VouStatus"));
         }
 
-        /// <summary>A saved document that is not reversed yet (DataState 0) can be reversed.</summary>
+        /// <summary>As for editing: only a saved document not reversed yet can be reversed.</summary>
         protected bool IsRevertable()
         {
-            return IsSelectionValid() && Convert.ToInt32(DetailEntry.GetFieldValue("DataState") ?? 0) == 0;
+            return IsEditable();
         }
 
         void ToEditState(string command)
