@@ -8,6 +8,7 @@ using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
 using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
+using QBPOSShell.Lookup;
 using QBPOSShell.ViewModel.Department;
 using QBPOSShell.ViewModel.Receiving;
 using QBPOSShell.ViewModel.Shared;
@@ -129,6 +130,14 @@ namespace QBPOSShell.ViewModel
             _commands.RegisterUICommand("departments", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new DepartmentsVM(_context, 0)) });
             _commands.RegisterUICommand("vouchers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new ReceiveHistoryVm(_context, 0)) });
             _commands.RegisterUICommand("heldvouchers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new HeldVouchersVm(_context, 0)) });
+            // The lookups fill once a user has logged in, when the company database is open.
+            _service.ConnectionStateChanges.Where(change => change == ConnectionStateChange.Login).Subscribe(_ =>
+            {
+                _context.Resolve<DepartmentLookup>().LoadData();
+                _context.Resolve<VendorLookup>().LoadData();
+                _context.Resolve<CustomerLookup>().LoadData();
+                _context.Resolve<InventoryLookup>().LoadData();
+            });
             RegisterStateScreen(@"QBPOS\Vendor", () => new EntityEditVM(_service, @"QBPOS\Vendor",
                 new EditVendorVM(_service, _context.Resolve<AccessControlList>(), _context), _context.Resolve<AddonLoader>()));
         }
