@@ -281,9 +281,14 @@ namespace QBPOSShell.ViewModel.Shared
             return IsEditable();
         }
 
+        /// <summary>
+        /// Sends new/copy/edit to the engine and shows T in the edit state it enters; a document
+        /// list (T is EntityVM) leaves it to the screen the shell shows for the document's state.
+        /// </summary>
         void ToEditState(string command)
         {
             POSService.REPLCommand(new RootCommand(command)).OnSuccess().ObserveOnDispatcher()
+                .Where(_ => typeof(T) != typeof(EntityVM))
                 .Subscribe(_ => Overlay.EditEntity<T>(EntityEditState, (s, e) => DataModified()));
         }
 
@@ -297,7 +302,7 @@ namespace QBPOSShell.ViewModel.Shared
         #region Virtuals
         protected virtual bool CanDoNew() { return AddingAvailable && !IsListEditing; }
         protected virtual bool CanDoDelete() { return SelectionReceiver.HasSelection && !IsListEditing; }
-        protected virtual bool CanDoCopy() { return AddingAvailable && IsSelectionValid() && !IsListEditing; }
+        protected virtual bool CanDoCopy() { return IsSelectionValid() && !IsListEditing; }
         protected virtual bool InternalCanEdit() { return EditingAvailable && IsSelectionValid(); }
         protected virtual void DoEdit() { ToEditState(string.Format("edit {0} {1}", DetailEntry.Id, _entityKey)); }
         protected virtual string ExtraFilter() { return null; }
