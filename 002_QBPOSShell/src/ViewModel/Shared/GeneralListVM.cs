@@ -111,6 +111,8 @@ namespace QBPOSShell.ViewModel.Shared
         public string EntityEditState { get; set; }
         public string EntityName { get; set; }
         public string EntityNamePlural { get; set; }
+        /// <summary>The entity the engine deletes, when not the list's own (e.g. "HeldVoucher").</summary>
+        public string EntityNameForDelete { get; set; }
         public string DetailCaption { get; set; }
         public string AddCaption { get; set; }
         public string EditCaption { get; set; }
@@ -263,16 +265,20 @@ namespace QBPOSShell.ViewModel.Shared
             return SelectionReceiver.IsSingleSelection && DetailEntry.Id.HasValue;
         }
 
-        /// <summary>A held (DataState 1) document can be edited.</summary>
+        /// <summary>
+        /// A saved document (DataState 0, held ones are 1) that is not reversed (its receipt or
+        /// voucher status "Reversed") can have its parts edited.
+        /// </summary>
         protected bool IsEditable()
         {
-            return IsSelectionValid() && Convert.ToInt32(DetailEntry.GetFieldValue("DataState") ?? 0) == 1;
+            return IsSelectionValid() && Convert.ToInt32(DetailEntry.GetFieldValue("DataState") ?? -1) == 0
+                && !"Reversed".Equals(DetailEntry.GetFieldValue("InvcHdrRcptStatus") ?? DetailEntry.GetFieldValue("VouStatus"));
         }
 
-        /// <summary>A saved document that is not reversed yet (DataState 0) can be reversed.</summary>
+        /// <summary>As for editing: only a saved document not reversed yet can be reversed.</summary>
         protected bool IsRevertable()
         {
-            return IsSelectionValid() && Convert.ToInt32(DetailEntry.GetFieldValue("DataState") ?? 0) == 0;
+            return IsEditable();
         }
 
         void ToEditState(string command)
@@ -283,7 +289,7 @@ namespace QBPOSShell.ViewModel.Shared
 
         void ExecuteDelete()
         {
-            POSService.REPLCommand(new RootCommand(string.Format("delete {0} {1}", ServiceHelper.SelectedSIDsToString(SelectionReceiver), _entityKey)))
+            POSService.REPLCommand(new RootCommand(string.Format("delete {0} {1}", ServiceHelper.SelectedSIDsToString(SelectionReceiver), EntityNameForDelete ?? _entityKey)))
                 .OnSuccess().ObserveOnDispatcher().Subscribe(_ => Deleted());
         }
         #endregion
