@@ -8,6 +8,8 @@ using Intuit.LORVIVIO.Common.AnalyticsLogging;
 using Intuit.LORVIVIO.QBPOSInterop;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using Intuit.LORVIVIO.WebStorage;
+using QBPOSShell.CloudSync;
+using QBPOSShell.CloudSync.Authentication;
 using QBPOSShell.Lookup;
 using QBPOSShell.Presentation.View;
 using QBPOSShell.Properties;
@@ -52,6 +54,20 @@ namespace QBPOSShell
             builder.RegisterType<MASProcessor>();
             builder.RegisterType<IPDController>().SingleInstance();
             builder.RegisterInstance(new AnalyticsLogger { EnableAnalyticsLogging = Settings.Default.AnalyticsLogging }).As<IAnalyticsLogger>();
+            // Cloud sync, payments and e-commerce.
+            builder.RegisterType<RealmFlow>().SingleInstance();
+            builder.RegisterType<SessionFlow>().SingleInstance();
+            builder.RegisterType<CredentialsFlow>().SingleInstance();
+            builder.RegisterType<ActivationFlow>().SingleInstance();
+            builder.RegisterType<AuthenticationFlow>().SingleInstance();
+            builder.RegisterType<GPSynchronizer>().SingleInstance();
+            builder.RegisterType<MTLProcessor>().SingleInstance();
+            builder.RegisterType<DocServiceAPI>().SingleInstance();
+            builder.RegisterType<DataExchangerAPI>().SingleInstance();
+            builder.RegisterType<QuickBaseAPI>().SingleInstance();
+            builder.RegisterType<EcommerceAuthentication>().SingleInstance();
+            builder.RegisterType<CloudSyncWidgetVM>().SingleInstance();
+            builder.RegisterType<PaymentsWidgetVM>().SingleInstance();
             // Lists
             builder.RegisterType<CustomerLookup>().SingleInstance();
             builder.RegisterType<InventoryLookup>().SingleInstance();
@@ -65,6 +81,8 @@ namespace QBPOSShell
 
             var service = container.Resolve<POSService>();
             service.analyticsLogger = container.Resolve<IAnalyticsLogger>();
+            // Its constructor watches the engine's connection, on which the hourly e-commerce check starts.
+            container.Resolve<EcommerceAuthentication>();
             var shellVM = container.Resolve<ShellVM>();
             // A decorator waits for the next view model of its type that the overlay shows.
             container.Resolve<Jinxer>().Decorators
@@ -74,6 +92,9 @@ namespace QBPOSShell
                     .Take(1)
                     .Select(vm => Tuple.Create(decorator.Item1, vm)))
                 .Subscribe(d => d.Item1(d.Item2));
+
+            // Setup interview: the screen of the engine's setup state (the "setup" command).
+            shellVM.RegisterStateScreen(@"QBPOS\Setup", () => shellVM.CreateSetupInterview(@"QBPOS\Setup"));
 
             var splash = new Splash();
             splash.Show();

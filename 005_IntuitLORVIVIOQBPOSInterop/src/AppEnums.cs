@@ -21,6 +21,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         BackupRequired          = 0x0020,
         SetupRequired           = 0x0040,
         LicenseCheckIsNeeded    = 0x0080,
+        VoiceAuth               = 0x0100,
     }
 
     /// <summary>
@@ -32,7 +33,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Connected,
         Verified,
         Ready,
-        Locked
+        Locked,
+        SyncServicesInProgress
     }
 
     internal enum ConnectionState
@@ -56,7 +58,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Connect,
         Disconnect,
         Login,
-        Logout
+        Logout,
+        Connected = Connect
     }
 
     public enum ConnectionWizardType
@@ -76,7 +79,10 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         New,
         Success,
         Fail,
-        Progress
+        Progress,
+
+        // The name the shell's header uses for the failure reported when the engine can't be called.
+        CommandResponseCallbackError = Fail
     }
 
     /// <summary>
@@ -110,7 +116,11 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// <summary>
         /// Data manipulation is permitted within both main and child entity windows. The main entity save is required to update data in POS.
         /// </summary>
-        DirectWithSave
+        DirectWithSave,
+
+        // The sale's spellings: a part made in its own dialog (Create) or changing the document at once (Modify).
+        Create = Dialog,
+        Modify = Direct
     }
 
     /// <summary>
@@ -157,6 +167,10 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Double,
         Date,
         String,
+
+        // The names the shell's report table uses.
+        DateTime = Date,
+        Decimal = Double,
         // Other versions' names.
         Number = Double, FixedPoint = Double
     }

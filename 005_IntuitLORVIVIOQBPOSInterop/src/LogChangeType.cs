@@ -26,6 +26,11 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// schemas (POS data independent change)
         /// </summary>
         Reset,
+
+        /// <summary>
+        /// The name the shell's reports widget uses for Insert.
+        /// </summary>
+        Add = Insert,
         // Other versions' names.
         NewEntry = Insert, ChangeEntry = Update, DeleteEntry = Delete, FullReload = Reset
     }

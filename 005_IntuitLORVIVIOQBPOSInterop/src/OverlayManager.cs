@@ -62,6 +62,14 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             return viewModel;
         }
 
+        /// <summary>
+        /// The form some callers use with a view model already made; the type argument is not used.
+        /// </summary>
+        public void ShowViewModel<T>(string state, object viewModel)
+        {
+            ShowViewModel(state, viewModel);
+        }
+
         public void ClearViewModel()
         {
             if (ViewModel == null)
@@ -115,6 +123,24 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 dialog.SavedSuccess += savedSuccess;
             ShowViewModel(state, dialog);
             return dialog;
+        }
+
+        /// <summary>
+        /// Shows the dialog of one part (partName) of the document of type schemaType the engine is
+        /// editing in state, with the part view model createPart makes over the document's data.
+        /// </summary>
+        public EntityPartEditVM EditEntityPart(string state, SchemaType schemaType, string partName, EntityPartMode mode, Func<ServiceData, EntityPartVM> createPart)
+        {
+            var service = _context.Resolve<POSService>();
+            var data = new ServiceData(null, SchemaHelper.GetEntitySchema(service, schemaType), service);
+            ServiceHelper.ReadServiceData(service, data);
+            return ShowViewModel(state, () => new EntityPartEditVM(service, state, data, partName, createPart));
+        }
+
+        /// <summary>Shows the edit dialog of a document line in state, with the line layout layoutName.</summary>
+        public DocItemEditVM EditDocItem(string state, IDocItem item, string layoutName = null)
+        {
+            return ShowViewModel(state, () => new DocItemEditVM(_context.Resolve<POSService>(), item, layoutName));
         }
 
         /// <summary>

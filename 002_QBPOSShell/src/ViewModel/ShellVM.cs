@@ -1,11 +1,24 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Autofac;
+using Intuit.LORVIVIO.BusinessLogic;
+using Intuit.LORVIVIO.BusinessLogic.PaymentsAuthInfo;
 using Intuit.LORVIVIO.Common;
+using Intuit.LORVIVIO.Common.AnalyticsLogging;
 using Intuit.LORVIVIO.QBPOSInterop;
+using Intuit.LORVIVIO.WebStorage;
+using QBPOSShell.CloudSync;
+using QBPOSShell.CloudSync.Authentication;
+using QBPOSShell.ViewModel.Ecommerce;
+using QBPOSShell.ViewModel.OrphanTransaction;
+using QBPOSShell.Properties;
+using QBPOSShell.Welcome;
+using KeyValueStorage = Intuit.LORVIVIO.QBPOSInterop.KeyValueStorage;
+using QBPOSShell.PreMFA;
 using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using QBPOSShell.Lookup;
@@ -50,9 +63,16 @@ namespace QBPOSShell.ViewModel
             RegisterListAreas();
 
             _service.StateSub.Subscribe(ShowStateScreen);
+            TopBar = new TopBarVM(context);
+            _service.ConnectionStateChanges.Where(change => change == ConnectionStateChange.Login).ObserveOnDispatcher().Subscribe(_ => ShowWelcomeScreenAtLogon());
         }
 
         public OverlayManager Overlay { get; private set; }
+
+        /// <summary>
+        /// The header: store and user name, log out, switch user, override, clock in/out.
+        /// </summary>
+        public TopBarVM TopBar { get; private set; }
 
         public OverlayManager DlgOverlay
         {
@@ -123,6 +143,15 @@ namespace QBPOSShell.ViewModel
                 Overlay.ClearViewModel();
         }
 
+        /// <summary>
+        /// Takes the sign-in security prompt off the overlay, e.g. once another user has switched in.
+        /// </summary>
+        public void RemovePreMFAWindow()
+        {
+            if (Overlay.ViewModel is PreMFAVM)
+                Overlay.ClearViewModel();
+        }
+
         #region Lists
         /// <summary>The list areas, each opening its list on the overlay.</summary>
         private void RegisterListAreas()
@@ -161,5 +190,199 @@ namespace QBPOSShell.ViewModel
         {
             Application.Current.MainWindow.Close();
         }
+
+        #region Cloud sync and payments
+
+        private CloudSyncWidgetVM _cloudSyncWidget;
+        private ICommand _openSyncWidget;
+        private bool _isPaymentConnected;
+        private bool _isPaymentsWidgetOpen;
+
+        /// <summary>
+        /// The cloud sync widget (sync, statistics, MTL upload), one for the shell's life.
+        /// </summary>
+        public CloudSyncWidgetVM CloudSyncWidget
+        {
+            get { return _cloudSyncWidget ?? (_cloudSyncWidget = _context.Resolve<CloudSyncWidgetVM>()); }
+        }
+
+        /// <summary>
+        /// Shows the cloud sync widget on the dialog layer.
+        /// </summary>
+        public ICommand OpenSyncWidget
+        {
+            get { return _openSyncWidget ?? (_openSyncWidget = new DelegatingCommand { ExecuteRequested = _ => DlgOverlay.ShowViewModel("", CloudSyncWidget) }); }
+        }
+
+        /// <summary>
+        /// Cloud sync needs the payments account signed in with a valid realm.
+        /// </summary>
+        public bool CanSyncToCloud
+        {
+            get { return IsPaymentConnected; }
+        }
+
+        /// <summary>
+        /// The company's merchant account is attached to the cloud (Preferences.Merchant).
+        /// </summary>
+        public bool ConnectedToMerchantAccount { get; set; }
+
+        public bool IsPaymentConnected
+        {
+            get { return _isPaymentConnected; }
+            set
+            {
+                _isPaymentConnected = value;
+                RaisePropertyChanged("IsPaymentConnected");
+                RaisePropertyChanged("CanSyncToCloud");
+            }
+        }
+
+        /// <summary>
+        /// The payments widget, shown on the dialog layer while IsPaymentsWidgetOpen; opening it
+        /// reads the payments connection again.
+        /// </summary>
+        public PaymentsWidgetVM PaymentsWidget
+        {
+            get { return _context.Resolve<PaymentsWidgetVM>(); }
+        }
+
+        public bool IsPaymentsWidgetOpen
+        {
+            get { return _isPaymentsWidgetOpen; }
+            set
+            {
+                _isPaymentsWidgetOpen = value;
+                if (value)
+                {
+                    DlgOverlay.ShowViewModel("", PaymentsWidget);
+                    Messenger.SendMessage(new PaymentsMessage());
+                }
+                else if (DlgOverlay.ViewModel is PaymentsWidgetVM)
+                    DlgOverlay.ClearViewModel();
+                RaisePropertyChanged("IsPaymentsWidgetOpen");
+            }
+        }
+
+        /// <summary>
+        /// Orphan receipts are run once, on the first payments connection after it is set.
+        /// </summary>
+        public bool CanRunOrphanTransaction { get; set; } = true;
+
+        /// <summary>
+        /// After a payments sign-out: payments are disconnected (which stops cloud sync), and the
+        /// sign-out goes to the analytics log.
+        /// </summary>
+        public void RecordPaymentsSignOutAction()
+        {
+            IsPaymentConnected = false;
+            _context.Resolve<IAnalyticsLogger>().LogInfoAsync((args, result) => _logger.Debug("Sent:" + result),
+                NameValuePair.NewPair("appcontext", "PaymentsSignOut"), NameValuePair.NewPair("realmid", _context.Resolve<KeyValueStorage>()["Realm"]));
+        }
+
+        /// <summary>
+        /// Sets POSRest's payments login for the POS user: the user's own when this workstation is
+        /// among the user's, else Sysadmin's, else the stored WebLogin.
+        /// </summary>
+        public void LoadPaymentsAuthInfo(string posUserName)
+        {
+            var posRest = _context.Resolve<POSRest>();
+            var kvs = _context.Resolve<KeyValueStorage>();
+            var logic = _context.Resolve<BusinessLogicProvider>();
+            try
+            {
+                var info = logic.PaymentsAuthInfo.GetPaymentsAuthData(logic.Employee.GetEmployeeDetail(posUserName).SID);
+                if (info != null && new WorkStations(info.WSInfo).WS.Any(ws => ws.WSName.ToUpper() == Environment.MachineName.ToUpper()))
+                {
+                    posRest.POSUserNameForPayments = posUserName;
+                    posRest.PaymentsWebLogin = info.WebLogin;
+                }
+                else
+                {
+                    info = logic.PaymentsAuthInfo.GetPaymentsAuthData(logic.Employee.GetEmployeeDetail("Sysadmin").SID);
+                    posRest.POSUserNameForPayments = "Sysadmin";
+                    posRest.PaymentsWebLogin = info != null ? info.WebLogin : kvs["WebLogin"];
+                }
+                posRest.RealmId = kvs["Realm"];
+            }
+            catch (Exception e)
+            {
+                _logger.Error("LoadPaymentsAuthInfo: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Whether this workstation's payments sign-in was migrated to OAuth2.
+        /// </summary>
+        public bool IsAuthMigrated()
+        {
+            try
+            {
+                var info = _context.Resolve<BusinessLogicProvider>().Workstation.GetWorkstationInfo();
+                return info != null && info.AuthMigrated != 0;
+            }
+            catch (Exception e)
+            {
+                _logger.Error("IsAuthMigrated: " + e.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Shows the e-commerce subscription details (the main menu's e-commerce entry).
+        /// </summary>
+        public void ExecuteEcommerceDiscoveryFlow(object obj)
+        {
+            DlgOverlay.ShowViewModel("", new EcommerceDiscoveryFlowVM(_context));
+        }
+
+        #endregion
+
+        #region Setup interview and welcome
+
+        /// <summary>
+        /// The page the next setup interview opens on (the card dialogs ask for the payments page).
+        /// </summary>
+        public int SetupInterviewPageNumber { get; set; }
+
+        /// <summary>
+        /// The screen of the engine's setup state, on the page asked for; the next one opens on the first page.
+        /// </summary>
+        public object CreateSetupInterview(string replState)
+        {
+            var setup = new SetupInterviewVM(_context, replState) { CurrentSelectedPage = SetupInterviewPageNumber };
+            SetupInterviewPageNumber = 0;
+            return setup;
+        }
+
+        /// <summary>
+        /// Shows the welcome page over the main window until it is closed.
+        /// </summary>
+        public void ShowWelcomeScreen()
+        {
+            new WelcomeScreen { Owner = Application.Current.MainWindow, DataContext = new WelcomeScreenVM(_context) }.ShowDialog();
+        }
+
+        private void ShowWelcomeScreenAtLogon()
+        {
+            if (Settings.Default.ShowWelcomeScreen)
+                ShowWelcomeScreen();
+        }
+
+        /// <summary>
+        /// After the engine has run the orphan receipts, the card transactions still left orphaned
+        /// are listed to be confirmed or reversed.
+        /// </summary>
+        public void ShowOrphanTransactions()
+        {
+            Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+            {
+                var orphans = new OrphanTransactionVM(_context);
+                if (orphans.GetOrphanTxnCount() > 0)
+                    DlgOverlay.ShowViewModel("", orphans);
+            }));
+        }
+
+        #endregion
     }
 }
