@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reactive.Linq;
 using System.Windows;
 using Autofac;
@@ -84,10 +85,11 @@ namespace QBPOSShell
             // Its constructor watches the engine's connection, on which the hourly e-commerce check starts.
             container.Resolve<EcommerceAuthentication>();
             var shellVM = container.Resolve<ShellVM>();
-            // A decorator waits for the next view model of its type that the overlay shows.
+            // A decorator waits for the next view model of its type that the overlay or its dialog overlay shows.
+            var shown = new[] { shellVM.Overlay, shellVM.DlgOverlay }
+                .Select(overlay => Observable.FromEventPattern(overlay, "ViewModelChanged").Select(_ => overlay.ViewModel)).Merge();
             container.Resolve<Jinxer>().Decorators
-                .SelectMany(decorator => Observable.FromEventPattern(shellVM.Overlay, "ViewModelChanged")
-                    .Select(_ => shellVM.Overlay.ViewModel)
+                .SelectMany(decorator => shown
                     .Where(vm => decorator.Item2.IsInstanceOfType(vm))
                     .Take(1)
                     .Select(vm => Tuple.Create(decorator.Item1, vm)))

@@ -95,7 +95,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Discover = 3,
         AmEx = 4,
         Dinners = 5,
-        JSB = 6
+        JSB = 6,
+        // The tender bar's spellings.
+        Amex = AmEx, Diners = Dinners, JCB = JSB
     }
 
     public enum EntityPartMode
@@ -188,7 +190,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         Default,
         Intrusive,
         // Other versions' names for Default: a button shown unless the layout hides it.
-        PrimaryAction = Default, Primary = Default, Secondary = Default, Positive = Default, Normal = Default, One = Default
+        PrimaryAction = Default, Primary = Default, Secondary = Default, Positive = Default, Normal = Default, One = Default, Enforced = Default
     }
 
 }

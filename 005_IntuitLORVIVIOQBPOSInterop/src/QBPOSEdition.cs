@@ -9,6 +9,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// <summary>
         /// Values follow the order: Free 0, Basic 1, Pro 2, Multistore 3.
         /// </summary>
-        Free, Basic, Pro, Multistore
+        Free, Basic, Pro, Multistore,
+        // Other versions' names: the entry edition the sale screen's in-product offer is shown in, and Basic.
+        pc_POS = Free, BASIC = Basic
     }
 }

@@ -2,14 +2,13 @@ using System;
 using Autofac;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using Intuit.LORVIVIO.QBPOSInterop.Info;
 using System.Reactive.Linq;
 using System.Windows.Media.Imaging;
-using QBPOSShell.Presentation.ViewModel.Inventory;
 using System.ComponentModel;
 using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using System.Xml.Linq;
 using QBPOSShell.ViewModel.Inventory;
+using InvnItemType = QBPOSShell.ViewModel.Inventory.InvnItemType;
 using System.Linq.Expressions;
 
 namespace QBPOSShell.ViewModel {

@@ -1,7 +1,6 @@
 using Autofac;
 using ZenvoVel.Logging;
 using Intuit.LORVIVIO.Common;
-using QBPOSShell.Device;
 using Intuit.LORVIVIO.QBPOSInterop;
 using System;
 using System.Collections.Generic;
@@ -16,7 +15,7 @@ namespace QBPOSShell.ViewModel
 
         public DelegatingCommand RemoveCreditCardPayment { get; private set; }
 
-        public GiftCardPaymentVM(IComponentContext context, Sale.PaymentVM parent, string inputState, IEnumerable<Sale.TenderInfo> tenders, bool isEftService)
+        public GiftCardPaymentVM(IComponentContext context, PaymentVM parent, string inputState, IEnumerable<TenderInfo> tenders, bool isEftService)
             : base(context, parent, inputState, tenders, TenderInfoType.Giftcard, isEftService)
         {
             RemoveCreditCardPayment = new DelegatingCommand()
@@ -150,7 +149,7 @@ namespace QBPOSShell.ViewModel
         protected override void ProcessCardSwipeOnTimer()
         {
             // Only swiped track data is submitted automatically. Typed numbers wait for OK.
-            if (!string.IsNullOrEmpty(TenderNumber) && Sale.PaymentVM.IsTrackData(TenderNumber))
+            if (!string.IsNullOrEmpty(TenderNumber) && PaymentVM.IsTrackData(TenderNumber))
             {
                 if (!CanOkExecute())
                 {
@@ -172,7 +171,7 @@ namespace QBPOSShell.ViewModel
         public void UpdateTenderNumberToHumanMode()
         {
             string maskednumber, fullCardNumber;
-            if (Sale.PaymentVM.IsTrackData(TenderNumber))
+            if (PaymentVM.IsTrackData(TenderNumber))
             {
                 // The number is left as it is if parsing fails.
                 if (Sale.EFTPaymentVM.ParseCardNumber(Service, TenderNumber, out fullCardNumber, out maskednumber))

@@ -9,12 +9,12 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Autofac;
 using Intuit.LORVIVIO.QBPOSInterop;
+using InputEventArgs = Intuit.LORVIVIO.QBPOSInterop.InputEventArgs;
 using Intuit.LORVIVIO.Common;
 using System.Collections.ObjectModel;
 using QBPOSShell.ViewModel.Sale;
 using System.Windows.Threading;
 using QBPOSShell.Presentation;
-using QBPOSShell.Presentation.Sale;
 
 namespace QBPOSShell.ViewModel
 {
@@ -363,7 +363,7 @@ namespace QBPOSShell.ViewModel
     /// </summary>
     private void CmdTenderCommandNotify(REPLCommandProgress cmd)
     {
-      if (cmd.Status == CommandStatus.CSMSG_EXECUTING)
+      if (cmd.Status == CommandStatus.Progress)
         return;
       CloseDlgOverlay();
     }
@@ -380,13 +380,13 @@ namespace QBPOSShell.ViewModel
       curVM.CardProcessStatus.TenderCommandStatus = cmd.Status;
       if (!string.IsNullOrEmpty(cmd.ResultInfo))
         curVM.CardProcessStatus.CardProcessStatus = cmd.ResultInfo;
-      if (cmd.Status == CommandStatus.CSMSG_EXECUTING)
+      if (cmd.Status == CommandStatus.Progress)
         return;
       curVM.NavigateDisabled = true;
       curVM.IsCardAuthorizing = false;
       if (!curVM.IsEFTService)
         CloseDlgOverlay();
-      else if (cmd.Status == CommandStatus.CSMSG_ERROR)
+      else if (cmd.Status == CommandStatus.Fail)
       {
         if (curVM.CancelExecuted)
           return;
@@ -398,7 +398,7 @@ namespace QBPOSShell.ViewModel
         else if (curVM.TenderType == TenderInfoType.GiftCard)
           DoTakeGiftCard(null);
       }
-      else if ((cmd.Status == CommandStatus.CSMSG_COMPLETED) && curVM.IsEFTService)
+      else if ((cmd.Status == CommandStatus.Success) && curVM.IsEFTService)
       {
         // A completed EFT payment stays on screen for 3 seconds so the approval can be seen. Only
         // then does the dialog close, and a receipt prints if the sale is fully paid and printing
@@ -789,6 +789,12 @@ namespace QBPOSShell.ViewModel
       get { return ((double?) _data.GetFieldValue("Total")) ?? 0; }
     }
 
+    /// <summary>The receipt's quantities sold and returned, and its counts of those lines (the sale sets them).</summary>
+    public double TotalItems { get; set; }
+    public double TotalReturnItems { get; set; }
+    public int TotalNoItems { get; set; }
+    public int TotalNoReturnItems { get; set; }
+
     public double? BalanceDue
     {
       get { return !Modified ? new double?() : ((double?) _data.GetFieldValue("Due")) ?? 0; }
@@ -963,7 +969,7 @@ namespace QBPOSShell.ViewModel
             var creditVM = _parent._saleVM.DlgOverlay.ViewModel as CreditPaymentVM;
             // "1" is sent unless the credit dialog is in EFT mode. In EFT mode the selected card
             // type's numeric value is sent.
-            Service.REPLCommand(e.ReplState, creditVM == null || (creditVM.CreditDlgView != CreditDlgType.EFT) ? "1" : ((int) creditVM.CreditCardType).ToString());
+            Service.REPLCommand(e.ReplState, creditVM == null || creditVM.CreditDlgView == CreditDlgType.NoMerchantService ? "1" : ((int) creditVM.CreditCardType).ToString());
             break;
           case "DeleteCredit":
             if (e.InputKey.Equals("CardID"))
@@ -1002,7 +1008,7 @@ namespace QBPOSShell.ViewModel
                 Service.REPLCommand(e.ReplState, creditVM2 != null ? creditVM2.CardZip : "cancelinput");
                 break;
               case "StreetAddress":
-                Service.REPLCommand(e.ReplState, creditVM2 != null ? creditVM2.CardAddress : "cancelinput");
+                Service.REPLCommand(e.ReplState, creditVM2 != null ? creditVM2.CardStreetAddress : "cancelinput");
                 break;
               case "CVV":
                 Service.REPLCommand(e.ReplState, creditVM2 != null ? creditVM2.CardCVC : "cancelinput");
@@ -1025,14 +1031,14 @@ namespace QBPOSShell.ViewModel
       var color = Colors.Black;
       switch (status)
       {
-        case CommandStatus.CSMSG_EXECUTING:
+        case CommandStatus.Progress:
           color = Colors.Navy;
           break;
-        case CommandStatus.CSMSG_COMPLETED:
+        case CommandStatus.Success:
           if (!ignoreStatusColor)
             color = Colors.Green;
           break;
-        case CommandStatus.CSMSG_ERROR:
+        case CommandStatus.Fail:
           if (!ignoreStatusColor)
             color = Colors.Red;
           break;

@@ -110,7 +110,7 @@ namespace QBPOSShell.ViewModel
         private void EditQtyPrice(string target)
         {
             var vm = new EditItemPriceVM(this);
-            var result = (CombinedDlgVM)_overlay.EditDocItem("QBPOS\\Sale", vm);
+            var result = _overlay.EditDocItem("QBPOS\\Sale", vm);
             result.Caption = "Price & Discount";
             switch (target)
             {
@@ -166,7 +166,7 @@ namespace QBPOSShell.ViewModel
 
         public double Price
         {
-            get { return Data.GetFieldValue("InvcItemPrc") ?? 0.0; }
+            get { return (double)(Data.GetFieldValue("InvcItemPrc") ?? 0.0); }
             set { Data.SetFieldValue("InvcItemPrc", value); }
         }
 
@@ -181,24 +181,24 @@ namespace QBPOSShell.ViewModel
 
         public double ExtPrice
         {
-            get { return Data.GetFieldValue("ExtPrc") ?? 0.0; }
+            get { return (double)(Data.GetFieldValue("ExtPrc") ?? 0.0); }
             set { Data.SetFieldValue("ExtPrc", value); }
         }
 
         public string TaxCode
         {
-            get { return Data.GetFieldValue("TaxCd") ?? ""; }
+            get { return (string)(Data.GetFieldValue("TaxCd") ?? ""); }
             set { Data.SetFieldValue("TaxCd", value); }
         }
 
         public double OriginalPrice
         {
-            get { return Data.GetFieldValue("DocItemOrigPrc") ?? 0.0; }
+            get { return (double)(Data.GetFieldValue("DocItemOrigPrc") ?? 0.0); }
         }
 
         public string DiscountReason
         {
-            get { return Data.GetFieldValue("DocItemDiscLvl"); }
+            get { return (string)Data.GetFieldValue("DocItemDiscLvl"); }
             set { Data.SetFieldValue("DocItemDiscLvl", value); }
         }
 
@@ -223,7 +223,7 @@ namespace QBPOSShell.ViewModel
                 // Values that round to zero at 5 decimals read as null, so the field shows blank.
                 // For example, 0.000004 gives null. Writing null stores 0.0, so clearing the field
                 // removes the discount.
-                double? value = Data.GetFieldValue("DocItemDiscAmt");
+                double? value = (double?)Data.GetFieldValue("DocItemDiscAmt");
                 if(value.HasValue && Math.Round(value.Value, 5) == 0)
                      value = null;
                 return value;
@@ -234,7 +234,7 @@ namespace QBPOSShell.ViewModel
         public double? DiscountPercent
         {
             get {
-                double? value = Data.GetFieldValue("DocItmUsrDisc");
+                double? value = (double?)Data.GetFieldValue("DocItmUsrDisc");
                 if (value.HasValue && Math.Round(value.Value, 5) == 0)
                     value = null;
                 return value;

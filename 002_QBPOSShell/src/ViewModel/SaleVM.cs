@@ -12,16 +12,17 @@ using Autofac;
 using Autofac.Core;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
+using InputEventArgs = Intuit.LORVIVIO.QBPOSInterop.InputEventArgs;
 using QBPOSShell.Lookup;
 using QBPOSShell.Utils;
 using QBPOSShell.ViewModel.Basket;
 using QBPOSShell.ViewModel.Customers;
 using QBPOSShell.ViewModel.Sale;
 using QBPOSShell.ViewModel.Shared;
+using QBPOSShell.View.Sale;
 using REPLCommand = Intuit.LORVIVIO.QBPOSInterop.REPLCommand;
 using System.Windows.Media;
 using System.Reactive;
-using QBPOSShell.ViewModel.Sale.FormsAddons;
 using Intuit.LORVIVIO.AddonContracts;
 
 namespace QBPOSShell.ViewModel
@@ -82,7 +83,7 @@ namespace QBPOSShell.ViewModel
             var miscCommand = POSService.CommandSub.Where(cmd =>
                 cmd.Command is AddItemCommand &&
                 ((AddItemCommand)cmd.Command).ItemID == "1000000009" &&
-                cmd.Status == CommandStatus.Succeeded);
+                cmd.Status == CommandStatus.Success);
 
             // SelectMany waits for the next WhenDocumentReloaded after a successful misc-item add
             // and Take(1) ends that wait after one reload. The result selector drops the reload
@@ -274,7 +275,7 @@ namespace QBPOSShell.ViewModel
         ///</summary>
         private void CommandComplete(REPLCommandProgress cmd)
         {
-            if (cmd.Status != CommandStatus.Failed)
+            if (cmd.Status != CommandStatus.Fail)
                 Data.ReRead();
         }
 
@@ -567,7 +568,7 @@ namespace QBPOSShell.ViewModel
         internal override BasketTargetMessage BasketTargetMessage()
         {
             PriceLevel maybePl =  Preferences.PriceLevels.FirstOrDefault(x => x.PriceLevelName == (string)Data.GetFieldValue("PrcLvlFormOnly"));
-            string target = BasketManager.SchemaToTarget(SchemaType);
+            var target = BasketManager.SchemaToTarget(SchemaType);
             // Example: a matching price level with Index 0 gives "QBPrc1", and Index 2 gives
             // "QBPrc3". When no level name equals the receipt's PrcLvlFormOnly value, the reason
             // falls back to "QBPrc1".
@@ -715,7 +716,7 @@ namespace QBPOSShell.ViewModel
 
         private void CmdSetInputCommandNotify(REPLCommandProgress cmd)
         {
-            if (cmd.Status == CommandStatus.Succeeded)
+            if (cmd.Status == CommandStatus.Success)
             {
                 POSService.REPLCommand(
                     new FldSetCommand(SaleREPLState, cmd.Command.Command.Split(' ').Last(), cmd.ResultInfo));
@@ -840,7 +841,7 @@ namespace QBPOSShell.ViewModel
         private void ExecuteShowMessages(object obj)
         {
             StickyNotesDlgVM vm = new StickyNotesDlgVM(Context);
-            vm.Entity.Connected();
+            ((StickyNotesVM)vm.Entity).Connected();
             DlgOverlay.ShowViewModel(RootREPLState, vm);
         }
 
@@ -1092,7 +1093,7 @@ namespace QBPOSShell.ViewModel
 
         public void ExecuteSaleGiftCardBalanceDlg(InputEventArgs inputArgs)
         {
-            DlgOverlay.ShowInput<GiftCardBalanceVM>(inputArgs, "Check Gift Card Balance");
+            DlgOverlay.ShowViewModel(inputArgs.ReplState, () => new GiftCardBalanceVM(Context, this));
         }
         public void ExecuteCardValidationDlg(InputEventArgs inputArgs)
         {

@@ -18,6 +18,11 @@ namespace QBPOSShell.ViewModel
 
         public Preferences Preferences { get; private set; }
 
+        public ShippingOptionsVM(IComponentContext context, ServiceData data, bool newSale)
+            : this(context, data, newSale, null)
+        {
+        }
+
         public ShippingOptionsVM(IComponentContext context, ServiceData data, bool newSale, object parentVM)
         {
             Context = context;

@@ -1,6 +1,5 @@
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using QBPOSShell.Commands;
 using System.Windows;
 using System.Windows.Controls;
 

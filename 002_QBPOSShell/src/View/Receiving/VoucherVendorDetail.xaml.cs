@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using QBPOSShell.Commands;
 
 namespace QBPOSShell.View.Receiving
 {

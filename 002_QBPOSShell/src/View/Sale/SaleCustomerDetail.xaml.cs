@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using QBPOSShell.Commands;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 

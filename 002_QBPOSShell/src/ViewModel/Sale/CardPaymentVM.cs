@@ -6,14 +6,8 @@ using System.Windows.Threading;
 using Autofac;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using Intuit.LORVIVIO.Esd.Sale;
-using ContactInfo = Intuit.LORVIVIO.QBPOSInterop.ContactInfo;
-using Intuit.AddonContracts.Common;
 using System.Reactive.Linq;
 using QBPOSShell;
-using Intuit.LORVIVIO.BusinessLogic.Enums;
-using Intuit.LORVIVIO.BusinessLogic.ViewModels;
-using ThirdPartyInterface;
 
 namespace QBPOSShell.ViewModel.Sale
 {
@@ -84,7 +78,7 @@ namespace QBPOSShell.ViewModel.Sale
         private void ExecuteShowSetupInterview(object obj)
         {
             // Does nothing if the setup command cannot run from the current state.
-            if (!_shellVM.MainMenuVM.MainMenu_REPLCommand.CanExecute("setup"))
+            if (!_shellVM.IwtREPLCommand.CanExecute("setup"))
             {
                 return;
             }
@@ -104,7 +98,7 @@ namespace QBPOSShell.ViewModel.Sale
                 // Opens the setup interview at page 2 rather than at the start.
                 _shellVM.SetupInterviewPageNumber = 2;
 
-                _shellVM.MainMenuVM.MainMenu_REPLCommand.Execute("setup");
+                _shellVM.IwtREPLCommand.Execute("setup");
             }
         }
 

@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using Autofac;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using Intuit.LORVIVIO.Esd.Sale;
 using System.Linq;
 
 namespace QBPOSShell.ViewModel.Sale

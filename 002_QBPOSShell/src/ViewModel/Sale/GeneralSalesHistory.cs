@@ -11,9 +11,7 @@ using QBPOSShell.ViewModel.Shared;
 using System.Collections.ObjectModel;
 using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.AddonContracts;
-using Intuit.LORVIVIO.QBPOSInterop.Data_Model;
 using System.Windows;
-using QBPOSShell.ViewModel.Sale.ShippingWizard;
 using System.Reactive.Linq;
 
 namespace QBPOSShell.ViewModel.Sale

@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using Autofac;
 using Intuit.LORVIVIO.QBPOSInterop;
+using InputEventArgs = Intuit.LORVIVIO.QBPOSInterop.InputEventArgs;
 using Intuit.LORVIVIO.Common;
 using QBPOSShell.Utils;
 
@@ -129,12 +130,12 @@ namespace QBPOSShell.ViewModel.Sale {
             }
 
             // Until the command finishes the dialog stays busy.
-            if (cmd.Status == CommandStatus.InProgress)
+            if (cmd.Status == CommandStatus.Progress)
                 return;
             
             IsCardAuthorizing = false;
             
-            if (cmd.Status == CommandStatus.Canceled && CancelExecuted) {
+            if (cmd.Status == CommandStatus.Fail && CancelExecuted) {
                 _parent.DlgOverlay.ClearViewModel();
             }
         }
