@@ -174,7 +174,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         DateTime = Date,
         Decimal = Double,
         // Other versions' names.
-        Number = Double, FixedPoint = Double
+        Number = Double, FixedPoint = Double,
+        Bool = Boolean, Float = Double
     }
 
     public enum FldSetSetProgress

@@ -640,8 +640,8 @@ namespace QBPOSShell.Utils
 					return;
 				}
 				var defaultEditingElementStyle = new Style(typeof(ComboBox));
-				defaultEditingElementStyle.Setters.Add(new Setter(MarginProperty, new Thickness(2, 0, 4, 0)));
-				defaultEditingElementStyle.Setters.Add(new Setter(HorizontalAlignmentProperty, HorizontalAlignment.Stretch));
+				defaultEditingElementStyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(2, 0, 4, 0)));
+				defaultEditingElementStyle.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch));
 				defaultEditingElementStyle.Seal();
 				this.EditingElementStyle = defaultEditingElementStyle;
 			}

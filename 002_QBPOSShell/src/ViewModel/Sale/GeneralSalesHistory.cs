@@ -346,7 +346,7 @@ namespace QBPOSShell.ViewModel.Sale
         }
         public AvailableTenders AvailTenders { get; private set; }
 
-        public bool IsAccountVisible { get { return AvailTenders[AvailableTenders.Tender.ar]; } }
+        public bool IsAccountVisible { get { return AvailTenders[(int)TenderInfoType.Account]; } }
 
         /// <summary>
         /// The base is disposed first, then the customer finder made in the constructor, which this

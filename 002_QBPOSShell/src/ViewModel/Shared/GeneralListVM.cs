@@ -265,6 +265,10 @@ namespace QBPOSShell.ViewModel.Shared
             return SelectionReceiver.IsSingleSelection && DetailEntry.Id.HasValue;
         }
 
+        protected bool CanDoSelectionBased() { return IsSelectionValid(); }
+        protected bool CanDoEdit() { return InternalCanEdit(); }
+        protected bool DetailEntryValid() { return DetailEntry != null && DetailEntry.Id.HasValue; }
+
         /// <summary>
         /// A saved document (DataState 0, held ones are 1) that is not reversed (its receipt or
         /// voucher status "Reversed") can have its parts edited.
