@@ -25,7 +25,7 @@ namespace QBPOSShell.ViewModel
     /// voucher in QBPOS\Voucher): the engine's current record and its lines, reread each time the
     /// engine comes back to the state; the item find box, quick pick, side buttons, hold and print.
     /// </summary>
-    public abstract class DocumentVM<T> : RegionViewModel, IREPLState where T : DocItemVM
+    public abstract class DocumentVM<T> : RegionViewModel, IREPLState, IFieldLabels where T : DocItemVM
     {
         readonly Subject<Unit> _whenReloaded = new Subject<Unit>();
         readonly AddonLoader _addons;
@@ -172,6 +172,14 @@ namespace QBPOSShell.ViewModel
             _addons.AddonChangeObserver.OnNext(AddonAdapterFactory()());
             RaisePropertyChanged(string.Empty);
             _whenReloaded.OnNext(Unit.Default);
+        }
+
+        /// <summary>The caption the engine's schema gives a line field (or a document field), the item grids' headers.</summary>
+        public string FieldLabel(string fieldName)
+        {
+            var items = Data.ScopeSchema.GetScopeByName("ItemList") as ServiceScope;
+            var field = (items == null ? null : items.GetServiceFieldByName(fieldName)) ?? Data.ScopeSchema.GetServiceFieldByName(fieldName);
+            return field == null ? fieldName : field.Caption;
         }
 
         /// <summary>The side buttons add-ons give this area.</summary>

@@ -17,7 +17,7 @@ namespace QBPOSShell.ViewModel
     /// The voucher screen (receiving items from a vendor) of the engine's voucher state: the vendor,
     /// the received lines with their cost, the zero-cost prompt, hold and print.
     /// </summary>
-    public class VoucherVM : DocumentVM<ReceiveItemVM>, IFieldLabels
+    public class VoucherVM : DocumentVM<ReceiveItemVM>
     {
         public const string VoucherREPLState = @"QBPOS\Voucher";
 
@@ -46,14 +46,6 @@ namespace QBPOSShell.ViewModel
 
         public FindVendorVM FindVendor { get; private set; }
         public DelegatingCommand RemoveVendor { get; private set; }
-
-        /// <summary>The caption the engine's schema gives a line field (or a voucher field).</summary>
-        public string FieldLabel(string fieldName)
-        {
-            var items = Data.ScopeSchema.GetScopeByName("ItemList") as ServiceScope;
-            var field = (items == null ? null : items.GetServiceFieldByName(fieldName)) ?? Data.ScopeSchema.GetServiceFieldByName(fieldName);
-            return field == null ? fieldName : field.Caption;
-        }
 
         internal override bool IsCost()
         {

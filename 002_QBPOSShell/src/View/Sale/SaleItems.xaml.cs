@@ -60,7 +60,7 @@ namespace QBPOSShell.View.Sale
                 Header = ((IFieldLabels)DataContext).FieldLabel("Desc1"),
                 Width = new DataGridLength(1.0, DataGridLengthUnitType.Star)
             };
-            ((DataGridTemplateColumn)c).CellTemplate = CellLayoutMaker.MakeTemplate("Name");
+            ((DataGridTemplateColumn)c).CellTemplate = CellLayoutMaker.MakeTemplate("Name", "", false);
             ItemsGrid.Columns.Add(c);
 
             c = new DataGridTemplateColumn()
@@ -68,7 +68,7 @@ namespace QBPOSShell.View.Sale
                 Header = ((IFieldLabels)DataContext).FieldLabel("Attr") + "/" + ((IFieldLabels)DataContext).FieldLabel("Size"),
                 Width = 100
             };
-            ((DataGridTemplateColumn)c).CellTemplate = CellLayoutMaker.MakeDoubleTemplate("Attribute", "Size");
+            ((DataGridTemplateColumn)c).CellTemplate = CellLayoutMaker.MakeDoubleTemplate("Attribute", "Size", "", "", false);
             ItemsGrid.Columns.Add(c);
 
             // The price, quantity and extended price cells pass true to the template maker and use
@@ -107,7 +107,7 @@ namespace QBPOSShell.View.Sale
             {
                 Width = 40                
             };
-            ((DataGridTemplateColumn)c).CellTemplate = CellLayoutMaker.MakeTemplate("TaxCode");
+            ((DataGridTemplateColumn)c).CellTemplate = CellLayoutMaker.MakeTemplate("TaxCode", "", false);
             ItemsGrid.Columns.Add(c);
         }
 
