@@ -97,6 +97,10 @@ namespace QBPOSShell
 
             // Setup interview: the screen of the engine's setup state (the "setup" command).
             shellVM.RegisterStateScreen(@"QBPOS\Setup", () => shellVM.CreateSetupInterview(@"QBPOS\Setup"));
+            // Documents: the receipt of the engine's sale state and the voucher of its voucher state, the
+            // same one while the engine stays in the state.
+            shellVM.RegisterStateScreen(SaleVM.SaleREPLState, () => shellVM.Overlay.ViewModel as SaleVM ?? new SaleVM(container));
+            shellVM.RegisterStateScreen(VoucherVM.VoucherREPLState, () => shellVM.Overlay.ViewModel as VoucherVM ?? new VoucherVM(container));
 
             var splash = new Splash();
             splash.Show();

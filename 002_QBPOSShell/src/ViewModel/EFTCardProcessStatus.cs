@@ -66,8 +66,7 @@ namespace QBPOSShell.ViewModel
 		public Brush TenderCommandStatusColor
 		{ get
 			{
-				return new SolidColorBrush( TenderCommandStatus == CommandStatus.Progress ? Colors.Navy : IgnoreStatusColor ? Colors.Black
-					: TenderCommandStatus == CommandStatus.Success ? Colors.Green : TenderCommandStatus == CommandStatus.Fail ? Colors.Red : Colors.Black );
+				return new SolidColorBrush( PaymentVM.GetCommandStatusColor( TenderCommandStatus, IgnoreStatusColor ) );
 			}
 		}
 

@@ -24,6 +24,7 @@ using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using QBPOSShell.Lookup;
 using QBPOSShell.ViewModel.Department;
 using QBPOSShell.ViewModel.Receiving;
+using QBPOSShell.ViewModel.Sale;
 using QBPOSShell.ViewModel.Shared;
 using QBPOSShell.ViewModel.Vendors;
 using ZenvoVel.Logging;
@@ -61,6 +62,7 @@ namespace QBPOSShell.ViewModel
             GoInventoryList = new DelegatingCommand { ExecuteRequested = _ => _commands.ExecuteUICommand("Inventory") };
             _commands.RegisterUICommand("LogInOut", new DelegatingCommand { ExecuteRequested = _ => ExecuteLogOutCommand() });
             RegisterListAreas();
+            RegisterDocumentAreas();
 
             _service.StateSub.Subscribe(ShowStateScreen);
             TopBar = new TopBarVM(context);
@@ -383,6 +385,29 @@ namespace QBPOSShell.ViewModel
             }));
         }
 
+        #endregion
+
+        #region Documents
+        /// <summary>The sales history and held receipts areas, each opening its list on the overlay.</summary>
+        private void RegisterDocumentAreas()
+        {
+            _commands.RegisterUICommand("Receipts", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new SalesHistoryVm(_context, 0)) });
+            _commands.RegisterUICommand("heldreceipts", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new HeldReceiptsVm(_context, 0)) });
+        }
+
+        /// <summary>
+        /// Opens the returns dialog (pick a receipt or take receiptSid, the search prefilled with the
+        /// customer's name) over the sale: outside a sale the engine starts one first, since the lines
+        /// return into the receipt being made.
+        /// </summary>
+        public void ExecuteIwtTakeReturnItem(OverlayManager overlay, string receiptSid = null, string name = null)
+        {
+            if (Overlay.ViewModel is SaleVM)
+                overlay.ShowViewModel(SaleVM.SaleREPLState, new TakeReturnItemVM(_context, overlay, receiptSid, name));
+            else
+                _service.REPLCommand(new RootCommand("sale")).OnSuccess().ObserveOnDispatcher()
+                    .Subscribe(_ => DlgOverlay.ShowViewModel(SaleVM.SaleREPLState, new TakeReturnItemVM(_context, DlgOverlay, receiptSid, name)));
+        }
         #endregion
     }
 }

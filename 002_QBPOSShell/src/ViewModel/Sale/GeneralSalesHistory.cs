@@ -197,7 +197,7 @@ namespace QBPOSShell.ViewModel.Sale
 
         public bool CanEditShipping()
         {
-            return CanDoEdit();
+            return IsEditable();
         }
 
         public ShippingOptionsVM ShippingOptionsVM { get; private set; }
@@ -346,7 +346,7 @@ namespace QBPOSShell.ViewModel.Sale
         }
         public AvailableTenders AvailTenders { get; private set; }
 
-        public bool IsAccountVisible { get { return AvailTenders[AvailableTenders.Tender.ar]; } }
+        public bool IsAccountVisible { get { return AvailTenders[(int)TenderInfoType.Account]; } }
 
         /// <summary>
         /// The base is disposed first, then the customer finder made in the constructor, which this
@@ -390,7 +390,7 @@ namespace QBPOSShell.ViewModel.Sale
         #region NewCustomerOrder
         private bool CanExecuteNewCustomerOrderCommand(object arg)
         {
-            return POSCommands.CanExecuteShowModalCommand(arg.ToString()) && CanDoSelectionBased();
+            return POSCommands.CanExecuteShowModalCommand(arg.ToString()) && IsSelectionValid();
         }
 
         /// <summary>
@@ -400,7 +400,7 @@ namespace QBPOSShell.ViewModel.Sale
         private void ExecuteNewCustomerOrderCommand(object obj)
         {
             var oldRcpSid = (long?)0;
-            if (DetailEntryValid())
+            if (IsSelectionValid())
             {
                 oldRcpSid = DetailEntry.Id;
             }
@@ -536,7 +536,7 @@ namespace QBPOSShell.ViewModel.Sale
         private void ExecuteCallForReturnReceipt(object obj)
         {
             string oldRcpSid = null;
-            if (DetailEntryValid())
+            if (IsSelectionValid())
             {
                 oldRcpSid = DetailEntry.Id.ToString();
             }

@@ -46,7 +46,7 @@ namespace QBPOSShell.ViewModel.Sale
             {
                 // Reads the account tender flag from the merchant settings passed in at
                 // construction.
-                return this._availTenders[TenderType.ctAccount];
+                return this._availTenders[(int)TenderInfoType.Account];
             }
         }
     }
