@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reactive.Linq;
 using System.Xml.Linq;
 using Autofac;
 using Intuit.LORVIVIO.Common;
