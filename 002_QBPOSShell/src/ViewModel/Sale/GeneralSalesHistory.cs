@@ -197,7 +197,7 @@ namespace QBPOSShell.ViewModel.Sale
 
         public bool CanEditShipping()
         {
-            return IsEditable();
+            return CanDoEdit();
         }
 
         public ShippingOptionsVM ShippingOptionsVM { get; private set; }
@@ -390,7 +390,7 @@ namespace QBPOSShell.ViewModel.Sale
         #region NewCustomerOrder
         private bool CanExecuteNewCustomerOrderCommand(object arg)
         {
-            return POSCommands.CanExecuteShowModalCommand(arg.ToString()) && IsSelectionValid();
+            return POSCommands.CanExecuteShowModalCommand(arg.ToString()) && CanDoSelectionBased();
         }
 
         /// <summary>
@@ -400,7 +400,7 @@ namespace QBPOSShell.ViewModel.Sale
         private void ExecuteNewCustomerOrderCommand(object obj)
         {
             var oldRcpSid = (long?)0;
-            if (IsSelectionValid())
+            if (DetailEntryValid())
             {
                 oldRcpSid = DetailEntry.Id;
             }
@@ -536,7 +536,7 @@ namespace QBPOSShell.ViewModel.Sale
         private void ExecuteCallForReturnReceipt(object obj)
         {
             string oldRcpSid = null;
-            if (IsSelectionValid())
+            if (DetailEntryValid())
             {
                 oldRcpSid = DetailEntry.Id.ToString();
             }
