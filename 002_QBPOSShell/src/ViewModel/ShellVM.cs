@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -14,6 +15,7 @@ using Intuit.LORVIVIO.WebStorage;
 using QBPOSShell.CloudSync;
 using QBPOSShell.CloudSync.Authentication;
 using QBPOSShell.ViewModel.Ecommerce;
+using QBPOSShell.ViewModel.EMV;
 using QBPOSShell.ViewModel.OrphanTransaction;
 using QBPOSShell.Properties;
 using QBPOSShell.Welcome;
@@ -21,8 +23,12 @@ using KeyValueStorage = Intuit.LORVIVIO.QBPOSInterop.KeyValueStorage;
 using QBPOSShell.PreMFA;
 using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
+using QBPOSShell.Lookup;
+using QBPOSShell.ViewModel.AskPermission;
 using QBPOSShell.ViewModel.Department;
 using QBPOSShell.ViewModel.Receiving;
+using QBPOSShell.ViewModel.Reports;
+using QBPOSShell.ViewModel.Sale;
 using QBPOSShell.ViewModel.Shared;
 using QBPOSShell.ViewModel.Vendors;
 using ZenvoVel.Logging;
@@ -61,6 +67,7 @@ namespace QBPOSShell.ViewModel
             GoInventoryList = new DelegatingCommand { ExecuteRequested = _ => _commands.ExecuteUICommand("Inventory") };
             _commands.RegisterUICommand("LogInOut", new DelegatingCommand { ExecuteRequested = _ => ExecuteLogOutCommand() });
             RegisterListAreas();
+            RegisterDocumentAreas();
 
             _service.StateSub.DistinctUntilChanged().Subscribe(ShowStateScreen);
             TopBar = new TopBarVM(context);
@@ -165,6 +172,14 @@ namespace QBPOSShell.ViewModel
             _commands.RegisterUICommand("departments", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new DepartmentsVM(_context, 0)) });
             _commands.RegisterUICommand("vouchers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new ReceiveHistoryVm(_context, 0)) });
             _commands.RegisterUICommand("heldvouchers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new HeldVouchersVm(_context, 0)) });
+            // The lookups fill once a user has logged in, when the company database is open.
+            _service.ConnectionStateChanges.Where(change => change == ConnectionStateChange.Login).Subscribe(_ =>
+            {
+                _context.Resolve<DepartmentLookup>().LoadData();
+                _context.Resolve<VendorLookup>().LoadData();
+                _context.Resolve<CustomerLookup>().LoadData();
+                _context.Resolve<InventoryLookup>().LoadData();
+            });
             RegisterStateScreen(@"QBPOS\Vendor", () => new EntityEditVM(_service, @"QBPOS\Vendor",
                 new EditVendorVM(_service, _context.Resolve<AccessControlList>(), _context), _context.Resolve<AddonLoader>()));
         }
@@ -381,6 +396,29 @@ namespace QBPOSShell.ViewModel
             }));
         }
 
+        #endregion
+
+        #region Documents
+        /// <summary>The sales history and held receipts areas, each opening its list on the overlay.</summary>
+        private void RegisterDocumentAreas()
+        {
+            _commands.RegisterUICommand("Receipts", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new SalesHistoryVm(_context, 0)) });
+            _commands.RegisterUICommand("heldreceipts", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new HeldReceiptsVm(_context, 0)) });
+        }
+
+        /// <summary>
+        /// Opens the returns dialog (pick a receipt or take receiptSid, the search prefilled with the
+        /// customer's name) over the sale: outside a sale the engine starts one first, since the lines
+        /// return into the receipt being made.
+        /// </summary>
+        public void ExecuteIwtTakeReturnItem(OverlayManager overlay, string receiptSid = null, string name = null)
+        {
+            if (Overlay.ViewModel is SaleVM)
+                overlay.ShowViewModel(SaleVM.SaleREPLState, new TakeReturnItemVM(_context, overlay, receiptSid, name));
+            else
+                _service.REPLCommand(new RootCommand("sale")).OnSuccess().ObserveOnDispatcher()
+                    .Subscribe(_ => DlgOverlay.ShowViewModel(SaleVM.SaleREPLState, new TakeReturnItemVM(_context, DlgOverlay, receiptSid, name)));
+        }
         #endregion
     }
 }

@@ -11,9 +11,7 @@ using QBPOSShell.ViewModel.Shared;
 using System.Collections.ObjectModel;
 using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.AddonContracts;
-using Intuit.LORVIVIO.QBPOSInterop.Data_Model;
 using System.Windows;
-using QBPOSShell.ViewModel.Sale.ShippingWizard;
 using System.Reactive.Linq;
 
 namespace QBPOSShell.ViewModel.Sale
@@ -348,7 +346,7 @@ namespace QBPOSShell.ViewModel.Sale
         }
         public AvailableTenders AvailTenders { get; private set; }
 
-        public bool IsAccountVisible { get { return AvailTenders[AvailableTenders.Tender.ar]; } }
+        public bool IsAccountVisible { get { return AvailTenders[(int)TenderInfoType.Account]; } }
 
         /// <summary>
         /// The base is disposed first, then the customer finder made in the constructor, which this

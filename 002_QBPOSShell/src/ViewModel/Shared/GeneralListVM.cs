@@ -265,21 +265,34 @@ namespace QBPOSShell.ViewModel.Shared
             return SelectionReceiver.IsSingleSelection && DetailEntry.Id.HasValue;
         }
 
-        /// <summary>A held (DataState 1) document can be edited.</summary>
+        protected bool CanDoSelectionBased() { return IsSelectionValid(); }
+        protected bool CanDoEdit() { return InternalCanEdit(); }
+        protected bool DetailEntryValid() { return DetailEntry != null && DetailEntry.Id.HasValue; }
+
+        /// <summary>
+        /// A saved document (DataState 0, held ones are 1) that is not reversed (its receipt or
+        /// voucher status "Reversed") can have its parts edited.
+        /// </summary>
         protected bool IsEditable()
         {
-            return IsSelectionValid() && Convert.ToInt32(DetailEntry.GetFieldValue("DataState") ?? 0) == 1;
+            return IsSelectionValid() && Convert.ToInt32(DetailEntry.GetFieldValue("DataState") ?? -1) == 0
+                && !"Reversed".Equals(DetailEntry.GetFieldValue("InvcHdrRcptStatus") ?? DetailEntry.GetFieldValue("VouStatus"));
         }
 
-        /// <summary>A saved document that is not reversed yet (DataState 0) can be reversed.</summary>
+        /// <summary>As for editing: only a saved document not reversed yet can be reversed.</summary>
         protected bool IsRevertable()
         {
-            return IsSelectionValid() && Convert.ToInt32(DetailEntry.GetFieldValue("DataState") ?? 0) == 0;
+            return IsEditable();
         }
 
+        /// <summary>
+        /// Sends new/copy/edit to the engine and shows T in the edit state it enters; a document
+        /// list (T is EntityVM) leaves it to the screen the shell shows for the document's state.
+        /// </summary>
         void ToEditState(string command)
         {
             POSService.REPLCommand(new RootCommand(command)).OnSuccess().ObserveOnDispatcher()
+                .Where(_ => typeof(T) != typeof(EntityVM))
                 .Subscribe(_ => Overlay.EditEntity<T>(EntityEditState, (s, e) => DataModified()));
         }
 
@@ -293,7 +306,7 @@ namespace QBPOSShell.ViewModel.Shared
         #region Virtuals
         protected virtual bool CanDoNew() { return AddingAvailable && !IsListEditing; }
         protected virtual bool CanDoDelete() { return SelectionReceiver.HasSelection && !IsListEditing; }
-        protected virtual bool CanDoCopy() { return AddingAvailable && IsSelectionValid() && !IsListEditing; }
+        protected virtual bool CanDoCopy() { return IsSelectionValid() && !IsListEditing; }
         protected virtual bool InternalCanEdit() { return EditingAvailable && IsSelectionValid(); }
         protected virtual void DoEdit() { ToEditState(string.Format("edit {0} {1}", DetailEntry.Id, _entityKey)); }
         protected virtual string ExtraFilter() { return null; }
