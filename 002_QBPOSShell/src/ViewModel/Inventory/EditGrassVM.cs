@@ -48,7 +48,7 @@ namespace QBPOSShell.ViewModel.Inventory
           context.Resolve<AccessControlList>(),
           context.Resolve<InventoryLookup>(),
           Service,
-          this);
+          this, null);
 
       // Drops the first command element of the find-item panel; this depends on the order
       // FindItemVM builds them in.

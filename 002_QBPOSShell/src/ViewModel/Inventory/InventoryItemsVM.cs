@@ -11,7 +11,6 @@ using Autofac;
 using Intuit.LORVIVIO.BusinessLogic.Model;
 using Intuit.LORVIVIO.Common;
 using Intuit.LORVIVIO.QBPOSInterop;
-using Intuit.LORVIVIO.QBPOSInterop.Extensions;
 using QBPOSShell.Utils;
 using QBPOSShell.ViewModel.Basket;
 using QBPOSShell.ViewModel.Receiving;
@@ -135,7 +134,7 @@ namespace QBPOSShell.ViewModel.Inventory
                     Where(cmd =>
                         (cmd.Command.REPLState == "QBPOS\\Assembly" || cmd.Command.REPLState == "QBPOS\\Group") &&
                             cmd.Command.Command.Equals("NewInventory", StringComparison.OrdinalIgnoreCase) &&
-                            cmd.Status == CommandStatus.Succeeded);
+                            cmd.Status == CommandStatus.Success);
                 // Each qualifying command is paired with the next arrival of the root "QBPOS"
                 // state only, through Take(1). Later returns to the root state do not trigger
                 // another switch back, and the switch waits until the shell has actually left the

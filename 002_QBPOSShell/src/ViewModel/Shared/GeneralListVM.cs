@@ -14,6 +14,7 @@ using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using QBPOSShell.Properties;
 using QBPOSShell.Utils;
+using QBPOSShell.ViewModel.Basket;
 
 namespace QBPOSShell.ViewModel.Shared
 {
@@ -131,6 +132,8 @@ namespace QBPOSShell.ViewModel.Shared
         public string KeywordSearch { get; private set; }
         protected string KeywordSearchProtected { set { KeywordSearch = value; } }
         public ImageSource AreaImageSource { get { return new BitmapImage(AreaImageSourceUri()); } }
+        public BasketVM Basket { get; protected set; }
+        public DelegatingCommand IWTReprintTagsCmd { get; protected set; }
 
         public bool IsDetailsVisible
         {
@@ -175,6 +178,19 @@ namespace QBPOSShell.ViewModel.Shared
             var points = Context.Resolve<AddonLoader>().GetAccessPoints(POSAccessPoint.SideButton, area);
             points.AddToDisposer(this);
             return points.Commands ?? Enumerable.Empty<IDesignableCommand>();
+        }
+
+        /// <summary>The add-ons' detail panels for the area the list's reports name (e.g. Inventory).</summary>
+        protected object AddonPanels
+        {
+            get
+            {
+                POSArea area;
+                if (!Enum.TryParse(ReportArea, out area)) return null;
+                var panels = Context.Resolve<AddonLoader>().GetPanels(area);
+                panels.AddToDisposer(this);
+                return panels.Expanders;
+            }
         }
 
         /// <summary>Visible while the engine's visibility list grants the path, e.g. "ShowModal/newPO".</summary>
@@ -266,6 +282,7 @@ namespace QBPOSShell.ViewModel.Shared
         }
 
         protected bool CanDoSelectionBased() { return IsSelectionValid(); }
+        protected bool OneOrMoreSelectionExist() { return SelectionReceiver.HasSelection; }
         protected bool CanDoEdit() { return InternalCanEdit(); }
         protected bool DetailEntryValid() { return DetailEntry != null && DetailEntry.Id.HasValue; }
 
