@@ -49,7 +49,12 @@ namespace QBPOSShell.ViewModel
             _addons = context.Resolve<AddonLoader>();
             ScanHandlers = _addons.GetScanHandlers(schemaType == SchemaType.Voucher ? POSArea.Voucher : POSArea.Receipt);
             ScanHandlers.AddToDisposer(this);
-            FindItem = new FindItemVM(Preferences, Acl, context.Resolve<InventoryLookup>(), POSService, this, null);
+            // "List Select" picks items from the item list into the basket of this document.
+            var listSelect = new DelegatingCommand
+            {
+                ExecuteRequested = _ => { Messenger.HoldMessage(BasketTargetMessage()); POSCommands.ExecuteUICommand("Inventory"); }
+            };
+            FindItem = new FindItemVM(Preferences, Acl, context.Resolve<InventoryLookup>(), POSService, this, listSelect);
             QuickPickCommand = new SideCommand { Caption = "Quick Pick", ID = "QuickPick", Command = new DelegatingCommand { ExecuteRequested = _ => QuickPick.Toggle() } };
             NewInventoryItem = new DelegatingCommand
             {
