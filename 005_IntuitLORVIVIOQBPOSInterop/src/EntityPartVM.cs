@@ -33,18 +33,22 @@ namespace Intuit.LORVIVIO.QBPOSInterop
     }
 
     /// <summary>
-    /// The dialog of an entity part: reads the document of the state, sends each field the part
-    /// changes to the engine and rereads the document whenever the engine comes back to the state.
+    /// The dialog of an entity part over the document of the state: the fields the part changes go
+    /// to the engine at once (Direct) or on OK (Dialog); the document is reread whenever the engine
+    /// comes back to the state.
     /// </summary>
     public class EntityPartEditVM : CombinedDlgVM
     {
-        public EntityPartEditVM(POSService service, string state, ServiceData data, string partName, Func<ServiceData, EntityPartVM> createPart)
+        public EntityPartEditVM(POSService service, string state, ServiceData data, string partName, EntityPartMode mode, Func<ServiceData, EntityPartVM> createPart)
             : base(service, createPart(data))
         {
             PartID = partName;
             var part = (EntityPartVM)Entity;
             part.Parent = this;
-            data.NotifyFieldModify.Subscribe(args => service.REPLCommand(new FldSetCommand(state, args.FieldName, args.Value))).AddToDisposer(this);
+            var changes = data.NotifyFieldModify.Select(args => new FldSetCommand(state, args.FieldName, args.Value));
+            if (mode == EntityPartMode.Dialog)
+                changes = changes.Buffer(Observable.FromEventPattern(this, "RequestOK")).Take(1).SelectMany(sets => sets);
+            changes.Subscribe(set => service.REPLCommand(set)).AddToDisposer(this);
             StateSubscription = service.StateSub.Where(s => s == state).Subscribe(_ =>
             {
                 data.ReRead();

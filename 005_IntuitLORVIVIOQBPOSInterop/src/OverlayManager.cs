@@ -134,7 +134,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             var service = _context.Resolve<POSService>();
             var data = new ServiceData(null, SchemaHelper.GetEntitySchema(service, schemaType), service);
             ServiceHelper.ReadServiceData(service, data);
-            return ShowViewModel(state, () => new EntityPartEditVM(service, state, data, partName, createPart));
+            return ShowViewModel(state, () => new EntityPartEditVM(service, state, data, partName, mode, createPart));
         }
 
         /// <summary>Shows the edit dialog of a document line in state, with the line layout layoutName.</summary>
