@@ -25,7 +25,7 @@ namespace QBPOSShell.ViewModel
     /// voucher in QBPOS\Voucher): the engine's current record and its lines, reread each time the
     /// engine comes back to the state; the item find box, quick pick, side buttons, hold and print.
     /// </summary>
-    public abstract class DocumentVM<T> : RegionViewModel, IREPLState where T : DocItemVM
+    public abstract class DocumentVM<T> : RegionViewModel, IREPLState, IFieldLabels where T : DocItemVM
     {
         readonly Subject<Unit> _whenReloaded = new Subject<Unit>();
         readonly AddonLoader _addons;
@@ -49,7 +49,12 @@ namespace QBPOSShell.ViewModel
             _addons = context.Resolve<AddonLoader>();
             ScanHandlers = _addons.GetScanHandlers(schemaType == SchemaType.Voucher ? POSArea.Voucher : POSArea.Receipt);
             ScanHandlers.AddToDisposer(this);
-            FindItem = new FindItemVM(Preferences, Acl, context.Resolve<InventoryLookup>(), POSService, this, null);
+            // "List Select" picks items from the item list into the basket of this document.
+            var listSelect = new DelegatingCommand
+            {
+                ExecuteRequested = _ => { Messenger.HoldMessage(BasketTargetMessage()); POSCommands.ExecuteUICommand("Inventory"); }
+            };
+            FindItem = new FindItemVM(Preferences, Acl, context.Resolve<InventoryLookup>(), POSService, this, listSelect);
             QuickPickCommand = new SideCommand { Caption = "Quick Pick", ID = "QuickPick", Command = new DelegatingCommand { ExecuteRequested = _ => QuickPick.Toggle() } };
             NewInventoryItem = new DelegatingCommand
             {
@@ -172,6 +177,14 @@ namespace QBPOSShell.ViewModel
             _addons.AddonChangeObserver.OnNext(AddonAdapterFactory()());
             RaisePropertyChanged(string.Empty);
             _whenReloaded.OnNext(Unit.Default);
+        }
+
+        /// <summary>The caption the engine's schema gives a line field (or a document field), the item grids' headers.</summary>
+        public string FieldLabel(string fieldName)
+        {
+            var items = Data.ScopeSchema.GetScopeByName("ItemList") as ServiceScope;
+            var field = (items == null ? null : items.GetServiceFieldByName(fieldName)) ?? Data.ScopeSchema.GetServiceFieldByName(fieldName);
+            return field == null ? fieldName : field.Caption;
         }
 
         /// <summary>The side buttons add-ons give this area.</summary>
