@@ -22,7 +22,9 @@ using QBPOSShell.PreMFA;
 using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using QBPOSShell.Lookup;
+using QBPOSShell.ViewModel.Customers;
 using QBPOSShell.ViewModel.Department;
+using QBPOSShell.ViewModel.Inventory;
 using QBPOSShell.ViewModel.Receiving;
 using QBPOSShell.ViewModel.Sale;
 using QBPOSShell.ViewModel.Shared;
@@ -161,6 +163,9 @@ namespace QBPOSShell.ViewModel
             _commands.RegisterUICommand("departments", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new DepartmentsVM(_context, 0)) });
             _commands.RegisterUICommand("vouchers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new ReceiveHistoryVm(_context, 0)) });
             _commands.RegisterUICommand("heldvouchers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new HeldVouchersVm(_context, 0)) });
+            _commands.RegisterUICommand("customers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new CustomersVM(_context, 0)) });
+            _commands.RegisterUICommand("Inventory", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new InventoryItemsVM(_context, 0)) });
+            _commands.RegisterUICommand("vendors", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new VendorsVM(_context, 0)) });
             // The lookups fill once a user has logged in, when the company database is open.
             _service.ConnectionStateChanges.Where(change => change == ConnectionStateChange.Login).Subscribe(_ =>
             {
