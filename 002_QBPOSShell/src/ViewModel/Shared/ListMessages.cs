@@ -25,3 +25,12 @@ namespace QBPOSShell.ViewModel
         public string State { get; private set; }
     }
 }
+
+namespace QBPOSShell.View.Shared
+{
+    /// <summary>A popup of a list's detail pane asks for Width; the list widens the pane to it.</summary>
+    public class PopupWidthMessage
+    {
+        public double Width { get; set; }
+    }
+}
