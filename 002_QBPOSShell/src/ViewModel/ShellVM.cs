@@ -178,6 +178,18 @@ namespace QBPOSShell.ViewModel
                 new EditVendorVM(_service, _context.Resolve<AccessControlList>(), _context), _context.Resolve<AddonLoader>()));
         }
 
+        /// <summary>New customer, department, vendor or item (main menu, home page): the area's list with the engine's new entity edit on it.</summary>
+        public void ExecuteNewCustomerCommand() { ShowListNew(new CustomersVM(_context, 0)); }
+        public void ExecuteNewDepartmentCommand() { ShowListNew(new DepartmentsVM(_context, 0)); }
+        public void ExecuteNewVendorCommand() { ShowListNew(new VendorsVM(_context, 0)); }
+        public void ExecuteNewInventoryItemCommand() { ShowListNew(new InventoryItemsVM(_context, 0)); }
+
+        void ShowListNew<T>(GeneralListVM<T> list) where T : EntityVM
+        {
+            Overlay.ShowViewModel("QBPOS", list);
+            list.NewCommand.Execute(null);
+        }
+
         /// <summary>Prints a former or held document again: sid, and its area ("Receipt", "HeldVoucher", …).</summary>
         public void ExecuteReprint(string sid, string area)
         {
