@@ -72,6 +72,7 @@ namespace QBPOSShell.ViewModel
 
             _service.StateSub.Subscribe(ShowStateScreen);
             TopBar = new TopBarVM(context);
+            _service.ConnectionStateChanges.Where(change => change == ConnectionStateChange.Connected).Take(1).ObserveOnDispatcher().Subscribe(_ => CreateHomePage());
             _service.ConnectionStateChanges.Where(change => change == ConnectionStateChange.Login).ObserveOnDispatcher().Subscribe(_ => ShowWelcomeScreenAtLogon());
         }
 
@@ -429,6 +430,121 @@ namespace QBPOSShell.ViewModel
                 _service.REPLCommand(new RootCommand("sale")).OnSuccess().ObserveOnDispatcher()
                     .Subscribe(_ => DlgOverlay.ShowViewModel(SaleVM.SaleREPLState, new TakeReturnItemVM(_context, DlgOverlay, receiptSid, name)));
         }
+        #endregion
+
+        #region Home page and menus
+
+        /// <summary>The main and help menus (also the reports and "I want to" menus).</summary>
+        public MainMenuVM MainMenuVM { get; private set; }
+
+        /// <summary>The home page's widget: getting started, the reports or the navigator.</summary>
+        public HomePageWidgetVM HomePage { get; private set; }
+
+        public StickyNotesVM StickyNotes { get; private set; }
+
+        public ReportsWidgetVM ReportsWidget { get; private set; }
+
+        /// <summary>The open and traced areas of the Ctrl+Tab switcher and the Windows menu.</summary>
+        public SwitchToVM SwitchTo { get; private set; }
+
+        public ICommand CtrlTabCommand { get; private set; }
+
+        /// <summary>The EMV menu's PIN pad update: the pad's EMV debit data updated or refreshed.</summary>
+        public ICommand UpdatePinPadCommand { get; private set; }
+
+        /// <summary>Shows the technical support menu in the help menu.</summary>
+        public ICommand ShowSupportMenuCommand { get; private set; }
+
+        /// <summary>
+        /// Made once the engine is connected, since the menus and the navigator query it as they are made.
+        /// </summary>
+        private void CreateHomePage()
+        {
+            var acl = _context.Resolve<AccessControlList>();
+            MainMenuVM = new MainMenuVM(_context, Overlay);
+            SwitchTo = new SwitchToVM(_context, new NavigationTracePOSStorage(_service));
+            MainMenuVM.SwitchMenu = SwitchTo;
+            HomePage = new HomePageWidgetVM(_context, acl, MainMenuVM);
+            StickyNotes = new StickyNotesVM(_context, true);
+            ReportsWidget = new ReportsWidgetVM(_context, acl);
+            CtrlTabCommand = new DelegatingCommand { ExecuteRequested = _ => SwitchToNext() };
+            UpdatePinPadCommand = new DelegatingCommand { ExecuteRequested = _ => DlgOverlay.ShowViewModel("", new UpdatePinPadVM(_context, DlgOverlay)) };
+            ShowSupportMenuCommand = new DelegatingCommand { ExecuteRequested = _ => MainMenuVM.IsTechSupportMenuVisible = true };
+            Messenger.WhenMessage<ViewOpened>().ObserveOnDispatcher().Subscribe(opened => SwitchTo.ViewOpened(opened.Area));
+            Messenger.WhenMessage<InProgressChanged>().ObserveOnDispatcher().Subscribe(changed =>
+            {
+                SwitchTo.PopulateSwitchToCommands();
+                var next = changed.SwitchToNextWindow ? SwitchTo.NextSwitchToCommand : null;
+                if (next != null)
+                    next.TargetCommand.Execute(next);
+            });
+            _service.WhenDataAvailable.DistinctUntilChanged().ObserveOnDispatcher().Subscribe(available =>
+            {
+                if (!available)
+                {
+                    StickyNotes.Disconnected();
+                    ReportsWidget.Disconnected();
+                    return;
+                }
+                MainMenuVM.LoadReports();
+                MainMenuVM.Connected();
+                StickyNotes.Connected();
+                ReportsWidget.Connected();
+                Task.Run(() => MainMenuVM.setBatchCloseHr(true));
+            });
+            var prefs = _context.Resolve<Preferences>();
+            prefs.WhenLoaded.Where(_ => string.IsNullOrEmpty(prefs.General.ShareData)).Take(1).ObserveOnDispatcher()
+                .Subscribe(_ => DlgOverlay.ShowViewModel("", new AskPermissionForUserStudyVM(_service, false)));
+            QuickFind = new QuickFind(_service, _commands);
+            QuickFind.UseDefaultHelpFile();
+            QuickFind.TextToSearch = string.Empty;
+            QuickFind.AreaEvent += (sender, area) => RaisePropertyChanged("QuickFindHits");
+            RaisePropertyChanged("");
+        }
+
+        /// <summary>The home page's quick find: customers, items, receipts, help topics and commands matching the typed text.</summary>
+        public QuickFind QuickFind { get; private set; }
+
+        public IEnumerable<object> QuickFindHits
+        {
+            get { return QuickFind.AreaResults.SelectMany(area => area.Results).ToList(); }
+        }
+
+        /// <summary>
+        /// Opens what the quick find found: runs the command, shows the help topic, opens the record
+        /// in the engine, or for "see more" the area's list.
+        /// </summary>
+        public object QuickFindSelected
+        {
+            get { return null; }
+            set
+            {
+                var found = value as CommandEntity;
+                var topic = value as TopicEntry;
+                var record = value as ServiceData;
+                var more = value as SeeMoreResults;
+                if (found != null)
+                    found.Command.Execute(null);
+                else if (topic != null)
+                    QuickFind.HtmlHelp(IntPtr.Zero, QuickFind.HelpFile + "::" + topic.Url, 0, 0);
+                else if (record != null)
+                    _commands.ShowDocumnentsInLegacy(record.Entity, record.Id.ToString());
+                else if (more != null)
+                    _commands.ExecuteUICommand(more.Area == QuickFind.CustomerArea ? "customers" : more.Area == QuickFind.InventoryArea ? "Inventory" : "receipts");
+            }
+        }
+
+        /// <summary>
+        /// Ctrl+Tab: picks an open or traced area in the switcher and reopens it.
+        /// </summary>
+        private void SwitchToNext()
+        {
+            var switchable = Overlay.ViewModel as ISwitchable;
+            var next = SwitchTo.GetNextMRUSwitchToCommand(switchable == null ? "Home" : switchable.GetTraceArea());
+            if (next != null)
+                next.TargetCommand.Execute(next);
+        }
+
         #endregion
     }
 }
