@@ -25,7 +25,9 @@ using Intuit.LORVIVIO.QBPOSInterop.ACL;
 using Intuit.LORVIVIO.QBPOSInterop.Addons;
 using QBPOSShell.Lookup;
 using QBPOSShell.ViewModel.AskPermission;
+using QBPOSShell.ViewModel.Customers;
 using QBPOSShell.ViewModel.Department;
+using QBPOSShell.ViewModel.Inventory;
 using QBPOSShell.ViewModel.Receiving;
 using QBPOSShell.ViewModel.Reports;
 using QBPOSShell.ViewModel.Sale;
@@ -71,6 +73,7 @@ namespace QBPOSShell.ViewModel
 
             _service.StateSub.DistinctUntilChanged().Subscribe(ShowStateScreen);
             TopBar = new TopBarVM(context);
+            _service.ConnectionStateChanges.Where(change => change == ConnectionStateChange.Connected).Take(1).ObserveOnDispatcher().Subscribe(_ => CreateHomePage());
             _service.ConnectionStateChanges.Where(change => change == ConnectionStateChange.Login).ObserveOnDispatcher().Subscribe(_ => ShowWelcomeScreenAtLogon());
         }
 
@@ -172,6 +175,9 @@ namespace QBPOSShell.ViewModel
             _commands.RegisterUICommand("departments", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new DepartmentsVM(_context, 0)) });
             _commands.RegisterUICommand("vouchers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new ReceiveHistoryVm(_context, 0)) });
             _commands.RegisterUICommand("heldvouchers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new HeldVouchersVm(_context, 0)) });
+            _commands.RegisterUICommand("customers", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new CustomersVM(_context, 0)) });
+            _commands.RegisterUICommand("Inventory", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new InventoryItemsVM(_context, 0)) });
+            _commands.RegisterUICommand("vendors", new DelegatingCommand { ExecuteRequested = _ => Overlay.ShowViewModel("QBPOS", new VendorsVM(_context, 0)) });
             // The lookups fill once a user has logged in, when the company database is open.
             _service.ConnectionStateChanges.Where(change => change == ConnectionStateChange.Login).Subscribe(_ =>
             {
@@ -182,6 +188,18 @@ namespace QBPOSShell.ViewModel
             });
             RegisterStateScreen(@"QBPOS\Vendor", () => new EntityEditVM(_service, @"QBPOS\Vendor",
                 new EditVendorVM(_service, _context.Resolve<AccessControlList>(), _context), _context.Resolve<AddonLoader>()));
+        }
+
+        /// <summary>New customer, department, vendor or item (main menu, home page): the area's list with the engine's new entity edit on it.</summary>
+        public void ExecuteNewCustomerCommand() { ShowListNew(new CustomersVM(_context, 0)); }
+        public void ExecuteNewDepartmentCommand() { ShowListNew(new DepartmentsVM(_context, 0)); }
+        public void ExecuteNewVendorCommand() { ShowListNew(new VendorsVM(_context, 0)); }
+        public void ExecuteNewInventoryItemCommand() { ShowListNew(new InventoryItemsVM(_context, 0)); }
+
+        void ShowListNew<T>(GeneralListVM<T> list) where T : EntityVM
+        {
+            Overlay.ShowViewModel("QBPOS", list);
+            list.NewCommand.Execute(null);
         }
 
         /// <summary>Prints a former or held document again: sid, and its area ("Receipt", "HeldVoucher", …).</summary>
@@ -419,6 +437,121 @@ namespace QBPOSShell.ViewModel
                 _service.REPLCommand(new RootCommand("sale")).OnSuccess().ObserveOnDispatcher()
                     .Subscribe(_ => DlgOverlay.ShowViewModel(SaleVM.SaleREPLState, new TakeReturnItemVM(_context, DlgOverlay, receiptSid, name)));
         }
+        #endregion
+
+        #region Home page and menus
+
+        /// <summary>The main and help menus (also the reports and "I want to" menus).</summary>
+        public MainMenuVM MainMenuVM { get; private set; }
+
+        /// <summary>The home page's widget: getting started, the reports or the navigator.</summary>
+        public HomePageWidgetVM HomePage { get; private set; }
+
+        public StickyNotesVM StickyNotes { get; private set; }
+
+        public ReportsWidgetVM ReportsWidget { get; private set; }
+
+        /// <summary>The open and traced areas of the Ctrl+Tab switcher and the Windows menu.</summary>
+        public SwitchToVM SwitchTo { get; private set; }
+
+        public ICommand CtrlTabCommand { get; private set; }
+
+        /// <summary>The EMV menu's PIN pad update: the pad's EMV debit data updated or refreshed.</summary>
+        public ICommand UpdatePinPadCommand { get; private set; }
+
+        /// <summary>Shows the technical support menu in the help menu.</summary>
+        public ICommand ShowSupportMenuCommand { get; private set; }
+
+        /// <summary>
+        /// Made once the engine is connected, since the menus and the navigator query it as they are made.
+        /// </summary>
+        private void CreateHomePage()
+        {
+            var acl = _context.Resolve<AccessControlList>();
+            MainMenuVM = new MainMenuVM(_context, Overlay);
+            SwitchTo = new SwitchToVM(_context, new NavigationTracePOSStorage(_service));
+            MainMenuVM.SwitchMenu = SwitchTo;
+            HomePage = new HomePageWidgetVM(_context, acl, MainMenuVM);
+            StickyNotes = new StickyNotesVM(_context, true);
+            ReportsWidget = new ReportsWidgetVM(_context, acl);
+            CtrlTabCommand = new DelegatingCommand { ExecuteRequested = _ => SwitchToNext() };
+            UpdatePinPadCommand = new DelegatingCommand { ExecuteRequested = _ => DlgOverlay.ShowViewModel("", new UpdatePinPadVM(_context, DlgOverlay)) };
+            ShowSupportMenuCommand = new DelegatingCommand { ExecuteRequested = _ => MainMenuVM.IsTechSupportMenuVisible = true };
+            Messenger.WhenMessage<ViewOpened>().ObserveOnDispatcher().Subscribe(opened => SwitchTo.ViewOpened(opened.Area));
+            Messenger.WhenMessage<InProgressChanged>().ObserveOnDispatcher().Subscribe(changed =>
+            {
+                SwitchTo.PopulateSwitchToCommands();
+                var next = changed.SwitchToNextWindow ? SwitchTo.NextSwitchToCommand : null;
+                if (next != null)
+                    next.TargetCommand.Execute(next);
+            });
+            _service.WhenDataAvailable.DistinctUntilChanged().ObserveOnDispatcher().Subscribe(available =>
+            {
+                if (!available)
+                {
+                    StickyNotes.Disconnected();
+                    ReportsWidget.Disconnected();
+                    return;
+                }
+                MainMenuVM.LoadReports();
+                MainMenuVM.Connected();
+                StickyNotes.Connected();
+                ReportsWidget.Connected();
+                Task.Run(() => MainMenuVM.setBatchCloseHr(true));
+            });
+            var prefs = _context.Resolve<Preferences>();
+            prefs.WhenLoaded.Where(_ => string.IsNullOrEmpty(prefs.General.ShareData)).Take(1).ObserveOnDispatcher()
+                .Subscribe(_ => DlgOverlay.ShowViewModel("", new AskPermissionForUserStudyVM(_service, false)));
+            QuickFind = new QuickFind(_service, _commands);
+            QuickFind.UseDefaultHelpFile();
+            QuickFind.TextToSearch = string.Empty;
+            QuickFind.AreaEvent += (sender, area) => RaisePropertyChanged("QuickFindHits");
+            RaisePropertyChanged("");
+        }
+
+        /// <summary>The home page's quick find: customers, items, receipts, help topics and commands matching the typed text.</summary>
+        public QuickFind QuickFind { get; private set; }
+
+        public IEnumerable<object> QuickFindHits
+        {
+            get { return QuickFind.AreaResults.SelectMany(area => area.Results).ToList(); }
+        }
+
+        /// <summary>
+        /// Opens what the quick find found: runs the command, shows the help topic, opens the record
+        /// in the engine, or for "see more" the area's list.
+        /// </summary>
+        public object QuickFindSelected
+        {
+            get { return null; }
+            set
+            {
+                var found = value as CommandEntity;
+                var topic = value as TopicEntry;
+                var record = value as ServiceData;
+                var more = value as SeeMoreResults;
+                if (found != null)
+                    found.Command.Execute(null);
+                else if (topic != null)
+                    QuickFind.HtmlHelp(IntPtr.Zero, QuickFind.HelpFile + "::" + topic.Url, 0, 0);
+                else if (record != null)
+                    _commands.ShowDocumnentsInLegacy(record.Entity, record.Id.ToString());
+                else if (more != null)
+                    _commands.ExecuteUICommand(more.Area == QuickFind.CustomerArea ? "customers" : more.Area == QuickFind.InventoryArea ? "Inventory" : "receipts");
+            }
+        }
+
+        /// <summary>
+        /// Ctrl+Tab: picks an open or traced area in the switcher and reopens it.
+        /// </summary>
+        private void SwitchToNext()
+        {
+            var switchable = Overlay.ViewModel as ISwitchable;
+            var next = SwitchTo.GetNextMRUSwitchToCommand(switchable == null ? "Home" : switchable.GetTraceArea());
+            if (next != null)
+                next.TargetCommand.Execute(next);
+        }
+
         #endregion
     }
 }
