@@ -174,7 +174,8 @@ namespace QBPOSShell.ViewModel
                 _context.Resolve<CustomerLookup>().LoadData();
                 _context.Resolve<InventoryLookup>().LoadData();
             });
-            RegisterStateScreen(@"QBPOS\Vendor", () => new EntityEditVM(_service, @"QBPOS\Vendor",
+            // The vendor list shows its own edit on its overlay; elsewhere (the voucher's new vendor) the edit is the screen.
+            RegisterStateScreen(@"QBPOS\Vendor", () => (object)(Overlay.ViewModel as VendorsVM) ?? new EntityEditVM(_service, @"QBPOS\Vendor",
                 new EditVendorVM(_service, _context.Resolve<AccessControlList>(), _context), _context.Resolve<AddonLoader>()));
         }
 
