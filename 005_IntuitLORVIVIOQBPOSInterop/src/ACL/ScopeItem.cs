@@ -20,3 +20,12 @@ namespace Intuit.LORVIVIO.QBPOSInterop.ACL
         public const int ItemCustomization = 100;
     }
 }
+
+namespace Intuit.LORVIVIO.QBPOSInterop.ACL
+{
+    /// <summary>Named indexes into the security control list: editing a detail pane's layout is the layout customizing right.</summary>
+    public static class SCFuncs
+    {
+        public const int kUIeditlayout = AclSclFields.ItemCustomization;
+    }
+}
