@@ -12,13 +12,16 @@ namespace Intuit.LORVIVIO.Common
     }
 
     /// <summary>
-    /// Sent when the list of documents in progress changes. SwitchToNextWindow asks to switch
-    /// away from the document SwitchingFrom.
+    /// Sent to put the keyboard focus back on the home page.
     /// </summary>
     public class SetHomeFocusMessage
     {
     }
 
+    /// <summary>
+    /// Sent when the list of documents in progress changes. SwitchToNextWindow asks to switch
+    /// away from the document SwitchingFrom.
+    /// </summary>
     public class InProgressChanged
     {
         public bool SwitchToNextWindow { get; set; }
