@@ -18,6 +18,18 @@ namespace Intuit.LORVIVIO.Common
     {
     }
 
+    /// <summary>Shows (Show) or hides the quick-pick panel of the sale screen.</summary>
+    public class QuickPickMessage
+    {
+        public bool Show { get; set; }
+    }
+
+    /// <summary>Sent by the sale screen to put the keyboard focus on the customer lookup.</summary>
+    public class FocusCustomerLookUpMessage
+    {
+        public bool Show { get; set; }
+    }
+
     /// <summary>
     /// Sent when the list of documents in progress changes. SwitchToNextWindow asks to switch
     /// away from the document SwitchingFrom.

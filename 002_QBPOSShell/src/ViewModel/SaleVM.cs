@@ -148,6 +148,7 @@ namespace QBPOSShell.ViewModel
 
             // Entering the engine's Customer state opens the customer editor over the receipt.
             POSService.StateSub.Where(state => state == "QBPOS\\Customer").Subscribe(EditCustomer).AddToDisposer(this);
+            Messenger.WhenMessage<FocusCustomerLookUpMessage>().Subscribe(_ => ExecuteFocusCustomers(null)).AddToDisposer(this);
 
             POSService.InputSub.Where(args => args.InputName == "NotEnoughQty").Subscribe(
                 args =>  ExecuteSaleItemZeroQtyOrPrice(args, true)).AddToDisposer(this);

@@ -5,17 +5,27 @@ using System.Windows.Controls;
 using QBPOSShell.Utils;
 using QBPOSShell.ViewModel;
 using System.Windows.Data;
+using System.Windows.Input;
+using Intuit.LORVIVIO.Common;
 
 namespace QBPOSShell.View.Sale
 {
 	public partial class SaleItems : UserControl 
 	{
+        public event EventHandler OnChangeFocusOnTab;
+        public event EventHandler OnChangeFocusOnShiftTab;
+
+        public bool InEditMode { get; private set; }
+
 		public SaleItems()
 		{
 			// Required to initialize variables
 			InitializeComponent();
             DataContextChanged += new System.Windows.DependencyPropertyChangedEventHandler(SaleItems_DataContextChanged);
             ItemsGrid.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(ItemsGrid_SelectionChanged);
+            ItemsGrid.PreviewKeyDown += ItemsGrid_PreviewKeyDown;
+            ItemsGrid.BeginningEdit += (s, e) => InEditMode = true;
+            ItemsGrid.CellEditEnding += (s, e) => InEditMode = false;
 		}
 
 
@@ -124,6 +134,43 @@ namespace QBPOSShell.View.Sale
                 // The last added item is the target when several are selected at once.
                 ItemsGrid.ScrollIntoView(e.AddedItems[e.AddedItems.Count-1]);
             }
+        }
+
+        /// <summary>
+        /// The grid is one Tab stop: Tab leaves it forward and Shift+Tab backward, and the parent
+        /// says where focus goes.
+        /// </summary>
+        void ItemsGrid_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key != Key.Tab)
+                return;
+            var handler = e.KeyboardDevice.Modifiers == ModifierKeys.Shift ? OnChangeFocusOnShiftTab : OnChangeFocusOnTab;
+            if (handler == null)
+                return;
+            handler(this, null);
+            e.Handled = true;
+        }
+
+        public void RequestFocusForGrid()
+        {
+            FocusCell(0, 0);
+        }
+
+        public void RequestFocusForGridInReverseOrder()
+        {
+            FocusCell(ItemsGrid.Items.Count - 1, ItemsGrid.Columns.Count - 1);
+        }
+
+        void FocusCell(int row, int column)
+        {
+            XamlHelper.SetFocus(ItemsGrid);
+            if (row >= 0 && column >= 0)
+                ItemsGrid.CurrentCell = new DataGridCellInfo(ItemsGrid.Items[row], ItemsGrid.Columns[column]);
+        }
+
+        public void DatagridEndEdit()
+        {
+            ItemsGrid.CommitEdit(DataGridEditingUnit.Row, true);
         }
 	}
 }

@@ -46,10 +46,4 @@ namespace QBPOSShell.ViewModel.Sale
             RaisePropertyChanged("Groups");
         }
     }
-
-    /// <summary>Shows (Show) or hides the quick-pick panel of the sale screen.</summary>
-    public class QuickPickMessage
-    {
-        public bool Show { get; set; }
-    }
 }
