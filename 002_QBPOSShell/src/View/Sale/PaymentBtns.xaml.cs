@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -23,8 +24,10 @@ namespace QBPOSShell.View.Sale
 
         void PaymentBtns_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            var shown = buttons.Children.OfType<Button>().Where(b => b.IsVisible && b.IsEnabled).ToList();
-            if (e.Key != Key.Tab || shown.Count == 0)
+            if (e.Key != Key.Tab)
+                return;
+            var shown = ShownButtons().ToList();
+            if (shown.Count == 0)
                 return;
             var back = e.KeyboardDevice.Modifiers == ModifierKeys.Shift;
             var handler = back ? OnChangeFocusToParentOnShiftTab : OnChangeFocusOnTab;
@@ -39,7 +42,12 @@ namespace QBPOSShell.View.Sale
         /// </summary>
         public void GetFocusOnShiftTab()
         {
-            XamlHelper.SetFocus(buttons.Children.OfType<Button>().LastOrDefault(b => b.IsVisible && b.IsEnabled));
+            XamlHelper.SetFocus(ShownButtons().LastOrDefault());
+        }
+
+        IEnumerable<Button> ShownButtons()
+        {
+            return buttons.Children.OfType<Button>().Where(b => b.IsVisible && b.IsEnabled);
         }
     }
 }
