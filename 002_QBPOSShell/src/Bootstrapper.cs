@@ -87,11 +87,9 @@ namespace QBPOSShell
             // Its constructor watches the engine's connection, on which the hourly e-commerce check starts.
             container.Resolve<EcommerceAuthentication>();
             var shellVM = container.Resolve<ShellVM>();
-            // A decorator waits for the next view model of its type that the overlay or its dialog overlay shows.
-            var shown = new[] { shellVM.Overlay, shellVM.DlgOverlay }
-                .Select(overlay => Observable.FromEventPattern(overlay, "ViewModelChanged").Select(_ => overlay.ViewModel)).Merge();
+            // A decorator waits for the next view model of its type that an overlay shows, or a dialog holds.
             container.Resolve<Jinxer>().Decorators
-                .SelectMany(decorator => shown
+                .SelectMany(decorator => OverlayManager.WhenShown
                     .Where(vm => decorator.Item2.IsInstanceOfType(vm))
                     .Take(1)
                     .Select(vm => Tuple.Create(decorator.Item1, vm)))

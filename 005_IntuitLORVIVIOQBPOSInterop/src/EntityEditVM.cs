@@ -287,6 +287,11 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             {
                 Service.REPLCommand(ReturnToState);
             }
+            // The engine has saved or closed the entity: the overlay takes the edit off.
+            if (args.Command == ApplicationCommands.Save)
+                OKExecute(null);
+            else
+                CancelExecute(null);
         }
     }
 }

@@ -137,14 +137,30 @@ namespace QBPOSShell.ViewModel
             Func<object> createScreen;
             if (_stateScreens.TryGetValue(replState, out createScreen))
             {
+                var screen = createScreen();
+                // A screen already shown stays as it is (the vendor list showing its own vendor edit).
+                if (screen == Overlay.ViewModel)
+                    return;
                 _logger.Debug("Showing the screen of " + replState);
-                Overlay.ShowViewModel(replState, _stateScreen = createScreen());
+                DisposeStateScreen();
+                Overlay.ShowViewModel(replState, _stateScreen = screen);
             }
-            else if (replState == "QBPOS" && Overlay.ViewModel == _stateScreen)
+            else if (replState == "QBPOS" && _stateScreen != null)
             {
                 // Back at the engine's root: the state whose screen is shown has ended.
-                Overlay.ClearViewModel();
+                if (Overlay.ViewModel == _stateScreen)
+                    Overlay.ClearViewModel();
+                DisposeStateScreen();
             }
+        }
+
+        /// <summary>An ended state's screen answers no more of the engine's inputs.</summary>
+        private void DisposeStateScreen()
+        {
+            var disposable = _stateScreen as IDisposable;
+            if (disposable != null)
+                disposable.Dispose();
+            _stateScreen = null;
         }
 
         /// <summary>
