@@ -20,7 +20,8 @@ namespace QBPOSShell.ViewModel
 
         protected override ReceiveItemVM CreateItem(IComponentContext context, String replState, ServiceDataScope sds)
         {
-            return new ReceiveItemVM(context, replState, sds, _overlay);
+            // The base's first load runs before _overlay is set: those lines get the shell's dialog overlay, the one VoucherVM passes.
+            return new ReceiveItemVM(context, replState, sds, _overlay ?? context.Resolve<ShellVM>().DlgOverlay);
         }
     }
 }

@@ -9,6 +9,7 @@ using Intuit.LORVIVIO.QBPOSInterop;
 using QBPOSShell.Lookup;
 using QBPOSShell.Utils;
 using QBPOSShell.ViewModel.Receiving;
+using QBPOSShell.ViewModel.Shared;
 
 namespace QBPOSShell.ViewModel
 {
@@ -33,6 +34,7 @@ namespace QBPOSShell.ViewModel
             FindVendor = new FindVendorVM(Preferences, Acl, context.Resolve<VendorLookup>(), POSService, this);
             RemoveVendor = new DelegatingCommand { ExecuteRequested = _ => POSService.REPLCommand(new FldSetCommand(REPLState, "Vendor", "")) };
             DocItemsVM = new ReceiveItemsVM(Context, REPLState, Data, DlgOverlay);
+            Customizer = new ListCustomizer(POSService, SchemaType, Reactive, "VoucherItem", Enumerable.Empty<int>(), null) { StarColumnID = 5 };
             SideCommands = new SideCommands("Voucher_Buttons", POSService,
                 new IDesignableCommand[] { QuickPickCommand, new SideCommand { Caption = "Add New Item", ID = "NewItem", Command = NewInventoryItem, Defaultness = Defaultness.Default } }
                     .Concat(AddonSideButtons(POSArea.Voucher)), Preferences);
