@@ -54,7 +54,7 @@ namespace QBPOSShell.ViewModel
             {
                 ExecuteRequested = _ => { Messenger.HoldMessage(BasketTargetMessage()); POSCommands.ExecuteUICommand("Inventory"); }
             };
-            FindItem = new FindItemVM(Preferences, Acl, context.Resolve<InventoryLookup>(), POSService, this, listSelect);
+            FindItem = new FindItemVM(Preferences, Acl, context.Resolve<InventoryLookup>(), POSService, this, listSelect) { ScanHandler = ScanHandlers.GetHandler(POSScanType.Item) };
             QuickPickCommand = new SideCommand { Caption = "Quick Pick", ID = "QuickPick", Command = new DelegatingCommand { ExecuteRequested = _ => QuickPick.Toggle() } };
             NewInventoryItem = new DelegatingCommand
             {

@@ -29,10 +29,14 @@ namespace QBPOSShell.ViewModel.Sale
 
         public DelegatingCommand PickItem { get; private set; }
 
+        /// <summary>Whether the panel is shown (the voucher's view follows it, the sale's the message).</summary>
+        public bool IsShown { get { return _shown; } }
+
         /// <summary>Shows or hides the panel beside the document's items.</summary>
         public void Toggle()
         {
             _shown = !_shown;
+            RaisePropertyChanged("IsShown");
             Messenger.SendMessage(new QuickPickMessage { Show = _shown });
         }
 
