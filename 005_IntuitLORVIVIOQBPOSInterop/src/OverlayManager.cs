@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Autofac;
 using Intuit.LORVIVIO.Common;
@@ -12,14 +11,13 @@ namespace Intuit.LORVIVIO.QBPOSInterop
     /// One overlay layer of the shell: holds the view model shown over the screen (with the REPL
     /// state it belongs to) until it is cleared. The shell's overlay has a dialog layer (DlgOverlay)
     /// and a top layer (TopOverlay) above it. A dialog view model clears itself from its layer when
-    /// it asks for OK or Cancel; a view model of an engine state, when the engine is back above it.
+    /// it asks for OK or Cancel.
     /// </summary>
     public class OverlayManager : IDisposable
     {
         private static readonly Subject<object> _shown = new Subject<object>();
         private readonly IComponentContext _context;
         private OverlayManager _dlgOverlay, _topOverlay;
-        private IDisposable _stateLeft;
 
         public OverlayManager(IComponentContext context)
         {
@@ -64,9 +62,6 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 dlg.RequestOK += DialogClosed;
                 dlg.RequestCancel += DialogClosed;
             }
-            // Leaving the state for one above it (e.g. QBPOS\Customer for QBPOS) ends the view model's part.
-            if (state != null && state.Contains("\\"))
-                _stateLeft = _context.Resolve<POSService>().StateSub.Where(s => state.StartsWith(s + "\\")).Take(1).Subscribe(_ => ClearViewModel());
             RaiseViewModelChanged();
             _shown.OnNext(viewModel);
             var combined = viewModel as CombinedDlgVM;
@@ -184,9 +179,6 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
         void Unhook()
         {
-            if (_stateLeft != null)
-                _stateLeft.Dispose();
-            _stateLeft = null;
             var dlg = ViewModel as ViewModelDlgBase;
             if (dlg != null)
             {
