@@ -51,7 +51,14 @@ namespace QBPOSShell
             builder.RegisterInstance(shell).As<Window>().As<IShellProxy>();
             builder.RegisterType<ShellVM>().SingleInstance();
             builder.RegisterType<ProgressBar>().As<IProgressBar>().SingleInstance();
-            builder.RegisterType<POSRest>().SingleInstance();
+            // The settings' environment and hosts, before anything (the batch close hour, the engine's
+            // web environment, the cloud clients) reads them.
+            builder.RegisterType<POSRest>().SingleInstance().OnActivated(e =>
+            {
+                e.Instance.WebEnvironment = Settings.Default.WebEnvironment;
+                e.Instance.CustomUri = Settings.Default.CustomResourcesUri;
+                e.Instance.CustomOAuthUri = Settings.Default.CustomOAuthUri;
+            });
             builder.RegisterType<MASProcessor>();
             builder.RegisterType<IPDController>().SingleInstance();
             builder.RegisterInstance(new AnalyticsLogger { EnableAnalyticsLogging = Settings.Default.AnalyticsLogging }).As<IAnalyticsLogger>();
@@ -86,6 +93,8 @@ namespace QBPOSShell
             service.analyticsLogger = container.Resolve<IAnalyticsLogger>();
             // Its constructor watches the engine's connection, on which the hourly e-commerce check starts.
             container.Resolve<EcommerceAuthentication>();
+            // Its constructor follows the payments connection (PaymentsMessage, the preferences at logon).
+            container.Resolve<PaymentsWidgetVM>();
             var shellVM = container.Resolve<ShellVM>();
             // A decorator waits for the next view model of its type that the overlay or its dialog overlay shows.
             var shown = new[] { shellVM.Overlay, shellVM.DlgOverlay }

@@ -49,12 +49,14 @@ namespace QBPOSShell.CloudSync.Authentication
             _kvs = _context.Resolve<KeyValueStorage>();
             SignOutCommand = new DelegatingCommand { ExecuteRequested = ExecuteSignOut };
             SetCredentials = new DelegatingCommand { ExecuteRequested = ExecuteSetCredential };
-            // Each PaymentsMessage pushes the merchant attachment flag into ShellVM and makes the
-            // view read IsPaymentsConnected again, which runs the whole getter.
+            // Each PaymentsMessage, and each load of the preferences (at logon), pushes the merchant
+            // attachment flag into ShellVM and reads the payments connection again, whether the
+            // widget is on screen or not (the shell makes this view model at its start).
             Messenger.WhenMessage<PaymentsMessage>().Subscribe(_ =>
             {
                 UpdateConnectedStatus();
             });
+            Preferences.WhenLoaded.Subscribe(_ => Task.Run(() => UpdateConnectedStatus()));
         }
 
         public string ToolText
@@ -66,7 +68,9 @@ namespace QBPOSShell.CloudSync.Authentication
         private void UpdateConnectedStatus()
         {
 			_context.Resolve<ShellVM>().ConnectedToMerchantAccount = Preferences.Merchant.AttachedToCloud;
-            RaisePropertyChanged("IsPaymentsConnected");
+            CloudCompanyName = _kvs["CloudCompanyName"];
+            PaymentsLoginName = string.IsNullOrEmpty(_kvs["PaymentsUserName"]) ? _posRest.PaymentsWebLogin : _kvs["PaymentsUserName"];
+            ReadPaymentsConnected();
         }
 
 
@@ -99,78 +103,11 @@ namespace QBPOSShell.CloudSync.Authentication
 
 
 
-        /// <summary>
-        /// The getter has side effects: it sets the tooltip, updates ShellVM, starts or stops the
-        /// MTL scheduler and may run the orphan receipt pass.
-        /// </summary>
         public bool IsPaymentsConnected
         {
             get
             {
-                try
-                {
-                    _IsPaymentsConnected = false;
-                    // The tooltip is set to the signed-out text on every read, even when the check
-                    // below then succeeds.
-                    ToolText = "You aren't signed in to your payments account";
-                    if (_context.Resolve<ShellVM>().ConnectedToMerchantAccount)
-                    {
-                        _logger.Debug("IsPaymentsSignedIn from IsPaymentsConnected");
-                        // .Result blocks the calling thread, usually the UI thread during binding,
-                        // until the sign-in check finishes.
-                        var token = Task.Run(async () => await _posRest.IsPaymentsSignedIn()).Result;
-                        var isRealm = _context.Resolve<RealmFlow>().IsValid();
-                        // Both a valid payments sign-in and a valid realm are needed to count as
-                        // connected.
-                        _IsPaymentsConnected = token && isRealm;
-
-                        _context.Resolve<ShellVM>().IsPaymentConnected = _IsPaymentsConnected;
-                        _context.Resolve<ShellVM>().CloudSyncWidget.StartMTLScheduler(_IsPaymentsConnected);
-                        if (_IsPaymentsConnected && _context.Resolve<ShellVM>().CanRunOrphanTransaction)
-                        {
-                            // The flag is cleared before the orphan count is checked, so this pass
-                            // is tried at most once until something sets the flag again.
-                            _context.Resolve<ShellVM>().CanRunOrphanTransaction = false;
-
-                            var receiptbusinessLogic = ComponentContextProvider.Context.Resolve<BusinessLogicProvider>().Receipt;
-                            if (receiptbusinessLogic.GetOrphanReceiptsCount() > 0)
-                            {
-                                _logger.Debug("*********** Run OrphanTransaction ********");
-                                // Up to 5 attempts, 200 ms apart, to get a bearer token: about one
-                                // second in total before giving up without a log entry.
-                                for (int cnt = 0; cnt < 5; cnt++)
-                                {
-                                    var tokenop = Task.Run(async () => await _posRest.GetOAuth2BearerToken()).Result;
-                                    if (!string.IsNullOrWhiteSpace(tokenop))
-                                    {
-                                        if (_service != null)
-                                        {
-                                            _logger.Debug("*********** ProcessOrphanReceipts started ********");
-                                            // The command is sent only when a token exists and the
-                                            // service was resolved; otherwise the loop goes on to
-                                            // the next attempt.
-                                            _service.REPLCommand(new REPLCommand("QBPOS", "ProcessOrphanReceipts")).OnComplete().Subscribe(_ => _context.Resolve<ShellVM>().ShowOrphanTransactions());
-                                            break;
-                                        }
-                                    }
-                                    else
-                                    {
-                                        _logger.Debug("Run OrphanTransaction token not available ");
-                                    }
-                                    System.Threading.Thread.Sleep(200);
-                                }
-                            }
-                        }
-                    }
-                    return _IsPaymentsConnected;
-                }
-                catch (Exception ex)
-                {
-                    // Any failure is reported as not connected, and the tooltip keeps the
-                    // signed-out text set at the start.
-                    _logger.Debug("IsPaymentConnected exception:" + ex.ToString());
-                    return false;
-                }
+                return _IsPaymentsConnected;
             }
             set
             {
@@ -182,6 +119,77 @@ namespace QBPOSShell.CloudSync.Authentication
         }
 
         /// <summary>
+        /// Reads the payments connection again: sets the tooltip, updates ShellVM, starts or stops
+        /// the MTL scheduler and may run the orphan receipt pass; the widget then shows it.
+        /// </summary>
+        private void ReadPaymentsConnected()
+        {
+            try
+            {
+                _IsPaymentsConnected = false;
+                // The tooltip is set to the signed-out text on every read, even when the check
+                // below then succeeds.
+                ToolText = "You aren't signed in to your payments account";
+                if (_context.Resolve<ShellVM>().ConnectedToMerchantAccount)
+                {
+                    _logger.Debug("IsPaymentsSignedIn from IsPaymentsConnected");
+                    // .Result blocks the calling thread until the sign-in check finishes.
+                    var token = Task.Run(async () => await _posRest.IsPaymentsSignedIn()).Result;
+                    var isRealm = _context.Resolve<RealmFlow>().IsValid();
+                    // Both a valid payments sign-in and a valid realm are needed to count as
+                    // connected.
+                    _IsPaymentsConnected = token && isRealm;
+
+                    _context.Resolve<ShellVM>().IsPaymentConnected = _IsPaymentsConnected;
+                    _context.Resolve<ShellVM>().CloudSyncWidget.StartMTLScheduler(_IsPaymentsConnected);
+                    if (_IsPaymentsConnected && _context.Resolve<ShellVM>().CanRunOrphanTransaction)
+                    {
+                        // The flag is cleared before the orphan count is checked, so this pass
+                        // is tried at most once until something sets the flag again.
+                        _context.Resolve<ShellVM>().CanRunOrphanTransaction = false;
+
+                        var receiptbusinessLogic = ComponentContextProvider.Context.Resolve<BusinessLogicProvider>().Receipt;
+                        if (receiptbusinessLogic.GetOrphanReceiptsCount() > 0)
+                        {
+                            _logger.Debug("*********** Run OrphanTransaction ********");
+                            // Up to 5 attempts, 200 ms apart, to get a bearer token: about one
+                            // second in total before giving up without a log entry.
+                            for (int cnt = 0; cnt < 5; cnt++)
+                            {
+                                var tokenop = Task.Run(async () => await _posRest.GetOAuth2BearerToken()).Result;
+                                if (!string.IsNullOrWhiteSpace(tokenop))
+                                {
+                                    if (_service != null)
+                                    {
+                                        _logger.Debug("*********** ProcessOrphanReceipts started ********");
+                                        // The command is sent only when a token exists and the
+                                        // service was resolved; otherwise the loop goes on to
+                                        // the next attempt.
+                                        _service.REPLCommand(new REPLCommand("QBPOS", "ProcessOrphanReceipts")).OnComplete().Subscribe(_ => _context.Resolve<ShellVM>().ShowOrphanTransactions());
+                                        break;
+                                    }
+                                }
+                                else
+                                {
+                                    _logger.Debug("Run OrphanTransaction token not available ");
+                                }
+                                System.Threading.Thread.Sleep(200);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // Any failure is reported as not connected, and the tooltip keeps the
+                // signed-out text set at the start.
+                _logger.Debug("IsPaymentConnected exception:" + ex.ToString());
+                _IsPaymentsConnected = false;
+            }
+            RaisePropertyChanged("IsPaymentsConnected");
+        }
+
+        /// <summary>
         /// Signs out of the payments account asynchronously and resets the payments state.
         /// </summary>
         private async void DoLogout()
@@ -190,7 +198,7 @@ namespace QBPOSShell.CloudSync.Authentication
             await (_posRest.SignOut());
             _context.Resolve<ShellVM>().RecordPaymentsSignOutAction();
             RaisePropertyChanged("PaymentsLoginName");
-            RaisePropertyChanged("IsPaymentsConnected");
+            ReadPaymentsConnected();
             POSService.IsSyncEnabledforDownLoadandSave = true;
             _logger.Debug($"Mobile Sync stopped due to user SignOut.");
             _context.Resolve<ShellVM>().IsPaymentsWidgetOpen = false;
@@ -247,8 +255,8 @@ namespace QBPOSShell.CloudSync.Authentication
                 _context.Resolve<ShellVM>().TopOverlay.ShowViewModel("", authVm);
             }
 
-            // After AuthVM is shown, the connection state is read again; the early return above
-            // skips this.
+            // After AuthVM is shown, the connection state is shown again (a completed sign-in reads
+            // it anew through PaymentsMessage); the early return above skips this.
             RaisePropertyChanged("IsPaymentsConnected");
         }
     }
