@@ -12,9 +12,9 @@ namespace QBPOSShell.CloudSync
     /// <summary>
     /// The cloud sync widget: runs a sync of departments, items, images, receipts and settings
     /// with GPSynchronizer and shows its counts, and schedules the MTL receipt upload while
-    /// payments are connected.
+    /// payments are connected. Opened on the dialog layer, it closes on Cancel.
     /// </summary>
-    public class CloudSyncWidgetVM : ViewModelBase
+    public class CloudSyncWidgetVM : ViewModelDlgBase
     {
         /// <summary>
         /// How often the MTL upload runs while payments are connected (inferred: nothing in the

@@ -6,7 +6,7 @@ namespace QBPOSShell.CloudSync.Authentication
     public partial class AuthView : UserControl
     {
         /// <summary>
-        /// Empty view; the grid named _layout in the markup is the only content it builds.
+        /// The sign-in page or the runtime prompt, above the dialog's buttons (Cancel).
         /// </summary>
         public AuthView()
         {
