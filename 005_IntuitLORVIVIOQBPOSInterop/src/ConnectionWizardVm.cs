@@ -194,6 +194,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 ExitButtonStyle = Application.Current.Resources["NewButtonStyle_ActionGray"] as Style;
             else
                 ExitButtonStyle = Application.Current.Resources["NewButtonStyle_ActionSmall"] as Style;
+            // The Next button's caption follows the page.
+            RaisePropertyChanged("NextCaption");
         }
         #endregion
 
@@ -2910,7 +2912,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             {
                 if(CurrentPage != null)
                 {
-                    // Next is relabelled for action pages. Result pages show Finish.
+                    // Next is relabelled for action pages. Result and Finish pages show Finish.
                     if (CurrentPage.PageId == LoginPageId)
                         return "Log In";
 
@@ -2926,7 +2928,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                     if (CurrentPage.PageId == BackupCompanyPageId)
                         return "Back Up";
 
-                    if (CurrentPage.PageType == WizardPageType.Results)
+                    if (CurrentPage.PageType == WizardPageType.Results || CurrentPage.PageType == WizardPageType.Finish)
                         return "Finish";
                 }
                 return DefaultNextCaption;

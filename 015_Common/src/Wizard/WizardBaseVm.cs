@@ -81,8 +81,16 @@ namespace Intuit.LORVIVIO.Common
             ShowPage(GetFirstPage(arg));
         }
 
+        /// <summary>
+        /// Next on a Finish page ends the wizard, as Cancel does.
+        /// </summary>
         public void GoNext(object arg)
         {
+            if (_currentPage != null && _currentPage.PageType == WizardPageType.Finish)
+            {
+                CancelWizard(arg);
+                return;
+            }
             var next = ProcessCurrentPage(arg);
             if (next != null)
                 SetCurrentPage(next);
