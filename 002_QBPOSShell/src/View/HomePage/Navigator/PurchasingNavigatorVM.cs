@@ -26,6 +26,8 @@ namespace QBPOSShell.View.HomePage.Navigator {
             // Captured once; a later change to Navigator.CustomerNavigator is not picked up here.
             Navigator = navigator;
             CustomerNavigator = Navigator.CustomerNavigator;
+            // The oldest held voucher follows the count of held vouchers, as the held receipts' does.
+            navigator.Stats.HeldVouchersCount.Subscribe(_ => RefreshHeldVoucherStats());
         }
 
         /// <summary>
