@@ -520,7 +520,7 @@ namespace QBPOSShell.ViewModel
 
         /// <summary>
         /// Opens what the quick find found: runs the command, shows the help topic, opens the record
-        /// in the engine, or for "see more" the area's list.
+        /// in its list, or for "see more" the area's list searching for the text (the help file for help).
         /// </summary>
         public object QuickFindSelected
         {
@@ -536,9 +536,13 @@ namespace QBPOSShell.ViewModel
                 else if (topic != null)
                     QuickFind.HtmlHelp(IntPtr.Zero, QuickFind.HelpFile + "::" + topic.Url, 0, 0);
                 else if (record != null)
-                    _commands.ShowDocumnentsInLegacy(record.Entity, record.Id.ToString());
+                    Overlay.ShowViewModel("QBPOS", record.SchemaType == SchemaType.Customer ? new CustomersVM(_context, record.Id.Value)
+                        : record.SchemaType == SchemaType.Item ? new InventoryItemsVM(_context, record.Id.Value) : (object)new SalesHistoryVm(_context, record.Id.Value));
+                else if (more != null && more.Area == QuickFind.HelpArea)
+                    QuickFind.HtmlHelp(IntPtr.Zero, QuickFind.HelpFile, 0, 0);
                 else if (more != null)
-                    _commands.ExecuteUICommand(more.Area == QuickFind.CustomerArea ? "customers" : more.Area == QuickFind.InventoryArea ? "Inventory" : "receipts");
+                    Overlay.ShowViewModel("QBPOS", more.Area == QuickFind.CustomerArea ? new CustomersVM(_context, more.SearchText)
+                        : more.Area == QuickFind.InventoryArea ? new InventoryItemsVM(_context, more.SearchText) : (object)new SalesHistoryVm(_context, more.SearchText));
             }
         }
 
