@@ -31,7 +31,7 @@ namespace QBPOSShell.ViewModel
             _callSwitchUser = new DelegatingCommand { ExecuteRequested = ExecuteCallSwitchUser, CanExecuteRequested = CanExecuteCallSwitchUser};
             CallOverride = new DelegatingCommand {ExecuteRequested = ExecuteCallOverride, CanExecuteRequested = CanExecuteCallOverride};
 
-            // The Commands menu is rebuilt for binding once preferences load. The user name
+            // The Commands menu and the store name are read again once preferences load. The user name
             // follows the app handler's stream.
             context.Resolve<Preferences>().WhenLoaded.Subscribe(_ => PrefsLoaded()).AddToDisposer(this);
             context.Resolve<POSServiceAppHandler>().UserName.Subscribe(name => UserName = name).AddToDisposer(this);
@@ -60,6 +60,7 @@ namespace QBPOSShell.ViewModel
         void PrefsLoaded()
         {
             RaisePropertyChanged("Commands");
+            RaisePropertyChanged("StoreName");
         }
 
         /// <summary>
