@@ -1152,6 +1152,15 @@ namespace QBPOSShell.ViewModel
             this._posService.REPLCommand(new REPLCommand(_replState, "close"));
         }
 
+        /// <summary>
+        /// Cancel saves nothing and closes the engine's setup state, as OK does once it has saved.
+        /// </summary>
+        public override void CancelExecute(object obj)
+        {
+            CloseSetup();
+            base.CancelExecute(obj);
+        }
+
         public bool IsConnectedToCloud
         {
             get
