@@ -251,7 +251,7 @@ namespace QBPOSShell.ViewModel.EMV
         }
         private void ExecuteCancel(object obj)
         {
-            _context.Resolve<ShellVM>().GoHome();
+            _context.Resolve<ShellVM>().DlgOverlay.ClearViewModel();
         }
 
         private bool CanExecuteCancel(object arg)

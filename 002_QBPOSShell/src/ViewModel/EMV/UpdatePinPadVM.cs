@@ -111,6 +111,7 @@ namespace QBPOSShell.ViewModel.EMV
 				CanExecuteRequested = CanExecuteCancel,
 				ExecuteRequested = ExecuteCancel
 			};
+			UpdatePinPad = new DelegatingCommand { CanExecuteRequested = CanExecutePinPadUpgrade, ExecuteRequested = ExecutePinpadUpdateWizard };
 			ShowProgressBar = false;
 			IsProgressActive = false;
 			ShowTime = false;
@@ -209,7 +210,7 @@ namespace QBPOSShell.ViewModel.EMV
 		private void ExecuteCancel(object obj)
 		{
 			var shellVM = _context.Resolve<ShellVM>();
-			shellVM.GoHome();
+			shellVM.DlgOverlay.ClearViewModel();
 		}
 		private bool _showProgressBar;
 		public bool ShowProgressBar
