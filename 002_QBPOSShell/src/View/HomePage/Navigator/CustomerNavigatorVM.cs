@@ -12,7 +12,12 @@ namespace QBPOSShell.View.HomePage.Navigator
     {
         public CustomerNavigatorVM(NavigatorVM navigator)
         {
-            navigator.Stats.HeldReceiptsCount.Subscribe(count => OldestHeldReceiptSID = count == 0 ? 0 : navigator.Stats.HeldReceiptsStats.OldestSID);
+            navigator.Stats.HeldReceiptsCount.Subscribe(count =>
+            {
+                OldestHeldReceiptSID = count == 0 ? 0 : navigator.Stats.HeldReceiptsStats.OldestSID;
+                // The Held Receipts button's parameter is read through the navigator.
+                navigator.RaisePropertyChanged("CustomerNavigator");
+            });
         }
 
         public long OldestHeldReceiptSID { get; private set; }
