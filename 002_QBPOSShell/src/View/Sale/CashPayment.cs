@@ -5,7 +5,7 @@ namespace QBPOSShell.View.Sale
 	public partial class CashPayment : UserControl
 	{
 		/// <summary>
-		/// This view's layout holds only an empty grid.
+		/// The cash dialog: the amount, the quick amount buttons, remove, OK and Cancel.
 		/// </summary>
 		public CashPayment()
 		{

@@ -5,7 +5,7 @@ namespace QBPOSShell.View.Sale
 	public partial class CheckPayment : UserControl
 	{
 		/// <summary>
-		/// This view's layout holds only an empty grid.
+		/// The check and gift certificate dialog: charge or refund, the number, the amount, remove, OK and Cancel.
 		/// </summary>
 		public CheckPayment()
 		{
