@@ -24,6 +24,7 @@ namespace QBPOSShell.ViewModel.Shared
                 var list = new List<CommandElement>()
                 {
                     new CommandElement() {Caption = "New", Command = ((StickyNotesVM) Entity).AddNewNote},
+                    new CommandElement() {Caption = "Close", Command = Cancel, IsCancel = true},
                 };
                 return list;
             }
