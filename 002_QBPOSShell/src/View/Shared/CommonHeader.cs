@@ -13,6 +13,12 @@ namespace QBPOSShell.View.Shared
 
         private readonly GeneralListSearch _search = new GeneralListSearch();
 
+        public ContextMenu IWTMenu
+        {
+            get { return (ContextMenu)GetValue(IWTMenuProperty); }
+            set { SetValue(IWTMenuProperty, value); }
+        }
+
         public CommonHeader()
         {
             var iwt = new Button { Content = "I want to..." };

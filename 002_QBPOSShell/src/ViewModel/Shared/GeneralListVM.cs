@@ -264,13 +264,15 @@ namespace QBPOSShell.ViewModel.Shared
 
         /// <summary>
         /// Shows one part of the entity the engine is editing in state (e.g. a receipt's cashier) as
-        /// a dialog: the part's view model from createPart, or the data itself; OK saves, Cancel closes.
+        /// a dialog: the part's view model from createPart, or the data itself; each field changed goes
+        /// to the engine's state at once, OK saves, Cancel closes.
         /// </summary>
         protected void EditEntityPart(string state, string partName, string caption, Func<ServiceData, object> createPart)
         {
             var data = new ServiceData(DetailEntry.Id, Schema, POSService);
             ServiceHelper.ReadServiceData(POSService, data);
             var dialog = new CombinedDlgVM(POSService, createPart == null ? data : createPart(data)) { Caption = caption };
+            data.NotifyFieldModify.Subscribe(args => POSService.REPLCommand(new FldSetCommand(state, args.FieldName, args.Value))).AddToDisposer(dialog);
             dialog.RequestOK += (s, e) => POSService.REPLCommand(state, "save");
             dialog.RequestCancel += (s, e) => POSService.REPLCommand(state, "close");
             Overlay.ShowViewModel(state, dialog);
