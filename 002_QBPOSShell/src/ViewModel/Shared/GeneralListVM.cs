@@ -33,6 +33,7 @@ namespace QBPOSShell.ViewModel.Shared
         SideCommands _sideCommands;
         bool _isDetailsVisible;
         int _currentIndex = -1;
+        IList<ServiceFilter> _filters;
 
         protected GeneralListVM(IComponentContext context, string entityKey)
         {
@@ -93,6 +94,8 @@ namespace QBPOSShell.ViewModel.Shared
         public ServiceBindingList ListItems { get; private set; }
         public MultiSelectReceiver SelectionReceiver { get; private set; }
         public ListCustomizer Customizer { get; private set; }
+        /// <summary>The grid's columns (GridColumnsHelper reads them by this name).</summary>
+        public IEnumerable<ColumnDefinition> ColumnDefinitions { get { return Customizer.Columns; } }
 
         public ServiceData DetailEntry
         {
@@ -131,6 +134,33 @@ namespace QBPOSShell.ViewModel.Shared
         public bool IsDataContextChangedDone { get; set; }
         public string KeywordSearch { get; private set; }
         protected string KeywordSearchProtected { set { KeywordSearch = value; } }
+
+        /// <summary>The search box: the list of the entities holding the text, or the whole list when it is empty.</summary>
+        public string SearchText
+        {
+            get { return KeywordSearch; }
+            set
+            {
+                KeywordSearch = string.IsNullOrEmpty(value) ? null : value;
+                PopulateLast();
+                NavigateTo(0);
+                RaisePropertyChanged("SearchText");
+                RaisePropertyChanged("SelectedFilter");
+            }
+        }
+
+        /// <summary>The search box's criteria: the list's preset, all its entities, picked while no keyword is searched.</summary>
+        public IList<ServiceFilter> Filters
+        {
+            get { return _filters ?? (_filters = new[] { new ServiceFilter { Caption = "All " + EntityNamePlural, Criteria = "preset=all", FilterType = ServiceFilterType.Preset, IsDefault = true } }); }
+        }
+
+        public ServiceFilter SelectedFilter
+        {
+            get { return KeywordSearch == null ? Filters[0] : null; }
+            set { if (value != null && KeywordSearch != null) SearchText = null; }
+        }
+
         public ImageSource AreaImageSource { get { return new BitmapImage(AreaImageSourceUri()); } }
         public BasketVM Basket { get; protected set; }
         public DelegatingCommand IWTReprintTagsCmd { get; protected set; }
@@ -205,10 +235,11 @@ namespace QBPOSShell.ViewModel.Shared
             ListItems.Filter = string.IsNullOrEmpty(ListItems.ExtraFilter) ? null : "preset=all" + ListItems.ExtraFilter;
         }
 
-        /// <summary>Reloads the list in the grid's sort and this list's filter.</summary>
+        /// <summary>Reloads the whole list, keyword search ended, in the grid's sort and this list's filter.</summary>
         protected void PopulateFilterWithSort()
         {
             KeywordSearch = null;
+            ListItems.SidsString.Clear();
             ListItems.Populate();
         }
 
