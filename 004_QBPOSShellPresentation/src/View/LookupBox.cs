@@ -19,14 +19,21 @@ namespace QBPOSShell.Presentation.View
 
         public event KeyEventHandler TextBoxKeyDown;
 
+        /// <summary>
+        /// The most characters its text box takes (the field's length); 0 for no limit.
+        /// </summary>
+        public int MaxLength { get; set; }
+
         public override void OnApplyTemplate()
         {
             if (_textBox != null)
                 _textBox.PreviewKeyDown -= TextBoxPreviewKeyDown;
             base.OnApplyTemplate();
             _textBox = GetTemplateChild("PART_EditableTextBox") as TextBox;
-            if (_textBox != null)
-                _textBox.PreviewKeyDown += TextBoxPreviewKeyDown;
+            if (_textBox == null)
+                return;
+            _textBox.MaxLength = MaxLength;
+            _textBox.PreviewKeyDown += TextBoxPreviewKeyDown;
         }
 
         /// <summary>
