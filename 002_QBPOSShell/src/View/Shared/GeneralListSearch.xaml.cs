@@ -41,7 +41,7 @@ namespace QBPOSShell.View.Shared
             // Timeout is read after InitializeComponent, so a value set in the element's XAML
             // attributes may not exist yet. OnTimeoutChanged keeps the action's interval in step
             // after that.
-            _timeout = new TimeoutAction( DoQuickSearch ) {Timeout = Timeout};
+            _timeout = new TimeoutAction( TimeElapsed ) {Timeout = Timeout};
 
             // Hooked to KeyUp, not KeyDown, so by the time the handler runs TB.Text already holds
             // the typed character.
