@@ -53,15 +53,18 @@ namespace QBPOSShell.ViewModel.Basket
             _overlay = overlay;
             AddToBasket = new DelegatingCommand
                                {
-                                   ExecuteRequested = ExecuteAddToBasket
+                                   ExecuteRequested = ExecuteAddToBasket,
+                                   CanExecuteRequested = _ => IsActive
                                };
             EditBasket = new DelegatingCommand
             {
-                ExecuteRequested = ExecuteEditBasket
+                ExecuteRequested = ExecuteEditBasket,
+                CanExecuteRequested = _ => IsActive
             };
             Checkout = new DelegatingCommand
                            {
-                               ExecuteRequested = ExecuteCheckout
+                               ExecuteRequested = ExecuteCheckout,
+                               CanExecuteRequested = _ => IsActive
                            };
 
             var basketID = Messenger.RetrieveMessage<BasketTargetMessage>();
