@@ -84,6 +84,9 @@ namespace QBPOSShell.ViewModel.Receiving
         /// </summary>
         public ReceiveHistoryVm(IComponentContext context, string keyword) : base(context, false)
         {
+            TraceArea = "Former Voucher";
+            Messenger.SendMessage(new ViewOpened { Area = TraceArea });
+            TraceCaption = "Receiving History";
             KeywordSearchProtected = keyword;
             PopulateKeyword();
             NavigateTo(0);

@@ -759,6 +759,9 @@ namespace QBPOSShell.ViewModel.Sale
         public SalesHistoryVm(IComponentContext context, string keyword)
             : base(context, false)
         {
+            TraceArea = "Former Receipt";
+            Messenger.SendMessage(new ViewOpened { Area = TraceArea });
+            TraceCaption = "Sales History";
             KeywordSearchProtected = keyword;
             PopulateKeyword();
             NavigateTo(0);
