@@ -113,10 +113,12 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
         /// <summary>
         /// Creates the input view model, puts it in the dialog createDialog makes and shows that in
-        /// the input's state. Returns the input view model.
+        /// the input's state. Returns the input view model. The input is then handled: no message
+        /// box repeats it.
         /// </summary>
         public T ShowInput<T>(InputEventArgs args, Func<POSService, T, CombinedDlgVM> createDialog) where T : InputVM
         {
+            _context.Resolve<POSServiceAppHandler>().InputProcessed();
             var service = _context.Resolve<POSService>();
             var input = Create<T>();
             var dialog = createDialog(service, input);

@@ -50,6 +50,7 @@ namespace QBPOSShell.ViewModel
         private readonly POSCommands _commands;
         private readonly Dictionary<string, Func<object>> _stateScreens = new Dictionary<string, Func<object>>();
         private object _stateScreen;
+        private object _shownOnOverlay;
         private bool _showProgressBar;
         private string _progressMessageText;
 
@@ -60,6 +61,7 @@ namespace QBPOSShell.ViewModel
             _commands = commands;
             Overlay = overlay;
             Overlay.Name = "Overlay";
+            Overlay.ViewModelChanged += (s, e) => DisposeTakenOff();
 
             IwtREPLCommand = new DelegatingCommand
             {
@@ -152,6 +154,18 @@ namespace QBPOSShell.ViewModel
                     Overlay.ClearViewModel();
                 DisposeStateScreen();
             }
+        }
+
+        /// <summary>
+        /// A list taken off the overlay answers no more of the engine's inputs and changes; the
+        /// state's screen stays until its state ends.
+        /// </summary>
+        private void DisposeTakenOff()
+        {
+            var takenOff = _shownOnOverlay as RegionViewModel;
+            _shownOnOverlay = Overlay.ViewModel;
+            if (takenOff != null && takenOff != _shownOnOverlay && takenOff != _stateScreen)
+                takenOff.Dispose();
         }
 
         /// <summary>An ended state's screen answers no more of the engine's inputs.</summary>

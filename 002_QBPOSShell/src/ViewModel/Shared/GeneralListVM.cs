@@ -287,10 +287,9 @@ namespace QBPOSShell.ViewModel.Shared
             });
         }
 
-        /// <summary>The engine's "type yes to confirm" question, on this list's overlay (handled, so no message box repeats it).</summary>
+        /// <summary>The engine's "type yes to confirm" question, on this list's overlay.</summary>
         protected void TypeYesPrompt(InputEventArgs args)
         {
-            Context.Resolve<POSServiceAppHandler>().InputProcessed();
             Overlay.ShowInput<TypeYesVM>(args, EntityName);
         }
 
