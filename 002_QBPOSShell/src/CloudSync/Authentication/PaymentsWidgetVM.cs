@@ -56,7 +56,13 @@ namespace QBPOSShell.CloudSync.Authentication
             {
                 UpdateConnectedStatus();
             });
-            Preferences.WhenLoaded.Subscribe(_ => Task.Run(() => UpdateConnectedStatus()));
+            Preferences.WhenLoaded.Subscribe(_ => Task.Run(() =>
+            {
+                // As the sign-in page does: with no payments login yet, Sysadmin's is loaded.
+                if (string.IsNullOrEmpty(_posRest.PaymentsWebLogin))
+                    _context.Resolve<ShellVM>().LoadPaymentsAuthInfo("Sysadmin");
+                UpdateConnectedStatus();
+            }));
         }
 
         public string ToolText
