@@ -51,14 +51,9 @@ namespace QBPOSShell
             builder.RegisterInstance(shell).As<Window>().As<IShellProxy>();
             builder.RegisterType<ShellVM>().SingleInstance();
             builder.RegisterType<ProgressBar>().As<IProgressBar>().SingleInstance();
-            // The settings' environment and hosts, before anything (the batch close hour, the engine's
-            // web environment, the cloud clients) reads them.
-            builder.RegisterType<POSRest>().SingleInstance().OnActivated(e =>
-            {
-                e.Instance.WebEnvironment = Settings.Default.WebEnvironment;
-                e.Instance.CustomUri = Settings.Default.CustomResourcesUri;
-                e.Instance.CustomOAuthUri = Settings.Default.CustomOAuthUri;
-            });
+            // The realm flow points it at the settings' environment and hosts, before anything (the batch
+            // close hour, the engine's web environment, the cloud clients) reads them.
+            builder.RegisterType<POSRest>().SingleInstance().OnActivated(e => e.Context.Resolve<RealmFlow>());
             builder.RegisterType<MASProcessor>();
             builder.RegisterType<IPDController>().SingleInstance();
             builder.RegisterInstance(new AnalyticsLogger { EnableAnalyticsLogging = Settings.Default.AnalyticsLogging }).As<IAnalyticsLogger>();
