@@ -219,6 +219,9 @@ namespace QBPOSShell.ViewModel
             // The vendor list shows its own edit on its overlay; elsewhere (the voucher's new vendor) the edit is the screen.
             RegisterStateScreen(@"QBPOS\Vendor", () => (object)(Overlay.ViewModel as VendorsVM) ?? new EntityEditVM(_service, @"QBPOS\Vendor",
                 new EditVendorVM(_service, _context.Resolve<AccessControlList>(), _context), _context.Resolve<AddonLoader>()));
+            // Likewise the item list shows its own item edit; elsewhere (a document's new item) the edit is the screen.
+            RegisterStateScreen(@"QBPOS\InventoryItem", () => (object)(Overlay.ViewModel as InventoryItemsVM) ?? new EntityEditVM(_service, @"QBPOS\InventoryItem",
+                new EditInventoryItemVM(_service, _context), _context.Resolve<AddonLoader>()));
         }
 
         /// <summary>New customer, department, vendor or item (main menu, home page): the area's list with the engine's new entity edit on it.</summary>
