@@ -146,8 +146,10 @@ namespace QBPOSShell.ViewModel
             Reactive.Commands.Where(cmd => cmd.Command == SaleItemCommands.EditQty).Subscribe(
                 EditQty);
 
-            // Entering the engine's Customer state opens the customer editor over the receipt.
-            POSService.StateSub.Where(state => state == "QBPOS\\Customer").Subscribe(EditCustomer).AddToDisposer(this);
+            // Entering the engine's Customer state opens the customer editor over the receipt, when the
+            // receipt is the screen shown (a list shown over it edits its own customers).
+            POSService.StateSub.Where(state => state == "QBPOS\\Customer" && Context.Resolve<ShellVM>().Overlay.ViewModel == this)
+                .Subscribe(EditCustomer).AddToDisposer(this);
             Messenger.WhenMessage<FocusCustomerLookUpMessage>().Subscribe(_ => ExecuteFocusCustomers(null)).AddToDisposer(this);
 
             POSService.InputSub.Where(args => args.InputName == "NotEnoughQty").Subscribe(
