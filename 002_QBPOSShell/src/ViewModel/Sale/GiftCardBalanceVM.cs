@@ -109,9 +109,11 @@ namespace QBPOSShell.ViewModel.Sale {
                 Service.SendREPLCancel();
                 return;
             }
-            // Blocks further navigation before the overlay is cleared.
+            // Blocks further navigation before the overlay is cleared; the closed dialog answers no
+            // more card number prompts.
             NavigateDisabled = true;
             _parent.DlgOverlay.ClearViewModel();
+            Dispose();
         }
         public override bool OkExecuteEnabled(object arg) {
             return !IsCardAuthorizing && (!String.IsNullOrEmpty(GiftNumber) || PinPadExists);
