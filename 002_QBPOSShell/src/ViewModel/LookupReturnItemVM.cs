@@ -251,6 +251,8 @@ namespace QBPOSShell.ViewModel
             // count as returnable.
             var reverseQty = receiptType.Equals("Return", StringComparison.OrdinalIgnoreCase);
 
+            // The lines shown are those of the receipt picked last.
+            Items.Clear();
             var itemList = rwFields.GetScopeValue("ItemList");
             foreach(ServiceDataScope serviceData in itemList)
             {
