@@ -78,5 +78,12 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             RequestOK += (s, e) => edit.EndEdit();
             RequestCancel += (s, e) => edit.CancelEdit();
         }
+
+        /// <summary>The value being typed (Enter presses OK) reaches the line before it is posted.</summary>
+        public override void OKExecute(object obj)
+        {
+            Reactive.UpdateBinding().Subscribe();
+            base.OKExecute(obj);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Intuit.LORVIVIO.Common;
@@ -19,6 +20,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
         public override void OKExecute(object obj)
         {
+            // The value being typed (Enter presses the default button) is the one answered.
+            Reactive.UpdateBinding().Subscribe();
             base.OKExecute(obj);
             Service.ProcessInput((IREPLInput)Entity);
         }

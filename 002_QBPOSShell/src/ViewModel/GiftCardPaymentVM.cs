@@ -65,6 +65,8 @@ namespace QBPOSShell.ViewModel
 
         public override void OKExecute(object obj)
         {
+            // The amount being typed (Enter presses OK) reaches the model before it is checked and sent.
+            Reactive.UpdateBinding().Subscribe();
             if (!CanOkExecute())
             {
                 return;
