@@ -27,6 +27,14 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             }
         }
 
+        /// <summary>
+        /// A Login input after a failed logon carries the engine's reason, shown as the error.
+        /// </summary>
+        public override void ArgsUpdated()
+        {
+            ErrorText = Args.Message;
+        }
+
         public List<string> UserList
         {
             get

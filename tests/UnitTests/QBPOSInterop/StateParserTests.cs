@@ -54,5 +54,13 @@ namespace UnitTests.QBPOSInterop
             var logon = new LogonVM(null) { UserName = "SysAdmin", Password = "" };
             Assert.Equal(new[] { "user", "pwd" }, logon.Parameters().Select(p => p.Item1).ToArray());
         }
+
+        [Fact]
+        public void FailedLogonShowsTheEnginesReason()
+        {
+            // After QBPOS\LoggedOut>Invalid user name or password, POSService gives the next input that text.
+            var args = new InputEventArgs(@"QBPOS\LoggedOut\Login?", @"QBPOS\LoggedOut", "Login", "", "", "", "", "Invalid user name or password");
+            Assert.Equal("Invalid user name or password", new LogonVM(null) { Args = args }.ErrorText);
+        }
     }
 }
