@@ -179,8 +179,8 @@ namespace QBPOSShell.ViewModel.OrphanTransaction
         /// </summary>
         private void PerformAction(string Command)
         {
-            // Ignores re-entry while a batch is running.
-            if (_isActionInProgres)
+            // Ignores re-entry while a batch is running, and a press with no row ticked.
+            if (_isActionInProgres || !OrphanTransactionsCollection.Any(x => x.IsSelected))
                 return;
             Mouse.OverrideCursor = Cursors.Wait;
             try
