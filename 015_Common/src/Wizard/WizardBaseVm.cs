@@ -72,13 +72,16 @@ namespace Intuit.LORVIVIO.Common
         }
 
         /// <summary>
-        /// Starts over at the first page, with no history.
+        /// Starts over at the first page, with no history. A first page the wizard shows itself
+        /// (GetFirstPage returning null) stays.
         /// </summary>
         public void Reset(object arg)
         {
             ClearHistory();
             _currentPage = null;
-            ShowPage(GetFirstPage(arg));
+            var first = GetFirstPage(arg);
+            if (first != null || _currentPage == null)
+                ShowPage(first);
         }
 
         /// <summary>

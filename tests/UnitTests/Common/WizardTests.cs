@@ -11,10 +11,17 @@ namespace UnitTests.Common
         {
             public readonly Queue<WizardPage> Next = new Queue<WizardPage>();
             public WizardPage Replacement;
+            public WizardPage ShownFirst;
 
             public Wizard() : base(Dispatcher.CurrentDispatcher) { }
             public int HistoryCount { get { return _history.Count; } }
-            protected override WizardPage GetFirstPage(object arg) { return new WizardPage(1, WizardPageType.Normal); }
+            protected override WizardPage GetFirstPage(object arg)
+            {
+                if (ShownFirst == null)
+                    return new WizardPage(1, WizardPageType.Normal);
+                SetCurrentPage(ShownFirst);
+                return null;
+            }
             protected override WizardPage ProcessCurrentPage(object arg) { return Next.Count > 0 ? Next.Dequeue() : null; }
             protected override WizardPage RefreshPrevPage(WizardPage prevPage) { return prevPage.PageId == 2 ? Replacement : null; }
         }
@@ -53,6 +60,17 @@ namespace UnitTests.Common
 
             wizard.Reset(null);
             Assert.Equal(1, wizard.CurrentPage.PageId);
+            Assert.Equal(0, wizard.HistoryCount);
+        }
+
+        [Fact]
+        public void FirstPageTheWizardShowsItselfStays()
+        {
+            // As replace store does: its progress page is shown by GetFirstPage, which returns null.
+            var progress = new WizardPage(107, WizardPageType.ActionPage);
+            var wizard = new Wizard { ShownFirst = progress };
+            wizard.Reset(null);
+            Assert.Same(progress, wizard.CurrentPage);
             Assert.Equal(0, wizard.HistoryCount);
         }
     }
