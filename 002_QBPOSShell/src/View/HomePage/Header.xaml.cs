@@ -55,11 +55,23 @@ namespace QBPOSShell.View.HomePage
             syncPopup.IsOpen = true;
         }
 
+        private void SyncPopupOpened(object sender, EventArgs e)
+        {
+            // The widget's Close raises RequestCancel; here it closes the popup.
+            ((CloudSync.CloudSyncWidgetVM)cloudSyncWidget.DataContext).RequestCancel += SyncWidgetCancel;
+        }
+
+        private void SyncWidgetCancel(object sender, EventArgs e)
+        {
+            syncPopup.IsOpen = false;
+        }
+
         private void SyncPopupClosed(object sender, EventArgs e)
         {
             // Requires the widget's DataContext to be a CloudSyncWidgetVM, otherwise the cast
             // throws.
             var datacontext = (CloudSync.CloudSyncWidgetVM)cloudSyncWidget.DataContext;
+            datacontext.RequestCancel -= SyncWidgetCancel;
             datacontext.ClearStatistics();
         }
     }
