@@ -336,14 +336,15 @@ namespace QBPOSShell.ViewModel.Shared
         }
 
         /// <summary>
-        /// Sends new/copy/edit to the engine and shows T in the edit state it enters; a document
-        /// list (T is EntityVM) leaves it to the screen the shell shows for the document's state.
+        /// Sends new/copy/edit to the engine and shows T in the edit state it enters, with the list's
+        /// SIDs for Save &amp; Next; a document list (T is EntityVM) leaves it to the screen the shell
+        /// shows for the document's state.
         /// </summary>
         void ToEditState(string command)
         {
             POSService.REPLCommand(new RootCommand(command)).OnSuccess().ObserveOnDispatcher()
                 .Where(_ => typeof(T) != typeof(EntityVM))
-                .Subscribe(_ => Overlay.EditEntity<T>(EntityEditState, (s, e) => DataModified()));
+                .Subscribe(_ => Overlay.EditEntity<T>(EntityEditState, (s, e) => DataModified()).SIDs = ListItems.List.ToList());
         }
 
         void ExecuteDelete()
