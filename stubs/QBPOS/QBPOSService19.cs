@@ -5,7 +5,8 @@
 // string of the setting QBPOS_DB_CONNECTION (environment), and answers the REST paths with the
 // plainest XML the interop layer's parsers accept. Its licence answer reports no licence. Like the
 // engine, it writes key values and navigation traces into that company database, and keeps what the
-// program writes under setup/ in the company preferences.
+// program writes under setup/ in the company preferences. It keeps the document open in the sale and
+// voucher states, with the lines additem puts in.
 // Callbacks come on a background thread, one after another, as the engine's do.
 using System;
 using System.Collections.Concurrent;
@@ -32,6 +33,14 @@ namespace QBPOS
         /// <summary>Records by entity name and SID: an element with one child per field.</summary>
         public static readonly ConcurrentDictionary<string, ConcurrentDictionary<long, XElement>> Records =
             new ConcurrentDictionary<string, ConcurrentDictionary<long, XElement>>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>The document open in each document state (receipt, voucher), its lines under ItemList.</summary>
+        public static readonly ConcurrentDictionary<string, XElement> Documents = new ConcurrentDictionary<string, XElement>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>A document state's entity and the line fields of quantity and money.</summary>
+        static readonly Dictionary<string, string[]> DocumentStates = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+        {
+            [@"QBPOS\Sale"] = new[] { "receipt", "Qty", "InvcItemPrc" },
+            [@"QBPOS\Voucher"] = new[] { "voucher", "ItmRcvd", "VouItmCost" }
+        };
         /// <summary>Report results by report SID: a Report element whose ReportData rows are paged.</summary>
         public static readonly ConcurrentDictionary<string, XElement> Reports = new ConcurrentDictionary<string, XElement>();
 
@@ -143,6 +152,12 @@ namespace QBPOS
                     lock (_instances) _instances.Remove(args);
                     Completed(state, command);
                     break;
+                case "additem":
+                    // In a document state the lines go into its document, which the engine then shows again.
+                    Completed(state, command);
+                    if (AddItems(state, args))
+                        Raise(cb => cb.StateNotify(state + ">"));
+                    break;
                 case "isemvpinpadconnected":
                 case "rebootpinpad":
                 case "filewritetopinpad":
@@ -153,6 +168,27 @@ namespace QBPOS
                     break;
             }
             return "";
+        }
+
+        /// <summary>
+        /// Adds lines to the document of a document state, "SID[:Qty[/Money]]," for each item (a
+        /// quantity of 1 where none is given), and tells whether the state has a document.
+        /// </summary>
+        static bool AddItems(string state, string items)
+        {
+            string[] fields;
+            if (!DocumentStates.TryGetValue(state, out fields))
+                return false;
+            var document = Documents.GetOrAdd(fields[0], _ => new XElement("x", new XElement("ItemList")));
+            lock (document)
+                foreach (var item in items.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var parts = item.Split(':', '/');
+                    var lines = document.Element("ItemList");
+                    lines.Add(new XElement("i", new XElement("NaturalPos", lines.Elements().Count() + 1), new XElement("ItemSID", parts[0]),
+                        new XElement(fields[1], parts.Length > 1 ? parts[1] : "1"), parts.Length > 2 && parts[2] != "" ? new XElement(fields[2], parts[2]) : null));
+                }
+            return true;
         }
 
         void AnswerLogin(string key, string value)
@@ -411,7 +447,12 @@ namespace QBPOS
 
             long sid;
             XElement record;
-            if (!long.TryParse(rest, out sid) || !records.TryGetValue(sid, out record))
+            // "current" is the document open in the entity's document state.
+            XElement document;
+            if (rest.Equals("current", StringComparison.OrdinalIgnoreCase) && Documents.TryGetValue(entity, out document))
+                lock (document)
+                    record = new XElement(document);
+            else if (!long.TryParse(rest, out sid) || !records.TryGetValue(sid, out record))
                 return Simple("Record not found", false);
             string fields;
             // No field list (or an empty one) asks for the whole record.

@@ -167,7 +167,7 @@ namespace QBPOSShell.ViewModel
             }
         }
 
-        /// <summary>Rereads the document and its lines and updates the parts shown with them.</summary>
+        /// <summary>Rereads the document and its lines and updates the parts shown with them; takes a basket checked out into it.</summary>
         public void UpdateDocument()
         {
             Data.ReRead();
@@ -177,6 +177,30 @@ namespace QBPOSShell.ViewModel
             _addons.AddonChangeObserver.OnNext(AddonAdapterFactory()());
             RaisePropertyChanged(string.Empty);
             _whenReloaded.OnNext(Unit.Default);
+            TakeCheckout();
+        }
+
+        /// <summary>
+        /// A basket checked out into a document of this kind, once the engine is in the document's
+        /// state (this screen made for it, or kept under the list when the state stayed): its items
+        /// go into the document through the engine ("additem SID:Qty/Money,…"), then the basket is
+        /// emptied and the screen shows again if the list is still over it. An empty basket only
+        /// returns here.
+        /// </summary>
+        void TakeCheckout()
+        {
+            var checkout = Messenger.RetrieveMessage<CheckoutMessage>();
+            if (checkout == null || checkout.Data.Target != BasketManager.SchemaToTarget(SchemaType))
+                return;
+            var overlay = Context.Resolve<ShellVM>().Overlay;
+            (checkout.Data.Count() == 0 ? Observable.Return<REPLCommandProgress>(null)
+                : POSService.REPLCommand(new AddItemCommand(REPLState, checkout.Data.CommandString)).OnSuccess())
+                .ObserveOnDispatcher().Subscribe(_ =>
+                {
+                    checkout.Data.Clear();
+                    if (overlay.ViewModel != this)
+                        overlay.ShowViewModel(REPLState, this);
+                });
         }
 
         /// <summary>The caption the engine's schema gives a line field (or a document field), the item grids' headers.</summary>
