@@ -705,6 +705,14 @@ namespace QBPOSShell.View.Shared
             GridHelper.AdjustColumnWidth(dataGrid);
         }
 
+        /// <summary>A field picked under Customize Columns is flipped in or out of the list's columns.</summary>
+        void CustomizeClick(object sender, RoutedEventArgs e)
+        {
+            var field = ((FrameworkElement)e.OriginalSource).DataContext as QBPOSShell.Utils.ColumnDefinition;
+            if (field != null)
+                ViewModel.Shared.ColumnsCustomizerCommands.Flip.Execute(field, dataGrid);
+        }
+
         void ShowCurrentRow(bool firstAvailableColumn)
         {
             if(dataGrid.SelectedIndex < 0 || dataGrid.SelectedIndex > (dataGrid.Items.Count - 1)) return;
