@@ -271,7 +271,16 @@ namespace QBPOSShell.ViewModel.Inventory
 
         private void EditStyle(string state)
         {
-            Overlay.EditEntity<EditStyleEntityVM>("QBPOS\\InventoryItem\\ItemStyle");
+            // The style edit takes the item edit's place on the list's overlay; when it ends (the
+            // engine back in the item edit), the item edit shows again. A style edit shown stays
+            // while the engine comes back to its state.
+            var itemEdit = Overlay.ViewModel;
+            if (itemEdit is CombinedDlgVM && ((CombinedDlgVM)itemEdit).Entity is EditStyleEntityVM)
+                return;
+            var styleEdit = Overlay.EditEntity<EditStyleEntityVM>("QBPOS\\InventoryItem\\ItemStyle");
+            EventHandler showItemEdit = (s, e) => Overlay.ShowViewModel(EntityEditState, itemEdit);
+            styleEdit.RequestOK += showItemEdit;
+            styleEdit.RequestCancel += showItemEdit;
         }
 
         public ReceiptViewWrapper ReceiptView
