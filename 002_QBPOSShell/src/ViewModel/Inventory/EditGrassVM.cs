@@ -50,9 +50,8 @@ namespace QBPOSShell.ViewModel.Inventory
           Service,
           this, null);
 
-      // Drops the first command element of the find-item panel; this depends on the order
-      // FindItemVM builds them in.
-      FindItem.CommandElements.RemoveAt(0);
+      // Drops the find-item panel's misc-item button (shown only while misc sales are on).
+      FindItem.CommandElements.RemoveAll(el => el.Caption == "Sell Misc Item");
 
       ItemsVM = new GrassItemsVM(_context, replState, Data);
 
