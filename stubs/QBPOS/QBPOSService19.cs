@@ -180,11 +180,11 @@ namespace QBPOS
             if (!DocumentStates.TryGetValue(state, out fields))
                 return false;
             var document = Documents.GetOrAdd(fields[0], _ => new XElement("x", new XElement("ItemList")));
+            var lines = document.Element("ItemList");
             lock (document)
                 foreach (var item in items.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     var parts = item.Split(':', '/');
-                    var lines = document.Element("ItemList");
                     lines.Add(new XElement("i", new XElement("NaturalPos", lines.Elements().Count() + 1), new XElement("ItemSID", parts[0]),
                         new XElement(fields[1], parts.Length > 1 ? parts[1] : "1"), parts.Length > 2 && parts[2] != "" ? new XElement(fields[2], parts[2]) : null));
                 }
