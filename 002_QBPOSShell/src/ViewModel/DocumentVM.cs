@@ -182,7 +182,8 @@ namespace QBPOSShell.ViewModel
 
         /// <summary>
         /// A basket checked out into a document of this kind, once the engine is in the document's
-        /// state (this screen made for it, or kept under the list when the state stayed): its items
+        /// state (this screen made for it, by the UpdateDocument call in its constructor, or
+        /// kept under the list when the state stayed): its items
         /// go into the document through the engine ("additem SID:Qty/Money,…"), then the basket is
         /// emptied and the screen shows again if the list is still over it. An empty basket only
         /// returns here.
