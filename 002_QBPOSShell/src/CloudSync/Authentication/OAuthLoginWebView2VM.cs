@@ -32,10 +32,11 @@ namespace QBPOSShell.CloudSync.Authentication
 
 		private string _oAuthAccessTokens;
 		/// <summary>
-		/// Compared against the runtime version string with its dots removed, so the value is a
-		/// digit concatenation, not a numeric version.
+		/// The minimum runtime version as a digit concatenation, not a numeric version; the
+		/// comparison uses the dotted form in minimumVersionText.
 		/// </summary>
 		private const int minimumVersion = 8606160;
+		private const string minimumVersionText = "86.0.616.0";
 
 		//
 		// Summary:
@@ -101,8 +102,8 @@ namespace QBPOSShell.CloudSync.Authentication
 		}
 
 		/// <summary>
-		/// Returns true only when a runtime is reported and its dot-stripped version is at least
-		/// minimumVersion; any failure, including no runtime or a non-numeric string, yields false
+		/// Returns true only when a runtime is reported and its version is at least
+		/// minimumVersionText; any failure, including no runtime or a non-numeric string, yields false
 		/// after logging.
 		/// </summary>
 		public bool CheckWebview2RuntimeInstalledVersion()
@@ -113,7 +114,7 @@ namespace QBPOSShell.CloudSync.Authentication
 				string retValue = CoreWebView2Environment.GetAvailableBrowserVersionString();
 				_logger.Inform(retValue);
 				string version = retValue.Replace(".", "");
-				if (Convert.ToInt64(version) >= OAuthLoginWebView2VM.minimumVersion)
+				if (CoreWebView2Environment.CompareBrowserVersions(retValue, OAuthLoginWebView2VM.minimumVersionText) >= 0)
 				{
 					install = true;
 				}
