@@ -298,9 +298,8 @@ namespace QBPOSShell.CloudSync
 				string updatedECommerceResponse = AddEditIntoAWSDatabase("PUT", update,false);
 
 				string updatednode = "ItemsQueryResults/data/Id/value";
-				// This reads the lookup response, not updatedECommerceResponse, so the result
-				// reflects the earlier query.
-				var updatedRecordText = GetNodeTextFromXMLResponse(response, updatednode);
+				// This reads updatedECommerceResponse, so the result reflects the PUT request.
+				var updatedRecordText = GetNodeTextFromXMLResponse(updatedECommerceResponse, updatednode);
 
 				_logger.Debug("UpdateECommerceRecords- Response" + response);
 				if (updatedRecordText.ToLower() == existingECommerceRecord)
