@@ -31,8 +31,8 @@ namespace QBPOSShell.CloudSync
                 new XElement("Cashier", receipt.SalesReceiptHeader.Cashier),
                 new XElement("TipReceiver", receipt.SalesReceiptHeader.TipReceiver),
                 new XElement("PriceLevel", receipt.SalesReceiptHeader.PriceLevel),
-                new XElement("HasNonTax", receipt.HasNonTax()),
-                receipt.TaxPercent().NullableToXml("TaxPercent")
+                new XElement("HasNonTax", receipt.Lines != null && receipt.HasNonTax()),
+                receipt.Lines == null ? null : receipt.TaxPercent().NullableToXml("TaxPercent")
             ).With(x =>
             {
                 // A receipt with no lines yields only the header elements instead of throwing.

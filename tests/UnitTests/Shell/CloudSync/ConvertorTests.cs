@@ -163,6 +163,9 @@ namespace UnitTests.Shell.CloudSync
             Assert.Empty(new Discount { Amount = new Money(0) }.ToPOSXml());
             Assert.Equal(new[] { "IsTaxable" }, new Tax().ToPOSXml().Select(e => e.Name.LocalName));
             Assert.Null(new SalesReceipt { Lines = new List<Line> { new Line { SalesItem = new SalesItem() } } }.TaxPercent());
+            // A receipt without lines gives only its header.
+            var header = new SalesReceipt { MetaData = new MetaData(), SalesReceiptHeader = new SalesReceiptHeader() }.ToPOSXml();
+            Assert.Equal(new[] { "false", null }, new[] { (string)header.Element("HasNonTax"), (string)header.Element("TaxPercent") });
             // Contact and contactless chip are 4, swipe 2, fallback 5; manual, empty and unknown 0.
             Assert.Equal(new[] { 4, 4, 2, 5, 0, 0, 0 },
                 new[] { "EMV", "CONTACTLESS_EMV", "SWIPE", "FALLBACK_SWIPE", "MANUAL", "", "TAP" }.Select(m => m.GetEntryMethodCode()));
