@@ -60,9 +60,8 @@ namespace QBPOSShell.Lookup
 
         public virtual void LoadData()
         {
-            // A load is only disposed here while StopLoading has the flag set; otherwise the
-            // previous subscription keeps running alongside the new one.
-            if (_loadCancelling)
+            // The previous load is disposed here so it does not keep running alongside the new one.
+            if (_currentSub != null)
                 _currentSub.Dispose();
 
             // Drops the previous change subscription so each change is applied once, not once per
@@ -71,11 +70,11 @@ namespace QBPOSShell.Lookup
                 _changes.Dispose();
 
             SchemaType schemaType = SchemaHelper.GetEntityType(_schema.Entity);
-            // Changes are applied on task pool threads, while chunk loading runs on the
-            // dispatcher, so both can touch the same collections.
+            // Changes are applied on the dispatcher, like chunk loading, so the collections are
+            // touched from one thread.
             _changes =
                 _posService.ChangeSub.Where(ch => ch.EntityType == schemaType).
-                            ObserveOn(Scheduler.TaskPool).Subscribe(LoadChange);
+                            ObserveOn(_posService.MainDispatcher, DispatcherPriority.Background).Subscribe(LoadChange);
             Entries.Clear();
             _lookupList.Clear();
 
@@ -135,7 +134,7 @@ namespace QBPOSShell.Lookup
             XElement el = XElement.Parse(responce);
             XAttribute resultAttr = el.Attribute("Result");
             // An error result yields a null element with the end flag set, so paging stops and
-            // ResponceToEntries returns null for that step.
+            // ResponceToEntries returns no entries for that step.
             if (resultAttr != null && resultAttr.Value == "error")
             {
                 _logger.Debug(String.Format("Error loading lookup data: {0}", el.Attribute("Response")));
@@ -154,7 +153,7 @@ namespace QBPOSShell.Lookup
         private IEnumerable<T> ResponceToEntries(XContainer responce)
         {
             if (responce == null)
-                return null;
+                return Enumerable.Empty<T>();
 
              return responce.Elements(_schema.Root.DataType).
                                    Select(ResponceElementToEntry);
@@ -224,8 +223,7 @@ namespace QBPOSShell.Lookup
 
         public void StopLoading()
         {
-            // The flag is raised only during this call, so LoadData's dispose check does not see
-            // it afterwards.
+            // The flag is raised only during this call.
             _loadCancelling = true;
             _currentSub.Dispose();
             _loadCancelling = false;
