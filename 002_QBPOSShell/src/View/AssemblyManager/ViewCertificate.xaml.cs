@@ -62,7 +62,7 @@ namespace QBPOSShell.View.AssemblyManager
 
                 // Verify builds and checks the chain against the machine's policy, so the result
                 // can differ between machines.
-                if (!certificate.Verify())
+                if (!certificate.Verify() || !CertificateFile.IsFileSignatureValid(_fileName))
                 {
                     State = CertificateState.CsInvalidCert;
                     CertificateInfo = "The certificate is invalid.";
