@@ -89,7 +89,7 @@ namespace QBPOSShell.View.Ecommerce
                             // Example: "access_token=a&refresh_token=r" gives {access_token: a,
                             // refresh_token: r}. A segment with no "=" or a repeated key throws
                             // here, so the catch below logs the failure and nothing is saved.
-                            Dictionary<string, string> urlParams = tokenResult.Select(x => x.Split('=')).ToDictionary(x => x[0], x => x[1]);
+                            Dictionary<string, string> urlParams = tokenResult.Select(x => x.Split(new[] { '=' }, 2)).ToDictionary(x => x[0], x => Uri.UnescapeDataString(x[1]));
                             if (_kvs != null)
                             {
                                 var selectedEnv = QBPOSShell.Properties.Settings.Default.WebEnvironment;
@@ -307,6 +307,8 @@ namespace QBPOSShell.View.Ecommerce
             }
 
             _logger.Debug("EcommerceAuthWebView2:InitializeBrowser:CreateAsync start");
+            try
+            {
             // The environment must exist before EnsureCoreWebView2Async. CoreWebView2 is null
             // until that call completes, so the settings and the cookie clearing must come after
             // it.
@@ -322,8 +324,6 @@ namespace QBPOSShell.View.Ecommerce
             // carry an earlier session into this one.
             await EcommerceLoginWebView2Browser.CoreWebView2.CallDevToolsProtocolMethodAsync("Network.clearBrowserCookies", "{}");
             _logger.Debug("EcommerceAuthWebView2:InitializeBrowser:clearBrowserCookies end");
-            try
-            {
                 // The DB instance and merchant account number head the analytics batch, so each
                 // later flush carries this context until the list is reset.
                 dbInstance = ComponentContextProvider.Context.Resolve<POSService>().SimpleRESTQueryStrict("get setup/DBInstance");
