@@ -23,7 +23,7 @@ namespace QBPOSShell.View.HomePage
             var instance = (CustomFlowDocumentReport)d;
             try
             {
-                instance.flowDocument.Document = (FlowDocument)XamlReader.Load(new MemoryStream(Encoding.Default.GetBytes(((string)e.NewValue))));
+                instance.flowDocument.Document = (FlowDocument)XamlReader.Load(new MemoryStream(Encoding.UTF8.GetBytes(((string)e.NewValue))));
             }
             catch             {
                 instance.flowDocument.Document = (FlowDocument)null;
