@@ -37,10 +37,10 @@ namespace QBPOSShell.View.HomePage
         {
             // Waits half a second before focusing the search box, so that the page switch can
             // settle first; without the delay the focus would not stay. The callback runs on a
-            // timer thread, not the UI thread.
+            // timer thread, so the focus call is posted to the UI thread.
             Observable.Delay(Observable.Return(0), TimeSpan.FromSeconds(0.5)).Subscribe(
                         (_) => {
-                            SetFocusOnSearchDropDown();
+                            Dispatcher.BeginInvoke(new Action(SetFocusOnSearchDropDown));
                         });
         }
 
