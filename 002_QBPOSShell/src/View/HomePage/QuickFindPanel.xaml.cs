@@ -28,6 +28,8 @@ namespace QBPOSShell.View.HomePage
 			{
 				// Returns null for items whose container has not been generated yet.
 				DependencyObject container = Selectors.ItemContainerGenerator.ContainerFromIndex(i);
+				if (container == null)
+					continue;
 
 				// Only direct visual children of each container are checked, not deeper
 				// descendants.
