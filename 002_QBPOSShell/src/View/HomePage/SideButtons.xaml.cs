@@ -114,6 +114,7 @@ namespace QBPOSShell.View.HomePage
 			if ((bool)value)
 			{
 				layout.MinWidth = 0;
+				_isCollapsed = true;
 				if (storyboard)
 				{
 					Collapse();
@@ -127,6 +128,7 @@ namespace QBPOSShell.View.HomePage
 			{
 				// When expanded the panel keeps at least 225 wide; collapsed allows 0.
 				layout.MinWidth = 225;
+				_isCollapsed = false;
 				if (storyboard)
 				{
 					Expand();
