@@ -24,8 +24,9 @@ namespace QBPOSShell.View.Receiving
             if (DataContext == null)
                 return;
 
-            // Columns are added on every non-null DataContext change and never cleared, so a
-            // second context appends a duplicate set.
+            // Columns are rebuilt on every non-null DataContext change, so any earlier set is
+            // cleared first.
+            ItemsGrid.Columns.Clear();
             DataGridColumn column;
 
             // Unlabelled fixed-width leading column with no template.
