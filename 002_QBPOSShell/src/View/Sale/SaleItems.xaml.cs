@@ -30,14 +30,15 @@ namespace QBPOSShell.View.Sale
 
 
         /// <summary>
-        /// Columns are appended on every non-null DataContext change and never cleared, so a second
-        /// assignment adds a second full set of columns.
+        /// Columns are rebuilt on every non-null DataContext change, replacing any earlier set.
         /// </summary>
         void SaleItems_DataContextChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
             // The headers cast DataContext to IFieldLabels, so a null context must not reach them.
             if (DataContext == null)
                 return;
+
+            ItemsGrid.Columns.Clear();
 
             // give room for check boxes / images
             // column[0] is an unbound image column
