@@ -53,8 +53,8 @@ namespace QBPOSShell.View.Shared
         /// </summary>
         private void SizeAccordion(double windowHeight)
         {
-            items.MaxHeight = windowHeight - 300;
-            searchResults.MaxHeight = windowHeight - 300;
+            items.MaxHeight = System.Math.Max(0, windowHeight - 300);
+            searchResults.MaxHeight = System.Math.Max(0, windowHeight - 300);
         }
 
         public System.Collections.Generic.IEnumerable<Selector> GetSelectors()
