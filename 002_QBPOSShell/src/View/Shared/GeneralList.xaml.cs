@@ -641,11 +641,15 @@ namespace QBPOSShell.View.Shared
 
         void GeneralListLoaded(object sender, RoutedEventArgs e)
         {
-            // Loaded can fire again when the control is re-shown. The flag keeps the window
-            // handler, size handler and cell style from being added more than once.
+            if (_popupWidthSub == null)
+                _popupWidthSub = Messenger.WhenMessage<PopupWidthMessage>().Subscribe(x => CheckDetailWidth(x.Width));
+            // Unloaded removes the window handler, so it is added again on each Loaded.
+            Application.Current.MainWindow.SizeChanged -= MainWindowSizeChanged;
+            Application.Current.MainWindow.SizeChanged += MainWindowSizeChanged;
+            // Loaded can fire again when the control is re-shown. The flag keeps the size handler
+            // and cell style from being added more than once.
             if (_sizeChangedHandled) return;
 
-            Application.Current.MainWindow.SizeChanged += MainWindowSizeChanged; 
             _sizeChangedHandled = true;
 
             // Datagrid splitter handling
@@ -697,6 +701,7 @@ namespace QBPOSShell.View.Shared
         void GeneralListUnloaded(object sender, RoutedEventArgs e)
         {
             _popupWidthSub.Dispose();
+            _popupWidthSub = null;
             Application.Current.MainWindow.SizeChanged -= MainWindowSizeChanged;
         }
 
