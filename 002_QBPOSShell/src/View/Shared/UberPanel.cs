@@ -88,7 +88,7 @@ namespace QBPOSShell.View.Shared
                                 // smaller. A position at or past the last slot appends the panel
                                 // and rewrites Position to its real index. For example, with 4
                                 // children and Position 9, the panel goes to index 3.
-                                if (item.Position < Children.Count - 1)
+                                if (item.Position < Children.Count)
                                 {
                                     Children.Insert(item.Position,panel);
                                     break;
@@ -471,11 +471,12 @@ namespace QBPOSShell.View.Shared
 	            return finalSize;
 	        } 
 
-            // Unlike ColumnCount, this starts from all children, hidden ones included, and the
-            // reduced widths are truncated. The column count can therefore differ from the one
-            // used when measuring.
-            var colCount = InternalChildren.Count;
-            var widthPartition = availableWidth / colCount;
+            // Like ColumnCount, this starts from the visible children and truncates the widths,
+            // so the column count matches the one used when measuring.
+            var colCount = VisibleChildren().Count();
+            if (colCount == 0)
+                return finalSize;
+            var widthPartition = (double)Convert.ToInt32(Math.Truncate(availableWidth / colCount));
 
             for (int i = 0; i < InternalChildren.Count; i++)
             {
