@@ -500,11 +500,10 @@ namespace QBPOSShell.ViewModel.Customers
         {
             get
             {
-                if (History != null)
+                if (History != null && History.Count != 0)
                 {
-                    // The first row is taken as the latest entry. When History is not null but
-                    // empty this indexer is reached, so callers should check IsHistoryAccessible
-                    // first.
+                    // The first row is taken as the latest entry. An empty list returns null, the
+                    // same as a missing one.
                     var row = (ReportDataRow)History[0];
                     string historytype = string.Format("{0:MM/dd/yy}", row["fldDocDate"])
                         + " " + row["fldCustHistDocType"].ToString();
