@@ -201,11 +201,11 @@ namespace QBPOSShell.ViewModel.EMV
             if (!string.IsNullOrEmpty(RBAVersion))
             {
                 RBAVersion = RBAVersion.Replace(".", "");
-                RBAVersion = RBAVersion.Substring(0, 4); // to Retrieve first 4 digits from Ver
+                RBAVersion = RBAVersion.Substring(0, Math.Min(4, RBAVersion.Length)); // to Retrieve first 4 digits from Ver
                 Int32.TryParse(RBAVersion, out Version);
             }
 
-            // Version 130 comes from an input such as "1.30" followed by at least one more digit.
+            // Version 130 comes from an input such as "1.30" that has three digits after removing dots.
             // A four-digit result can only be 130 if it has a leading zero.
             if (Version.Equals(130))
                 //130 pinpads are not supported!!!
