@@ -174,6 +174,15 @@ namespace QBPOSShell.ViewModel.EMV
 						{
 							IsProgressActive = false;
 							RefreshText = false;
+							if (o.IsFaulted)
+							{
+								_logger.Inform("PIN pad refresh failed: " + o.Exception);
+								fcolor = "Red";
+								SuccessMessageText = "Pin Pad update failed!";
+								PinpadHeaderText = "Update Failed";
+								canCancel = true;
+								return;
+							}
 							fcolor = "Green";
 							SuccessMessageText = "PIN Pad updated successfully!";
 							PinpadHeaderText = "Update Completed";
@@ -488,6 +497,18 @@ namespace QBPOSShell.ViewModel.EMV
 									{
 										ShowProgressBar = false;
 										IsProgressActive = false;
+										if (p.IsFaulted)
+										{
+											_logger.Inform("PIN pad update failed: " + p.Exception);
+											SuccessMessageText = "Pin Pad update failed!";
+											PinpadHeaderText = "Update Failed";
+											fcolor = "Red";
+											canCancel = true;
+											canUpdate = false;
+											ShowTime = false;
+											ShowVTime = false;
+											return;
+										}
 										SuccessMessageText = "PIN Pad updated successfully!";
 										PinpadHeaderText = "Update Completed";
 										canCancel = true;
