@@ -317,13 +317,11 @@ namespace QBPOSShell.ViewModel
                                                 {
                                                     var hexChar = hex9F918523Value[0].ToString();
                                                     string binaryvalue = "";
-                                                    // Convert.ToString in base 2 drops leading zeros, so
-                                                    // bits are read by position in the trimmed string.
+                                                    // The base 2 string is padded to four digits, so
+                                                    // bits are read by fixed position.
                                                     // For hex 'A' the result is "1010", where [1] is '0'
-                                                    // and [2] is '1'. A digit below 4 gives a string
-                                                    // shorter than three characters, and the catch then
-                                                    // ends the scan without adding rows.
-                                                    binaryvalue = Convert.ToString(Convert.ToInt32(hexChar, 16), 2);
+                                                    // and [2] is '1'. For hex '2' the result is "0010".
+                                                    binaryvalue = Convert.ToString(Convert.ToInt32(hexChar, 16), 2).PadLeft(4, '0');
                                                     if (binaryvalue[1] == '1')
                                                         reportContentList.Add("Enable MChip ,Y");
                                                     if (binaryvalue[2] == '1')
