@@ -193,7 +193,7 @@ namespace QBPOSShell.ViewModel.OrphanTransaction
                 List<OrphanTransactions> selectedTransactions = OrphanTransactionsCollection.Where(x => x.IsSelected).ToList();
                 selectedTransactions.ForEach(x => x.Message = string.Empty);
                 // QueueUserWorkItem returns true when queued, which keeps the in-progress flag set
-                // until the completion handler clears it.
+                // until the worker clears it after the last transaction.
                 _isActionInProgres = ThreadPool.QueueUserWorkItem(new WaitCallback(waitHandle =>
                 {
 
@@ -243,10 +243,6 @@ namespace QBPOSShell.ViewModel.OrphanTransaction
                             rspObservabale.OnComplete().Subscribe(y =>
                             Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                             {
-                                _isActionInProgres = false;
-                                OrphanTransactionsCollection.ForEach(z => z.IsHitTest = true);
-                                EnableDisableOtherItems();
-                                Mouse.OverrideCursor = null;
                                 _waitHandle.Set();
                             })
                             ));
@@ -276,8 +272,21 @@ namespace QBPOSShell.ViewModel.OrphanTransaction
                             // An exception for one transaction is logged and the loop moves on to
                             // the next.
                             _logger.Debug("OrphanTransactionVM : Error occured during revesal/confirm " + e.Message);
+                            Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                            {
+                                trans.Status = "Unsaved";
+                                trans.Message = e.Message;
+                                trans.IsOpen = true;
+                            }));
                         }
                     }
+                    Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                    {
+                        _isActionInProgres = false;
+                        OrphanTransactionsCollection.ForEach(z => z.IsHitTest = true);
+                        EnableDisableOtherItems();
+                        Mouse.OverrideCursor = null;
+                    }));
                 }));
             }
             catch (Exception e)
