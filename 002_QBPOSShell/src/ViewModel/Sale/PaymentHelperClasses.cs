@@ -187,6 +187,7 @@ namespace QBPOSShell.ViewModel.Sale
                             // Receipt numbers of referenced documents are looked up one by one. A
                             // cached value is reused; otherwise the number is fetched and cached
                             // only when the reply parses and has InvcNum.
+                            if (items != null)
                             foreach (var docRef in items.Select(item => item.GetFieldValue("DocRefSID")))
                             {
                                 // No lookup happens without a component context, so no network
