@@ -20,7 +20,7 @@ namespace QBPOSShell.ViewModel
             NewPriceAsText = ReadInputParameters["new price"];
             // The update option is offered only when the prompt sent an Update input. Parameters
             // returns it only in that case.
-            ShowUpdateInvnPrice = ReadInputParameters.ContainsKey("Update");
+            ShowUpdateInvnPrice = ReadInputParameters.ContainsKey("Update(Y,N)");
         }
 
         public override IEnumerable<Tuple<string, string>> Parameters()
