@@ -277,6 +277,7 @@ namespace QBPOSShell.ViewModel
 
         private void DoManageAccount( object obj)
         {
+            if (string.IsNullOrEmpty(MASIPD)) return;
             Process.Start(MASIPD);
         }
         private void DlgOverlayViewModelChanged(object sender, EventArgs e)
