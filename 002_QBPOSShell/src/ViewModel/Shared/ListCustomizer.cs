@@ -411,9 +411,21 @@ namespace QBPOSShell.ViewModel.Shared
             // hidden by the NZVC converter applied to the bound visibility property.
             const String bindingTemplate = @"<TextBlock Margin=""12,0,0,2"" VerticalAlignment=""Bottom"" Text=""{{Binding {0}, {1}}}"" Visibility=""{{Binding {2}, Converter={{StaticResource NZVC}}}}""/>";
             string displayTemplateString = String.IsNullOrEmpty(col.DisplayFormat) ? "" : ":" + col.DisplayFormat;
-            // A caption containing commas or braces would change how this markup is parsed.
-            string bindingString = "StringFormat=" + col.Caption + ": {0" + displayTemplateString + "}";
+            // The caption is escaped so commas, braces, quotes and markup characters stay literal text.
+            string bindingString = "StringFormat='" + EscapeCaption(col.Caption) + ": {0" + displayTemplateString + "}'";
             return String.Format(bindingTemplate, col.Name, bindingString, NameToVisibilityName(col.Name));
+        }
+
+        private static string EscapeCaption(string caption)
+        {
+            string formatSafe = (caption ?? "").Replace("{", "{{").Replace("}", "}}");
+            var sb = new System.Text.StringBuilder();
+            foreach (char c in formatSafe)
+            {
+                if ("\\'{},".IndexOf(c) >= 0) sb.Append('\\');
+                sb.Append(c);
+            }
+            return System.Security.SecurityElement.Escape(sb.ToString());
         }
 
         private string NameToVisibilityName(string name)
