@@ -732,6 +732,10 @@ namespace QBPOSShell.ViewModel.Shared
                         {
                             _overlay.ShowViewModel("QBPOS", vm);
                         }
+                        else
+                        {
+                            _overlay.IsShellSwitching = false;
+                        }
                         break;
                     default:
                         // Unknown areas open nothing but still end the switch.
