@@ -48,6 +48,7 @@ namespace QBPOSShell.ViewModel
 			TenderAmount = source.TenderAmount;
 			TipAmount = source.TipAmount;
 			TipReceiver = source.TipReceiver;
+			TipOnly = source.TipOnly;
 			CashBackAmount = source.CashBackAmount;
 			TenderInactive = source.TenderInactive;
 			

@@ -37,6 +37,7 @@ namespace UnitTests.Shell.Documents
             tip.TipAmount = 2;
             Assert.Equal("Cash Tip", tip.TenderTotalsLabel);
             Assert.Equal(2, tip.TenderAmountAsTotal);
+            Assert.Equal("Cash Tip", new TenderInfo(tip).TenderTotalsLabel);
             Assert.Equal(-10, Tender(TenderInfoType.tiCash, 10).TenderAmountAsTotal);
         }
 
