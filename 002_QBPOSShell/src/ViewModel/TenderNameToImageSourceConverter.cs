@@ -14,12 +14,12 @@ namespace QBPOSShell.ViewModel
 		{
 			string[] cardKeys = { "Visa", "MasterCard", "American Express", "Discover", "Diners Club", "JCB" };
 			string[] fileNames = { "visa.jpg", "mastercard.jpg", "amex.jpeg", "discover.jpg", "diners.gif", "JCB.gif" };
-			// The cast throws on a non-string value, and a null value throws on Equals.
+			// The cast throws on a non-string value; a null value falls through to the default.
 			var targetKey = ( string )value;
 
 			for( int i = 0; i < cardKeys.Length; ++i )
 			{
-				if( targetKey.Equals( cardKeys[i] ) )
+				if( cardKeys[i].Equals( targetKey ) )
 					return "/QBPOSShell.Presentation;Component/Image/" + fileNames[i];
 			}
 
