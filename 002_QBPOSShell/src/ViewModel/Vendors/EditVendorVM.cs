@@ -152,7 +152,11 @@ namespace QBPOSShell.ViewModel.Vendors
              Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                  (Action)(() =>
                  {
-                     RefreshDropDown(vendorList);
+                     var currentText = this.Data.GetFieldValue("Company");
+                     if (currentText != null && currentText.ToString() == searchedText)
+                     {
+                         RefreshDropDown(vendorList);
+                     }
                  }));
              return null;
         }
