@@ -85,8 +85,8 @@ namespace Intuit.LORVIVIO.Esd
             // The stream stays referenced by StreamSource and is not disposed; with the default
             // cache option the decoder may read it lazily.
             MemoryStream ms = new MemoryStream();
-            // Saving as BMP drops any alpha and animation frames from the source image.
-            image.Save(ms, ImageFormat.Bmp);
+            // Saving as PNG keeps alpha but drops animation frames from the source image.
+            image.Save(ms, ImageFormat.Png);
             ms.Seek(0, SeekOrigin.Begin);
             bmpImage.StreamSource = ms;
             bmpImage.EndInit();
