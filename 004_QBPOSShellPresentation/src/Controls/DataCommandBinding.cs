@@ -63,11 +63,23 @@ namespace QBPOSShell.Presentation.Controls  {
             if( ( dataContext != null ) && ( _data != dataContext ) ) {
                 _data = dataContext;
                 BindingOperations.ClearBinding( _command, BoundCommand.CommandProperty );
-                // Binding.Source is overwritten on the shared Binding object, which changes it for
-                // anyone else using the same Binding.
-                Binding.Source = _data;
-                BindingOperations.SetBinding( _command, BoundCommand.CommandProperty, Binding );
+                // A copy of the Binding gets the new Source, so the shared Binding object is left as is.
+                BindingOperations.SetBinding( _command, BoundCommand.CommandProperty, CopyBinding( _data ) );
             }
+        }
+
+        private Binding CopyBinding( object source ) {
+            Binding copy = new Binding();
+            copy.Path = Binding.Path;
+            copy.XPath = Binding.XPath;
+            copy.Mode = Binding.Mode;
+            copy.Converter = Binding.Converter;
+            copy.ConverterParameter = Binding.ConverterParameter;
+            copy.ConverterCulture = Binding.ConverterCulture;
+            copy.FallbackValue = Binding.FallbackValue;
+            copy.TargetNullValue = Binding.TargetNullValue;
+            copy.Source = source;
+            return copy;
         }
 
       void Element_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e){
