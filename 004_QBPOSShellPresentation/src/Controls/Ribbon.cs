@@ -144,6 +144,10 @@ namespace QBPOSShell.Presentation.Controls
                         // so "no maximum" is tested the same way as an unset Height or Width.
                         if (sizes[i].max == Double.PositiveInfinity)
                             sizes[i].max = Double.NaN;
+                        // A zero MinWidth or MinHeight (the WPF default) is turned into NaN,
+                        // so "no minimum" is tested the same way.
+                        if (sizes[i].min == 0)
+                            sizes[i].min = Double.NaN;
                     }
                     else
                     {
