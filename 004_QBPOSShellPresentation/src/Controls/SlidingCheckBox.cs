@@ -72,7 +72,7 @@ namespace QBPOSShell.Presentation.Controls
         private static void IsCheckedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var t = (SlidingCheckBox)d;
-            var oldValue = (bool)e.OldValue;
+            var oldValue = (bool?)e.OldValue == true;
             // An indeterminate (null) state leaves the thumb where it is.
             var newValue = t.IsChecked;
             if (newValue != null)
