@@ -84,7 +84,7 @@ namespace QBPOSShell.Presentation.Interactivity
 
         private void ListPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (!this.CheckInvalidate || !e.PropertyName.Equals("IsInvalidated") || !this._invalidated)
+            if (!this.CheckInvalidate || !"IsInvalidated".Equals(e.PropertyName) || !this._invalidated)
             {
                 return;
             }
@@ -103,14 +103,17 @@ namespace QBPOSShell.Presentation.Interactivity
             }
 
             // Setting SelectedIndex selects a single row; the other rows are added in Extended
-            // mode only. Saved indexes must still lie within Items.
+            // mode only. Saved indexes that no longer lie within Items are skipped.
             this.AssociatedObject.SelectedIndex = this._selectedIndex;
 
             if (this.AssociatedObject.SelectionMode == DataGridSelectionMode.Extended)
             {
                 foreach (var index in this._selectedItems)
                 {
-                    this.AssociatedObject.SelectedItems.Add(this.AssociatedObject.Items[index]);
+                    if (index >= 0 && index < this.AssociatedObject.Items.Count)
+                    {
+                        this.AssociatedObject.SelectedItems.Add(this.AssociatedObject.Items[index]);
+                    }
                 }
             }
 
