@@ -125,7 +125,7 @@ namespace QBPOSShell.Presentation.Interactivity
 
             // Only the first match in each TextBlock is marked, ignoring case. For example,
             // searching "ab" in "Cabinet" marks 2 characters starting at index 1.
-            var index = tb.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase);
+            var index = text == null ? -1 : tb.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase);
             if (index < 0)
             {
                 // Clears effects left by an earlier search when the text no longer matches.
