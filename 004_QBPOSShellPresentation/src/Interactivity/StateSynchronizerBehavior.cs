@@ -89,7 +89,10 @@ namespace QBPOSShell.Presentation.Interactivity
             // transition starts.
             _myGroup.CurrentStateChanging += MyGroupCurrentStateChanging;
             if (!String.IsNullOrEmpty(_proposedState))
+            {
                 VisualStateManager.GoToState(_root, _proposedState, true);
+                _proposedState = null;
+            }
         }
 
         private void AssociatedObject_Unloaded(object sender, RoutedEventArgs e)
@@ -221,6 +224,8 @@ namespace QBPOSShell.Presentation.Interactivity
             // Unknown or SecondState goes to FirstState; FirstState goes to SecondState. With
             // FirstState A and SecondState B: unknown→A, A→B, B→A. The current state is only
             // updated when the group reports the change.
+            if (_root == null)
+                return;
             if (_currentState == null || _currentState.Name.Equals(SecondState, StringComparison.OrdinalIgnoreCase))
                 VisualStateManager.GoToState(_root, FirstState, UseTransition);
             else if (_currentState.Name.Equals(FirstState, StringComparison.OrdinalIgnoreCase))
