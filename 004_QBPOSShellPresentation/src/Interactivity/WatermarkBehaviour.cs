@@ -117,13 +117,28 @@ namespace QBPOSShell.Presentation.Interactivity
             CheckAdorner();
         }
         /// <summary>
-        /// Only the font-size subscription is undone here; the other handlers stay attached until
-        /// detaching.
+        /// The font-size subscription and the adorner are undone here, as both are set up again on
+        /// load; the other handlers stay attached until detaching.
         /// </summary>
         private void AssociatedObjectUnloaded(object sender, RoutedEventArgs e)
         {
             DependencyPropertyDescriptor.FromProperty(Control.FontSizeProperty, typeof(TextBox))
                 .RemoveValueChanged(AssociatedObject, FontSizeChanged);
+            if (_al != null)
+            {
+                Adorner[] ads = _al.GetAdorners(AssociatedObject);
+                if (ads != null)
+                {
+                    foreach (Adorner a in ads)
+                    {
+                        if (a is WatermarkAdorner)
+                        {
+                            a.MouseDown -= AdornerMouseDown;
+                            _al.Remove(a);
+                        }
+                    }
+                }
+            }
         }
 
         protected override void OnDetaching()
