@@ -95,11 +95,11 @@ namespace QBPOSShell.Presentation.ItemListCustomizer
 
             var insertAt = ((DropEventArgs) e).InsertAt;
             // Dropping past the last row appends after all selected members. Otherwise the drop
-            // takes the Source position of the row it landed on, read before the loop below
+            // takes the Source position of the row it landed on, read after the loop below
             // reorders Source.
-            var index = insertAt < ((DropEventArgs) e).TargetItems.Items.Count
-                ? Source.IndexOf(((DropEventArgs) e).TargetItems.Items[insertAt] as IListMember)
-                : SelectedList.Count();
+            var target = insertAt < ((DropEventArgs) e).TargetItems.Items.Count
+                ? ((DropEventArgs) e).TargetItems.Items[insertAt] as IListMember
+                : null;
 
             // Moves every displayed selected member, in display order, to the front of Source. The
             // dragged item is skipped so it can be placed on its own afterwards.
@@ -113,6 +113,10 @@ namespace QBPOSShell.Presentation.ItemListCustomizer
                 Source.RemoveAt(Source.IndexOf((IListMember)item));
                 Source.Insert(count, (IListMember)item);
             }
+
+            var index = target != null
+                ? Source.IndexOf(target)
+                : SelectedList.Count();
 
             Source.RemoveAt(Source.IndexOf(data as IListMember));
             Source.Insert(index, data as IListMember);
