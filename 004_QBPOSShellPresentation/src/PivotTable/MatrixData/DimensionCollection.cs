@@ -284,7 +284,9 @@ namespace QBPOSShell.Presentation.PivotTable.MatrixData
                 int cmp = 0;
 
                 if (boundary is string)
-                    cmp = String.Compare((string)boundary, value.ToString(), true);
+                    cmp = String.Compare((string)boundary, value == null ? null : value.ToString(), true);
+                else if (boundary == null)
+                    cmp = -1;
                 else
                     cmp = boundary.CompareTo(value);
 
