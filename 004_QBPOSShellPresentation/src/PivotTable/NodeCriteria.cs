@@ -111,7 +111,7 @@ namespace QBPOSShell.Presentation.PivotTable {
             // here and removed later by Unshield on each part.
             int sepPos = -1;
             bool shielded = false;
-            for( int i = 0; i < (criteria.Length - 1); ++i ) {
+            for( int i = 0; i < criteria.Length; ++i ) {
                 if( criteria[i] == EscapeChar ) {
                     shielded = !shielded;
                 } else if( criteria[i] == RangeDelimiter && !shielded ) {
@@ -182,7 +182,7 @@ namespace QBPOSShell.Presentation.PivotTable {
                     _criteria = String.Format( "{0}{1}{2}{3}{4}", _value1, _boolean1 ? IncludeChar : ExcludeChar, RangeDelimiter, _value2, _boolean2 ? IncludeChar : ExcludeChar );
                     break;
                 case DimensionType.OpenRange:
-                    if( _boolean1 ) {
+                    if( !_boolean1 ) {
                         _criteria = String.Format( "{0}{1}{2}", RangeDelimiter,_value1, _boolean2 ? IncludeChar : ExcludeChar );
                     } else {
                         _criteria = String.Format( "{0}{1}{2}", _value1, _boolean2 ? IncludeChar : ExcludeChar, RangeDelimiter );

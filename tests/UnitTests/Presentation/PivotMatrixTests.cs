@@ -34,7 +34,8 @@ namespace UnitTests.Presentation
         [InlineData(@"a\:b", "Single", "a:b")]
         [InlineData("::null", "Null", "::NULL")]
         [InlineData("::OTHER", "Other", "::OTHER")]
-        [InlineData(":5", "OpenRange", "5+:")]
+        [InlineData(":5", "OpenRange", ":5+")]
+        [InlineData("5:", "OpenRange", "5+:")]
         [InlineData(null, "None", "")]
         public void CriteriaAreParsedAndNormalized(string criteria, string type, string normalized)
         {
