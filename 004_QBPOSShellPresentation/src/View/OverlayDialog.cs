@@ -68,8 +68,8 @@ namespace QBPOSShell.Presentation.View
         /// <summary>
         /// Resolves the element the dialog is placed against: the named logical child of
         /// PlacementTarget if PlacementMemberName is set, else PlacementTarget itself. If the name
-        /// is not found it switches Placement to Center and throws; _realTarget stays null, so each
-        /// later read searches and throws again.
+        /// is not found it switches Placement to Center and returns PlacementTarget; _realTarget
+        /// stays null, so each later read searches again.
         /// </summary>
         public FrameworkElement RealTarget
         {
@@ -82,8 +82,7 @@ namespace QBPOSShell.Presentation.View
                     _realTarget = LogicalTreeHelper.FindLogicalNode(PlacementTarget, PlacementMemberName) as FrameworkElement;
                     if (_realTarget != null) return _realTarget;
                     Placement = OverlayDialogPlacementMode.Center;
-                    throw new Exception("PlacementMemberName '" + PlacementMemberName + "' not found at PlacementTarget '" +
-                                        PlacementTarget.Name + "'");
+                    return PlacementTarget;
                 }
                 _realTarget = PlacementTarget;
                 return _realTarget;
@@ -161,7 +160,7 @@ namespace QBPOSShell.Presentation.View
             dialog.SetValue(Canvas.TopProperty, p.Y + VerticalOffset);
             dialog.SetValue(Canvas.LeftProperty, p.X + HorizontalOffset);
             //Set max height
-            dialog.MaxHeight = ActualHeight - p.Y - VerticalOffset;
+            dialog.MaxHeight = Math.Max(0, ActualHeight - p.Y - VerticalOffset);
             
         }
 
@@ -224,6 +223,8 @@ namespace QBPOSShell.Presentation.View
             // The frame takes the content's background so both look as one surface.
             control.Background = ctrl.Background;
             var placeholder = ((OverlayDialog) d).contentPlaceholder;
+            var previous = e.OldValue as UserControl;
+            if (previous != null) placeholder.Children.Remove(previous);
             // Row 1 of the placeholder sits under the title bar in row 0.
             ctrl.SetValue(Grid.RowProperty, 1);
             placeholder.Children.Add(ctrl);
