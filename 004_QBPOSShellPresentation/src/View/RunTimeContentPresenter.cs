@@ -41,8 +41,8 @@ namespace QBPOSShell.Presentation.View
             try
             {
 #pragma warning disable 168
-                // The text becomes bytes in the system's default code page before parsing.
-                var c=(UIElement)XamlReader.Load(new MemoryStream(Encoding.Default.GetBytes((string)e.NewValue)));
+                // The text is parsed directly as a string.
+                var c=(UIElement)XamlReader.Parse((string)e.NewValue);
 #pragma warning restore 168
                 rcp.contentPlacement.Children.Add(c);
             }
