@@ -139,11 +139,11 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 				text = text.Remove(whereStarts, whereEnds - whereStarts + 1);
 			}
 
-			// A trailing newline causes all newlines to be removed, including the ones made from
-			// line breaks.
+			// A trailing newline is trimmed; the other newlines, including the ones made from
+			// line breaks, are kept.
 			if (text.EndsWith("\n"))
 			{
-				text = text.Replace("\n", "");
+				text = text.Substring(0, text.Length - 1);
 			}
 
 			return text;

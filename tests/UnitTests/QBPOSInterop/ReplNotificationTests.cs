@@ -50,6 +50,7 @@ namespace UnitTests.QBPOSInterop
         public void RichResultKeepsLineBreaksAndDropsTags()
         {
             Assert.Equal("Line one\nLine two", Parse("QBPOS>save [%Completed%] #:<b>Line one</b><br/>Line two").ResultInfo);
+            Assert.Equal("Line one\nLine two", Parse("QBPOS>save [%Completed%] #:Line one<br/>Line two<br/>").ResultInfo);
         }
 
         [Theory]
