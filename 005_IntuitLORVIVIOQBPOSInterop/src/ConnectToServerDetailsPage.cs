@@ -51,15 +51,23 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             DisplayProgressImage = false;
             RaisePropertyChanged("DisplayProgressImage");
             // XElement.Parse throws on a malformed response, and a Database element with no
-            // computer or name attribute throws on .Value; none of this is caught here.
-            IEnumerable<XElement> databases = XElement.Parse(response).Elements("Database");
-            foreach (var database in databases)
+            // computer or name attribute throws on .Value; either is treated as a failed lookup.
+            try
             {
-                if (string.Equals(database.Attribute("computer").Value, ComputerName, StringComparison.OrdinalIgnoreCase))
+                IEnumerable<XElement> databases = XElement.Parse(response).Elements("Database");
+                foreach (var database in databases)
                 {
-                    CompanyFile = database.Attribute("name").Value;
-                    return;
+                    if (string.Equals(database.Attribute("computer").Value, ComputerName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        CompanyFile = database.Attribute("name").Value;
+                        return;
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                ServerLookupException(ex);
+                return;
             }
             // No matching computer counts as a failed lookup, so the same help path runs as for a
             // server error.
