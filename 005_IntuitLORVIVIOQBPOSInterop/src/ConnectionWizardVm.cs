@@ -2862,7 +2862,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
             if (_replCommand != null)
             {
-                _commandSubscriber = _replCommand.Subscribe();
+                _commandSubscriber = _replCommand.Subscribe(p => { }, e => { });
                 _exitSubscriber = _replCommand.Subscribe(
                     p => { }, ProcessException, ProcessComplete);
                 _commandConnector = _replCommand.Connect();
