@@ -146,7 +146,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// </summary>
         Dictionary<int, int> SearchSingleWord(string word, bool exactWord)
         {
-            if (_depth != 2) return null;
+            if (_depth != 2) return new Dictionary<int, int>();
             Dictionary<int, int> dictionaryRank = new Dictionary<int, int>();
             short rootPageNumber = BitConverter.ToInt16(_raw, _rootOffset);
             string searchItem = word.ToLower();
@@ -160,7 +160,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 byte nCharsToReuse = _raw[nodeDataOffset + 1];
                 nodeDataOffset += 2;
                 Builder.Length = 0;
-                if (nCharsToReuse > 0 && nCharsToReuse < prevNodeWord.Length) Builder.Append(prevNodeWord.Substring(0, nCharsToReuse));
+                if (nCharsToReuse > 0 && nCharsToReuse <= prevNodeWord.Length) Builder.Append(prevNodeWord.Substring(0, nCharsToReuse));
                 nTotalLength--;
                 Builder.Append(_encoding.GetString(_raw, nodeDataOffset, nTotalLength));
                 currentWord = Builder.ToString();
