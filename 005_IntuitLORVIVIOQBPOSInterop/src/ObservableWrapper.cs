@@ -184,7 +184,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
         public IEnumerator GetEnumerator()
         {
-            return _list?.GetEnumerator();
+            return (_list ?? new object[0]).GetEnumerator();
         }
 
         public int Count => _list?.Count ?? 0;
