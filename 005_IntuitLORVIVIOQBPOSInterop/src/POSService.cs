@@ -406,6 +406,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 // the returned Notify first.
                 var action = new Action(() => _whenCommandProgress.OnNext(command.ProcessProgress(CommandStatus.Fail, "")));
 
+                lock (_commands)
+                    _commands.Remove(command);
+
                 MainDispatcher.BeginInvoke(action, DispatcherPriority.Normal);
             }
             else
@@ -616,7 +619,14 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 // Queries run strictly one at a time on a single worker, since each task is
                 // started and waited on before the next is dequeued.
                 task.Start();
-                task.Wait();
+                try
+                {
+                    task.Wait();
+                }
+                catch (AggregateException ex)
+                {
+                    _logger.Error(string.Format("REST query failed: {0}", ex.InnerException != null ? ex.InnerException.Message : ex.Message));
+                }
             }
         }
 
@@ -752,6 +762,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             RESTQueryAsync(string.Format("changes/search?base={0}", _lastChangeID)).
                 Subscribe(resp =>
                 {
+                    if (resp == null)
+                        return;
+
                     var changes = ParseChanges(resp);
 
                     if (changes.Count() == 0)
@@ -867,9 +880,11 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         public void ResetChangesTracking()
         {
             // Starts tracking from the current log position, so changes made while data was
-            // unavailable are never published. int.Parse throws if the query fails and returns
-            // null.
-            _lastChangeID = int.Parse(SimpleRESTQuery("changes/current"));
+            // unavailable are never published. If the query fails and returns null, the previous
+            // position is kept.
+            int currentID;
+            if (int.TryParse(SimpleRESTQuery("changes/current"), out currentID))
+                _lastChangeID = currentID;
         }
 
         #endregion
