@@ -166,7 +166,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             // Check for progress event such as "Processing % 12"
             this.Service.EventSub.Where(
                 evt => !evt.StartsWith("showmodalmode", StringComparison.OrdinalIgnoreCase) && !evt.StartsWith("SYS", StringComparison.OrdinalIgnoreCase))
-                .Select(evt => evt.StartsWith("%"))
+                .Select(evt => evt.Contains("%"))
                 .Subscribe(progressOff => context.Resolve<IProgressBar>().IsVisible = progressOff);
 
             this.Service.CommandSub.Where(FilterProgress).Subscribe(cmd => context.Resolve<IProgressBar>().ShowMessage(cmd.ResultInfo));
@@ -341,9 +341,12 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             {
                 // Replacing a store reuses the connection wizard in ReplaceStore mode, shown with
                 // an empty state name.
-                var vm = new ConnectionWizardVm(this._context, this.Service.MainDispatcher) { ConnectionWizardType = ConnectionWizardType.ReplaceStore };
-                vm.Reset(null);
-                this._overlay.ShowViewModel(string.Empty, vm);
+                this.Service.MainDispatcher.BeginInvoke(new Action(() =>
+                    {
+                        var vm = new ConnectionWizardVm(this._context, this.Service.MainDispatcher) { ConnectionWizardType = ConnectionWizardType.ReplaceStore };
+                        vm.Reset(null);
+                        this._overlay.ShowViewModel(string.Empty, vm);
+                    }));
             }
             else if (s.Equals("SYS:ReloadReports"))
             {
