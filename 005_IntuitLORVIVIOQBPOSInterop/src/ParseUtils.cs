@@ -3,8 +3,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
     public static class ParseUtils
     {
         /// <summary>
-        /// All three text methods share this builder and lock on it, so concurrent calls cannot mix
-        /// each other's partial items.
+        /// The joining DelimitedText, ServiceDataCache and ServiceBindingList share this builder and
+        /// lock on it, so concurrent calls cannot mix each other's partial items.
         /// </summary>
         public static readonly System.Text.StringBuilder Builder = new System.Text.StringBuilder();
 
@@ -75,6 +75,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         {
             if (!string.IsNullOrEmpty(str))
             {
+                var Builder = new System.Text.StringBuilder();
                 lock (Builder)
                 {
                     Builder.Length = 0;
@@ -178,6 +179,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         {
             if (!string.IsNullOrEmpty(str))
             {
+                var Builder = new System.Text.StringBuilder();
                 lock (Builder)
                 {
                     Builder.Length = 0;
