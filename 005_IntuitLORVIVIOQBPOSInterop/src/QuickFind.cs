@@ -51,6 +51,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             _worker.DoWork += ProcessInBackground;
             _worker.WorkerReportsProgress = true;
             _worker.ProgressChanged += WorkerProgressChanged;
+            _worker.RunWorkerCompleted += WorkerCompleted;
             _posService = posService;
             _help = new List<TopicEntry>();
             _commands = commands;
@@ -88,6 +89,15 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             }
         }
 
+        private void WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            String text = TextToSearch;
+            if (text != null && text.Length >= MinCharsToSearch && text != _lastPassText && !_worker.IsBusy)
+            {
+                _worker.RunWorkerAsync();
+            }
+        }
+
         private void WorkerProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             if (e.UserState == null) return;
@@ -109,6 +119,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             // shown always returns true, so a single pass normally ends it.
             while (!doneHits)
             {
+                _lastPassText = TextToSearch;
                 if (_customer.Search(TextToSearch))
                 {
                     doneHits = true;
@@ -149,8 +160,10 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
                 if (_commands.Initialized && _commands.Loaded)
                 {
-                    // _commandHits is filled here on the worker thread without taking its lock,
-                    // while GetAreaResults locks it.
+                    // _commandHits is filled here on the worker thread under the same lock that
+                    // GetAreaResults takes.
+                    lock (_commandHits)
+                    {
                     _commandHits.Clear();
                     string[] ss = TextToSearch.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var c in _commands.AllList)
@@ -241,6 +254,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                                 _commandHits.RemoveRange(5, _commandHits.Count - 5);
                             }
                         }
+                    }
                     }
                     doneHits = true;
                 }
@@ -358,6 +372,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         }
 
         private String _textToSearch;
+        private String _lastPassText;
 
 
         public String TextToSearch
@@ -463,7 +478,10 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         public bool Search(String text)
         {
             _lastSearched = text;
-            Results.Clear();
+            lock (this)
+            {
+                Results.Clear();
+            }
             String url; 
             if (!String.IsNullOrEmpty(text))
             {
