@@ -100,10 +100,10 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             var pos = command.IndexOf(match);
             if (pos < 0) return null;
             pos += match.Length;
-            var statusPos = command.IndexOf("[%");
-            if (statusPos < 0) statusPos = command.Length;
+            var statusPos = new[] { " [%Completed%]", " [%Failed%]", " [%Progress%]" }.Max(m => command.LastIndexOf(m, StringComparison.Ordinal));
+            if (statusPos < pos) statusPos = command.Length;
             // Every character after the matched keyword is replaced with 'X', except spaces and
-            // quotes, up to a trailing "[%" status suffix if one exists. For example,
+            // quotes, up to a trailing status marker such as " [%Completed%]" if one exists. For example,
             // "Login?pwd>ab c" becomes "Login?pwd>XX X".
             return String.Concat(command.Select((chr, idx) => (idx < pos || idx >= statusPos || chr == ' ' || chr == '"') ? chr : 'X'));
         }

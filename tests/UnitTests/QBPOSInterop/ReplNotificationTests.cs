@@ -77,6 +77,7 @@ namespace UnitTests.QBPOSInterop
         {
             Assert.Equal(@"QBPOS\LoggedOut\Login?pwd>XXXX", REPLCommand.CheckLogEncode(@"QBPOS\LoggedOut\Login?pwd>abcd"));
             Assert.Equal("LoginToDatabase \"XX\" \"XX\"", REPLCommand.CheckLogEncode("LoginToDatabase \"ab\" \"cd\""));
+            Assert.Equal(@"QBPOS\LoggedOut\Login?pwd>XXXXXX [%Completed%] ", REPLCommand.CheckLogEncode(@"QBPOS\LoggedOut\Login?pwd>ab[%cd [%Completed%] "));
         }
     }
 }
