@@ -257,7 +257,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             long sid = GetReportSIDByTag(tag);
             if (sid == 0)
                 return;
-            _reportdata = new ReportData(_service) { CurrentReport = this };
+            _reportdata = new ReportData(_service) { CurrentReport = this, IsCustomReport = IsCustomReport };
             
             _reportdata.CreateInstance(sid);
             // Set only after the create command has been sent. RunReportSynchronously passes this
