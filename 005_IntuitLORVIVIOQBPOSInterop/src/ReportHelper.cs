@@ -268,8 +268,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             // After sorting, the last entry holds the highest colId, which sets the array length.
             columnDescriptions.Sort((x, y) => x.ColumnNo.CompareTo(y.ColumnNo));
 
-            // With no usable ColDesc entries the list is empty and this index throws.
-            var ret = new ReportColumn[columnDescriptions[columnDescriptions.Count - 1].ColumnNo + 1];
+            // With no usable ColDesc entries the list is empty and the array has length 0.
+            var ret = new ReportColumn[columnDescriptions.Count == 0 ? 0 : columnDescriptions[columnDescriptions.Count - 1].ColumnNo + 1];
             var counter = 0;
             foreach (var item in columnDescriptions)
             {

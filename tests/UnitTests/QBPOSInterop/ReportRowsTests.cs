@@ -19,6 +19,7 @@ namespace UnitTests.QBPOSInterop
         {
             var columns = ReportHelper.ParseColumnDescription(Page.Element("Columns"));
             var details = ReportHelper.ParseColumnDescription(Page.Element("DetailColumns"));
+            Assert.Empty(ReportHelper.ParseColumnDescription(XElement.Parse("<Columns><ColDesc>Item</ColDesc></Columns>")));
             var helper = new ReportExecuteHelper(null);
             helper.ProcessReportColumns(columns, details);
 
