@@ -132,7 +132,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             }
 
             long id;
-            lock (_newData)
+            lock (_syncRoot)
             {
                 lock (_list)
                 {
@@ -381,7 +381,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 return -1;
             }
 
-            lock (_list)
+            lock (_syncRoot)
             {
                 _list.Add(sid);
                 InvokeCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
@@ -684,18 +684,18 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 var max = _list.Count;
                 var curr = -1;
                 var desc = this.SortDirection == ListSortDirection.Descending;
-                while (base_0 + 1 < max)
+                while (base_0 < max)
                 {
                     curr = (base_0 + max) / 2;
                     var element = this.GetSyncAt(curr);
                     var element_prop = (IComparable)property.GetValue(element);
                     compare = element_prop.CompareTo(key2);
-                    // Parsed as (compare >= 0) ^ desc, so for a descending sort the narrowing
+                    // For a descending sort the narrowing
                     // direction flips. The returned index is where the search narrowed to; it is
                     // not checked to hold a value equal to key.
-                    if (compare >= 0 ^ desc)
+                    if (desc ? compare <= 0 : compare >= 0)
                     {
-                        max = curr - 1;
+                        max = curr;
                     }
                     else
                     {
@@ -703,7 +703,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                     }
                 }
 
-                return desc ? base_0 : max;
+                return base_0;
             }
 
             // Unsorted list
