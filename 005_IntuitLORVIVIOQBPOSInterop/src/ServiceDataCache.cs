@@ -75,7 +75,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             // The reader later appends the key filter.
             _query = string.Format("{0}/search?fields={1}&DataState=()",
                 _schema.Entity, _query);
-            _cache.Clear();
+            lock (_cache)
+                _cache.Clear();
         }
 
         public ServiceDataCache(POSService posService, SchemaType entityType)
@@ -297,6 +298,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             }
 
 
+            lock (_cache)
             foreach (var node in xml.Elements())
             {
                 var fldSid = node.Element(_schema.Key);
@@ -321,6 +323,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             if (_queueOverflow)
             {
                 _queueOverflow = false;
+                lock (_cache)
                 foreach (var sdata in _cache)
                     // ReSharper disable once RedundantCheckBeforeAssignment
                     if (!sdata.Value.IsRead)
@@ -363,6 +366,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
             var logic = ComponentContextProvider.Context.Resolve<BusinessLogicProvider>().InventoryLogic;
             var items = logic.GetMultipleItemsWithItemStores(query, searchStore);
+            lock (_cache)
             foreach (Inventory item in items)
             {
                 var key = item.ItemSID;
@@ -379,6 +383,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             if (_queueOverflow)
             {
                 _queueOverflow = false;
+                lock (_cache)
                 foreach (var sdata in _cache)
                     // ReSharper disable once RedundantCheckBeforeAssignment
                     if (!sdata.Value.IsRead)
@@ -417,6 +422,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
             var logic = ComponentContextProvider.Context.Resolve<BusinessLogicProvider>().CustomerLogic;
             var items = logic.GetAllCustomers(query);
+            lock (_cache)
             foreach (Customer item in items)
             {
                 var key = item.SID;
@@ -432,6 +438,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             if (_queueOverflow)
             {
                 _queueOverflow = false;
+                lock (_cache)
                 foreach (var sdata in _cache)
                     // ReSharper disable once RedundantCheckBeforeAssignment
                     if (!sdata.Value.IsRead)
@@ -445,9 +452,12 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// </summary>
         public void PurgeCache()
         {
-            if (_cache.Count > 0)
-                _logger.Debug(string.Format("{0} Cache purged", _entityType));
-            _cache.Clear();
+            lock (_cache)
+            {
+                if (_cache.Count > 0)
+                    _logger.Debug(string.Format("{0} Cache purged", _entityType));
+                _cache.Clear();
+            }
         }
 
         /// <summary>
@@ -458,8 +468,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         {
             ServiceData sdata;
 
-            if (_cache.TryGetValue(sid, out sdata))
-                sdata.IsRead = false;
+            lock (_cache)
+                if (_cache.TryGetValue(sid, out sdata))
+                    sdata.IsRead = false;
         }
 
         /// <summary>
@@ -467,8 +478,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         /// </summary>
         public void DeleteSid(long sid)
         {
-            if (_cache.ContainsKey(sid))
-                _cache.Remove(sid);
+            lock (_cache)
+                if (_cache.ContainsKey(sid))
+                    _cache.Remove(sid);
         }
     }
 }
