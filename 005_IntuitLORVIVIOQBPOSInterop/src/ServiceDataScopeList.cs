@@ -149,13 +149,14 @@ namespace Intuit.LORVIVIO.QBPOSInterop
         }
 
         /// <summary>
-        /// Only the schema is assigned here. The item's parent is left as it was.
+        /// The schema and the list's parent are assigned here.
         /// </summary>
         public void Insert(int index, ServiceDataScope item)
         {
             if (item != null)
             {
                 item.SetSchema(_schema);
+                item.SetParent(_parent);
             }
 
             _scopeList.Insert(index, item);
@@ -174,6 +175,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                 if (value != null)
                 {
                     value.SetSchema(_schema);
+                    value.SetParent(_parent);
                 }
 
                 _scopeList[index] = value;
