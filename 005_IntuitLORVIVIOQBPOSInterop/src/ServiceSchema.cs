@@ -77,6 +77,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             {
                 entityName = null;
                 scopeId = byte.MaxValue;
+                type = null;
 
                 foreach (XAttribute prop in scope.Attributes())
                 {
