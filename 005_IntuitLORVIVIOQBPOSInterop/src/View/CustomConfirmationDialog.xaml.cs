@@ -18,6 +18,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop.View
             this.InitializeComponent();
             this._details = new UserInputDetails();
             this._details.ConfirmationMessage = message;
+            this._details.Answer = defaultAnswer;
             this.DataContext = this._details;
             Intuit.LORVIVIO.Common.XamlHelper.SetFocus(this.txtAnswer);
         }
