@@ -110,7 +110,7 @@ namespace Intuit.LORVIVIO.OAuthHelper
             }
             else
             {
-                isAuthClientExists = InitializeAuthClient().Result;
+                isAuthClientExists = Task.Run(() => InitializeAuthClient()).Result;
             }
 
             return isAuthClientExists;
@@ -165,7 +165,7 @@ namespace Intuit.LORVIVIO.OAuthHelper
         }
         public bool IsUserSignedForPayments()
         {
-            return IsPaymentsSignedIn().Result;
+            return Task.Run(() => IsPaymentsSignedIn()).Result;
         }
 
         private async Task<bool> IsPaymentsSignedIn()
@@ -206,7 +206,7 @@ namespace Intuit.LORVIVIO.OAuthHelper
 
         public string GetOAuthToken()
         {
-            return GetOAuth2BearerToken().Result;
+            return Task.Run(() => GetOAuth2BearerToken()).Result;
         }
         private async Task<string> GetOAuth2BearerToken()
         {
