@@ -234,11 +234,18 @@ namespace Intuit.LORVIVIO.OAuthHelper
 
         private async void signOutClient()
         {
-            clientSignOutWatecher.Stop();
-            WriteLogFile.WriteLog("signOutClient: About to sign-out");
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            await _authClient.SignOutAsync();
-            WriteLogFile.WriteLog("signOutClient: Auth client signed-out");
+            try
+            {
+                clientSignOutWatecher.Stop();
+                WriteLogFile.WriteLog("signOutClient: About to sign-out");
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+                await _authClient.SignOutAsync();
+                WriteLogFile.WriteLog("signOutClient: Auth client signed-out");
+            }
+            catch (Exception exception)
+            {
+                WriteLogFile.WriteLog("signOutClient Exception:" + exception.Message);
+            }
         }
     }
 }
