@@ -86,6 +86,7 @@ namespace UnitTests.DynamicConfigEngine
         [InlineData("version > 19", null, false)]
         [InlineData("sku = * and country = US", null, true)]
         [InlineData("activationdate = '01/01/2020' and expirationdate = '01/01/2100'", null, true)]
+        [InlineData("activationdate = * and maxthrottle = *", null, true)]
         [InlineData("merchantaccountnumber = {7,100-200}", "150", true)]
         public void RuleIsEvaluatedWithTheMachineFacts(string rule, string merchant, bool expected)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using System.Collections.Generic;
 using ZenvoVel.Logging;
 using System.IO.IsolatedStorage;
@@ -71,7 +72,7 @@ namespace Intuit.LORVIVIO.DynamicConfigEngine
                 SlipStream = DCE.LocalUtils.Utils.GetReleaseNumber().ToString();
                 Country = DCE.LocalUtils.Utils.GetCountry().ToLower();
                 LicenseNumber = DCE.LocalUtils.Utils.GetLicenseNumber().ToString();
-                DateToday = System.DateTime.Today.ToShortDateString();
+                DateToday = System.DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
 
                 UserNumForThrottle = DCE.LocalUtils.Utils.GetUserNumber().ToString();
                 IEversion = DCE.LocalUtils.Utils.GetInternetExplorerVersion().ToString();
@@ -138,15 +139,15 @@ namespace Intuit.LORVIVIO.DynamicConfigEngine
                 str = str.Replace("sku=*", "1=1");
                 str = str.Replace("version=*", "1=1");
                 str = str.Replace("slipstream=*", "1=1");
-                str = str.Replace("activationdate=*", "1=1");
-                str = str.Replace("expirationdate=*", "1=1");
+                str = str.Replace("activationdate>=*", "1=1");
+                str = str.Replace("expirationdate<=*", "1=1");
                 str = str.Replace("oshwplatform=*", "1=1");
                 str = str.Replace("osbuildnum=*", "1=1");
                 str = str.Replace("osmajorver=*", "1=1");
                 str = str.Replace("osminorver=*", "1=1");
                 str = str.Replace("oscdsver=*", "1=1");
-                str = str.Replace("minthrottle=*", "1=1");
-                str = str.Replace("maxthrottle=*", "1=1");
+                str = str.Replace("minthrottle>=*", "1=1");
+                str = str.Replace("maxthrottle<=*", "1=1");
                 str = str.Replace("machinebit=*", "1=1");
                 str = str.Replace("dotnetver=*", "1=1");
                 str = str.Replace("productlevel=*", "1=1");
