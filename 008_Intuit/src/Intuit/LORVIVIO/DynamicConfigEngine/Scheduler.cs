@@ -50,7 +50,7 @@ namespace Intuit.LORVIVIO.DynamicConfigEngine
             }
             catch (Exception ex)
             {
-                throw ex;
+                System.Diagnostics.Trace.TraceError(ex.ToString());
             }
         }
 
