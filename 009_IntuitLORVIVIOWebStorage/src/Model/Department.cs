@@ -57,11 +57,15 @@ namespace Intuit.LORVIVIO.WebStorage.Model
     }
 
     /// <summary>
-    /// Only constructor takes a sequence; there is no parameterless one.
+    /// Constructible empty or from a sequence; the parameterless one is required by XmlSerializer.
     /// </summary>
     [XmlRoot("Departments")]
     public class Departments : POSCollections<Department>
     {
+        public Departments()
+        {
+        }
+
         public Departments(System.Collections.Generic.IEnumerable<Department> departments) : base(departments)
         {
         }
