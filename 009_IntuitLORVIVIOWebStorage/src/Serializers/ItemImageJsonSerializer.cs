@@ -35,9 +35,9 @@ namespace Intuit.LORVIVIO.WebStorage.Serializers
 
             jsonResolver.IgnoreProperty(typeof (MetaData), "ServerLastUpdatedTimeSpecified");
             jsonResolver.IgnoreProperty(typeof (MetaData), "ServerLastUpdatedTime");
-            // Rename keys are CLR property names, so CreateTime goes out as ClientLastUpdatedTime;
+            // Rename keys are CLR property names, so LastUpdatedTime goes out as ClientLastUpdatedTime;
             // the ignore rules still see the original name.
-            jsonResolver.RenameProperty(typeof (MetaData), "CreateTime", "ClientLastUpdatedTime");
+            jsonResolver.RenameProperty(typeof (MetaData), "LastUpdatedTime", "ClientLastUpdatedTime");
             jsonResolver.IgnoreProperty(typeof (POSEntity), "SID");
             jsonResolver.IgnoreProperty(typeof (POSEntity), "IdSpecified");
             jsonResolver.IgnoreProperty(typeof (ItemImage), "ItemName");

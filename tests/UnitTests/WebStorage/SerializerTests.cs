@@ -42,7 +42,7 @@ namespace UnitTests.WebStorage
             var json = JObject.Parse(new ItemImageJsonSerializer().Serialize(new Images(new[]
             {
                 new ItemImage { Id = 4, SyncToken = 1, ItemRef = 9, Image = "AQID", DataState = "Active", ItemName = "Boot",
-                    MetaData = new MetaData { CreateTime = DateTime.Now, ServerLastUpdatedTime = DateTime.Now } }
+                    MetaData = new MetaData { LastUpdatedTime = DateTime.Now, ServerLastUpdatedTime = DateTime.Now } }
             })));
 
             var image = (JObject)json["Images"]["ProductImage"][0];
