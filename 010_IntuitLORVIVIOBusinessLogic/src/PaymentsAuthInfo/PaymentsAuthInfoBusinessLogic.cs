@@ -77,20 +77,26 @@ namespace Intuit.LORVIVIO.BusinessLogic.PaymentsAuthInfo
             return noOfRows;
 
         }
+        private static readonly object SIDLock = new object();
+        private static readonly Random rndSID = new Random();
         /// <summary>
         /// The SID is the current time as a yyyyMMddHHmmss number minus a random value from 1 to
-        /// 499999. For example, 20240101120000 could become 20240101000001; two calls can produce
-        /// the same value.
+        /// 499999. For example, 20240101120000 could become 20240101000001; a value that already
+        /// exists in the table is drawn again.
         /// </summary>
         private long GenerateSID()
         {
-            DateTime dt = DateTime.Now;
-            // The seed is only the millisecond (0 to 999), so there are at most 1000 different
-            // random sequences.
-            Random rndSID = new Random(dt.Millisecond);
-            string time = DateTime.Now.ToString("yyyyMMddHHmmss");
-            long i = Int64.Parse(time) - rndSID.Next(1, 500000);
-            return i;
+            lock (SIDLock)
+            {
+                long i;
+                do
+                {
+                    string time = DateTime.Now.ToString("yyyyMMddHHmmss");
+                    i = Int64.Parse(time) - rndSID.Next(1, 500000);
+                }
+                while (_db.ExecuteScalar<long>("select count(*) from PaymentsAuthData where SID = @0", 0L, i) > 0);
+                return i;
+            }
         }
 
         private static string EscapeSqlValue(string value)
