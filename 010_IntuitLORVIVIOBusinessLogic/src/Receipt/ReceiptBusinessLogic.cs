@@ -15,11 +15,10 @@ namespace Intuit.LORVIVIO.BusinessLogic.Receipt
         private const string OrphanReceiptQuery = "Select R.SID,R.ReceiptNum,R.Store,R.Workstation,R.TenderType,R.Cashier,R.Total,Convert(varchar(10),R.ReceiptDate,110) as RecptDate,Convert(varchar(10),R.ReceiptTime,108) as RecptTime,R.TAXAMOUNT, C.FNAME + ' ' + C.LNAME AS CUSTOMERNAME,E.EftCardNumber,E.EftCrdType,E.EftStatus,E.EftSID,E.EftAuth,E.EftMisc,E.EftAmount from Receipt R  LEFT JOIN CUSTOMER C ON C.SID = R.BILLTOSID "+
                                              " LEFT JOIN EftRecord E on E.ReceiptSID = R.SID  WHERE R.DATASTATE=2 and (R.TenderType=3 or R.TenderType=5 or R.TenderType=9) and R.IsMobile = 0 order by R.SID desc";
         /// <summary>
-        /// Unlike the list query, this count ignores TenderType and keeps only rows created in the
-        /// last 30 days, so it can differ from GetOrphanReceipts().Count. The join also counts each
-        /// EftRecord separately.
+        /// Uses the same filter as the list query, so it matches GetOrphanReceipts().Count. The join
+        /// also counts each EftRecord separately.
         /// </summary>
-        private const string OrphanReceiptQueryCnt = "Select count(*)  from  Receipt R Left join EftRecord E on E.ReceiptSID = R.SID WHERE R.DATASTATE=2 and R.IsMobile = 0 and today()-30 < R.CreationDate";
+        private const string OrphanReceiptQueryCnt = "Select count(*)  from  Receipt R Left join EftRecord E on E.ReceiptSID = R.SID WHERE R.DATASTATE=2 and (R.TenderType=3 or R.TenderType=5 or R.TenderType=9) and R.IsMobile = 0";
 
         public ReceiptBusinessLogic(Database db)
         {

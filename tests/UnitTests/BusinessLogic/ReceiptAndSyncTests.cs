@@ -25,6 +25,7 @@ namespace UnitTests.BusinessLogic
             _cd.Db.Execute(receipt, 12, 502, 1, DateTime.Today, DateTime.Now, 2, DateTime.Now);
             _cd.Db.Execute(receipt, 13, 503, 5, DateTime.Today, DateTime.Now, 2, DateTime.Now.AddDays(-40));
             _cd.Db.Execute(receipt, 14, 504, 3, DateTime.Today, DateTime.Now, 0, DateTime.Now);
+            _cd.Db.Execute(receipt, 15, 505, 1, DateTime.Today, DateTime.Now, 2, DateTime.Now);
             _cd.Db.Execute("insert into EftRecord(EftSID, ReceiptSID, EftCardNumber, EftAmount) values (90, 11, 'xxxx1111', 25.5)");
             _cd.Db.Execute("insert into ReceiptShipTo(SID, ShipCarrier) values (11, 2), (12, 0)");
 
