@@ -55,7 +55,7 @@ namespace QBPOSShell.Lookup
         /// </summary>
         public override void LoadData()
         {
-            if (_loadCancelling)
+            if (_currentSub != null)
                 _currentSub.Dispose();
 
             if (_changes != null)
@@ -64,7 +64,7 @@ namespace QBPOSShell.Lookup
             SchemaType schemaType = SchemaHelper.GetEntityType(_schema.Entity);
             _changes =
                 _posService.ChangeSub.Where(ch => ch.EntityType == schemaType).
-                            ObserveOn(Scheduler.TaskPool).Subscribe(LoadChange);
+                            ObserveOn(_posService.MainDispatcher, DispatcherPriority.Background).Subscribe(LoadChange);
             Entries.Clear();
             _lookupList.Clear();
             _logger.Debug(String.Format("{0} loading started", EntryName));

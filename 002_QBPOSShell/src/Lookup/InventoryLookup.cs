@@ -83,18 +83,18 @@ namespace QBPOSShell.Lookup
         /// </summary>
         public override void LoadData()
         {
-            if (_loadCancelling)
+            if (_currentSub != null)
             {
                 _currentSub.Dispose();
             }
             _changes?.Dispose();
 
             // Only changes for this lookup's entity type reach LoadChange, and they are handled on
-            // the task pool.
+            // the dispatcher, like the chunks.
             var et = SchemaHelper.GetEntityType(this._schema.Entity);
             _changes = _posService.ChangeSub
                 .Where(ch => ch.EntityType == et)
-                .ObserveOn(System.Reactive.Concurrency.Scheduler.TaskPool)
+                .ObserveOn(_posService.MainDispatcher, DispatcherPriority.Background)
                 .Subscribe(LoadChange);
 
             // Both collections are emptied before the new load subscribes, so chunks from this
