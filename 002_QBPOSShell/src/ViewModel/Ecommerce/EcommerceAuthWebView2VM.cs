@@ -21,7 +21,7 @@ namespace QBPOSShell.ViewModel.Ecommerce
 
         private readonly ZenvoVel.Logging.Logger _logger;
         private readonly IComponentContext _context;
-        private const Int32 minimumVersion = 8606160;
+        private const String minimumVersionText = "86.0.616.0";
 
         public EcommerceAuthWebView2VM(IComponentContext context, bool fromSetup)
         {
@@ -42,21 +42,19 @@ namespace QBPOSShell.ViewModel.Ecommerce
         }
 
         /// <summary>
-        /// Returns true only if a runtime is found and its version, with dots removed, parses to at
-        /// least minimumVersion; any exception, including no runtime found or a non-numeric version
-        /// string, is logged and yields false.
+        /// Returns true only if a runtime is found and its version is at least minimumVersionText;
+        /// any exception, including no runtime found or a non-numeric version string, is logged and
+        /// yields false.
         /// </summary>
         public Boolean CheckWebview2RuntimeInstalledVersion()
         {
             Boolean flag = false;
             try
             {
-                String runtime_Version;
                 String runtime_InstalledVersion = CoreWebView2Environment.GetAvailableBrowserVersionString(null);
                 _logger.Inform(runtime_InstalledVersion);
 
-                runtime_Version = runtime_InstalledVersion.Replace(".", "");
-                if (Convert.ToInt64(runtime_Version) >= minimumVersion)
+                if (CoreWebView2Environment.CompareBrowserVersions(runtime_InstalledVersion, minimumVersionText) >= 0)
                 {
                     flag = true;
                 }
