@@ -95,7 +95,7 @@ namespace QBPOSShell.View.Ecommerce
                             // the catch.
                             var queryStringValues = wbBrowser.Source.OriginalString.ToString().Substring(wbBrowser.Source.OriginalString.ToString().IndexOf(AccessToken));
                             var tokenDict =
-                            queryStringValues.Split('&').Select(x => x.Split('=')).ToDictionary(x => x[0], x => x[1]);
+                            queryStringValues.Split('&').Select(x => x.Split(new[] { '=' }, 2)).ToDictionary(x => x[0], x => Uri.UnescapeDataString(x[1]));
                             string accessToken, refreshToken, subScriberId, confirmationURL, errorURL, expireIn;
                             if (_kvs != null)
                             {
