@@ -264,6 +264,7 @@ namespace QBPOSShell.View.Inventory
             if (this.DataContext == null) {
                 return;
             }
+            this.dataGrid.Columns.Clear();
 
             var headers = (Headers)this.DataContext.GetType().GetProperty("Headers").GetValue(this.DataContext, null);
 
