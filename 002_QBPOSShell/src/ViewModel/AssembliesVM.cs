@@ -112,8 +112,8 @@ namespace QBPOSShell.ViewModel
         public string Status => IsActive && IsTrusted ? "Success" : "Conflict";
 
         /// <summary>
-        /// As ViewCertificate reads it: no readable signature, a chain that fails to verify, outside its
-        /// dates, or good.
+        /// As ViewCertificate reads it: no readable signature, a chain or file signature that fails to
+        /// verify, outside its dates, or good.
         /// </summary>
         public CertificateState AddonCertificateState => _certificateState ??= ReadCertificateState();
 
@@ -128,7 +128,7 @@ namespace QBPOSShell.ViewModel
             {
                 return CertificateState.CsNoCert;
             }
-            if (!certificate.Verify()) return CertificateState.CsInvalidCert;
+            if (!certificate.Verify() || !CertificateFile.IsFileSignatureValid(Assembly.AssemblyFileName)) return CertificateState.CsInvalidCert;
             return certificate.NotBefore > DateTime.Now || certificate.NotAfter < DateTime.Now ? CertificateState.CsExpiredCert : CertificateState.CsGoodCert;
         }
 
