@@ -741,7 +741,17 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
         void ServerLookupFinished(string response)
         {
-            var elements = XElement.Parse(response).Elements("Database");
+            XElement root;
+            try
+            {
+                root = XElement.Parse(response);
+            }
+            catch (Exception ex)
+            {
+                ServerLookupException(ex);
+                return;
+            }
+            var elements = root.Elements("Database");
             var temp = elements.Select(e =>
                             {
                                 XAttribute databaseNameAttribute = e.Attribute("name");
