@@ -484,6 +484,7 @@ namespace QBPOSShell.ViewModel.Shared
         private void ExecuteMainMenuShowWhatsNew(object obj)
         {
             // Starts the what's-new content loaded in the constructor as a process.
+            if (string.IsNullOrEmpty(IPDWhatsNewContent)) return;
             Process.Start(IPDWhatsNewContent);
             UpdateSplunkLog("WhatsNew");
         }
