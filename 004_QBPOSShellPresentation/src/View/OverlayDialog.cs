@@ -208,15 +208,15 @@ namespace QBPOSShell.Presentation.View
             // Width is capped at the main window width minus 10. Borderless content loses 60 from
             // the window content height and gets a 20 bottom margin, otherwise 10 and no margin:
             // with height 768 that gives 708 or 758.
-            ctrl.MaxWidth = Application.Current.MainWindow.ActualWidth - 10;
+            ctrl.MaxWidth = Math.Max(0, Application.Current.MainWindow.ActualWidth - 10);
             if(((OverlayDialog)d).Borderless)
             {
-                ctrl.MaxHeight = ((FrameworkElement)Application.Current.MainWindow.Content).RenderSize.Height - 60;
+                ctrl.MaxHeight = Math.Max(0, ((FrameworkElement)Application.Current.MainWindow.Content).RenderSize.Height - 60);
                 ((OverlayDialog)d).border.Margin = new Thickness(0, 0, 0, 20);
             }
             else
             {
-                ctrl.MaxHeight = ((FrameworkElement)Application.Current.MainWindow.Content).RenderSize.Height - 10;
+                ctrl.MaxHeight = Math.Max(0, ((FrameworkElement)Application.Current.MainWindow.Content).RenderSize.Height - 10);
                 ((OverlayDialog)d).border.Margin = new Thickness(0, 0, 0, 0);
             }
             
