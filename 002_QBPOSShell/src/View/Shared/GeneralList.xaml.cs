@@ -1062,9 +1062,9 @@ namespace QBPOSShell.View.Shared
             // Caps the grid column so that the splitter and at least MinColumnWidth stay visible
             // for the details pane. Example: parent 1600 wide with no margins gives 1600 - 5 - 400
             // = 1195.
-            var maxWidth = ((FrameworkElement) layer1.Parent).ActualWidth -
+            var maxWidth = Math.Max(0, ((FrameworkElement) layer1.Parent).ActualWidth -
                            layer1.Margin.Right - layer1.Margin.Left -
-                           splitter.Width - MinColumnWidth;
+                           splitter.Width - MinColumnWidth);
 
             // Only shrinks the column when it is already past the new limit. The clamped width
             // also becomes the splitter position.
@@ -1169,7 +1169,7 @@ namespace QBPOSShell.View.Shared
                 // The details pane takes the remaining space but never less than MinColumnWidth,
                 // and the grid column is capped to leave that space plus the splitter.
                 layer1.ColumnDefinitions[2].Width = new GridLength(1, GridUnitType.Star);
-                layer1.ColumnDefinitions[0].MaxWidth = layer1.ActualWidth - splitter.Width - MinColumnWidth;
+                layer1.ColumnDefinitions[0].MaxWidth = Math.Max(0, layer1.ActualWidth - splitter.Width - MinColumnWidth);
                 layer1.ColumnDefinitions[2].MinWidth = MinColumnWidth;
 
                 // Display Detail Pane
