@@ -741,7 +741,17 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
         void ServerLookupFinished(string response)
         {
-            var elements = XElement.Parse(response).Elements("Database");
+            XElement root;
+            try
+            {
+                root = XElement.Parse(response);
+            }
+            catch (Exception ex)
+            {
+                ServerLookupException(ex);
+                return;
+            }
+            var elements = root.Elements("Database");
             var temp = elements.Select(e =>
                             {
                                 XAttribute databaseNameAttribute = e.Attribute("name");
@@ -2862,7 +2872,7 @@ namespace Intuit.LORVIVIO.QBPOSInterop
 
             if (_replCommand != null)
             {
-                _commandSubscriber = _replCommand.Subscribe();
+                _commandSubscriber = _replCommand.Subscribe(p => { }, e => { });
                 _exitSubscriber = _replCommand.Subscribe(
                     p => { }, ProcessException, ProcessComplete);
                 _commandConnector = _replCommand.Connect();

@@ -50,6 +50,7 @@ namespace UnitTests.QBPOSInterop
         public void RichResultKeepsLineBreaksAndDropsTags()
         {
             Assert.Equal("Line one\nLine two", Parse("QBPOS>save [%Completed%] #:<b>Line one</b><br/>Line two").ResultInfo);
+            Assert.Equal("Line one\nLine two", Parse("QBPOS>save [%Completed%] #:Line one<br/>Line two<br/>").ResultInfo);
         }
 
         [Theory]
@@ -76,6 +77,7 @@ namespace UnitTests.QBPOSInterop
         {
             Assert.Equal(@"QBPOS\LoggedOut\Login?pwd>XXXX", REPLCommand.CheckLogEncode(@"QBPOS\LoggedOut\Login?pwd>abcd"));
             Assert.Equal("LoginToDatabase \"XX\" \"XX\"", REPLCommand.CheckLogEncode("LoginToDatabase \"ab\" \"cd\""));
+            Assert.Equal(@"QBPOS\LoggedOut\Login?pwd>XXXXXX [%Completed%] ", REPLCommand.CheckLogEncode(@"QBPOS\LoggedOut\Login?pwd>ab[%cd [%Completed%] "));
         }
     }
 }
