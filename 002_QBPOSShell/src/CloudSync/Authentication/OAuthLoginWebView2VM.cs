@@ -32,10 +32,8 @@ namespace QBPOSShell.CloudSync.Authentication
 
 		private string _oAuthAccessTokens;
 		/// <summary>
-		/// The minimum runtime version as a digit concatenation, not a numeric version; the
-		/// comparison uses the dotted form in minimumVersionText.
+		/// The minimum runtime version, compared as a version.
 		/// </summary>
-		private const int minimumVersion = 8606160;
 		private const string minimumVersionText = "86.0.616.0";
 
 		//
@@ -113,7 +111,6 @@ namespace QBPOSShell.CloudSync.Authentication
 			{
 				string retValue = CoreWebView2Environment.GetAvailableBrowserVersionString();
 				_logger.Inform(retValue);
-				string version = retValue.Replace(".", "");
 				if (CoreWebView2Environment.CompareBrowserVersions(retValue, OAuthLoginWebView2VM.minimumVersionText) >= 0)
 				{
 					install = true;
