@@ -365,8 +365,7 @@ namespace QBPOSShell.ViewModel
 
                         if (pair.Key == "0x9F22")
                         {
-                            string str2 = dictConfig[pair.Key] + x.ToString() + "  Index," + pair.Value.ToString();
-                            reportContentList.Add(str2);
+                            reportContentList.Add(dictConfig[pair.Key] + x.ToString() + "  Index," + pair.Value.ToString());
                             reportContentList.Add(dictConfig[pair.Key] + x.ToString() + "  Exp Date,  ");
                             x++;
                         }

@@ -52,8 +52,7 @@ namespace QBPOSShell.View.AssemblyManager
                 X509Certificate2 certificate;
                 try
                 {
-                    var c1 = X509Certificate.CreateFromSignedFile(_fileName);
-                    certificate = new X509Certificate2(c1);
+                    certificate = new X509Certificate2(X509Certificate.CreateFromSignedFile(_fileName));
                 }
                 catch (Exception)
                 {

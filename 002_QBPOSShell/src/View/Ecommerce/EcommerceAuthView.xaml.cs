@@ -79,7 +79,7 @@ namespace QBPOSShell.View.Ecommerce
                     // swaps the browser for the offline notice instead of processing the URL.
                     if (MiscUtils.IsConnectedToInternet())
                     {
-                        var url = wbBrowser.Source.OriginalString.ToString();
+                        var url = wbBrowser.Source.OriginalString;
                         var comparision = StringComparison.OrdinalIgnoreCase;
 
                         // The token branch runs only when all four markers are present in the URL.
@@ -93,7 +93,7 @@ namespace QBPOSShell.View.Ecommerce
                             // case-sensitive while the Contains check above is not, so a
                             // differently cased key gives -1 and Substring throws, which lands in
                             // the catch.
-                            var queryStringValues = wbBrowser.Source.OriginalString.ToString().Substring(wbBrowser.Source.OriginalString.ToString().IndexOf(AccessToken));
+                            var queryStringValues = wbBrowser.Source.OriginalString.Substring(wbBrowser.Source.OriginalString.IndexOf(AccessToken));
                             var tokenDict =
                             queryStringValues.Split('&').Select(x => x.Split(new[] { '=' }, 2)).ToDictionary(x => x[0], x => Uri.UnescapeDataString(x[1]));
                             string accessToken, refreshToken, subScriberId, confirmationURL, errorURL, expireIn;
