@@ -187,8 +187,10 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                                 var details = row.Elements("Details");
                                 foreach (XElement drow in details.Elements())
                                 {
-                                    // dvalues is not cleared between detail rows, so a detail cell
-                                    // that is missing keeps the previous detail row's value.
+                                    // Cleared like rvalues, so a detail cell that is missing
+                                    // stays null instead of keeping the previous detail row's value.
+                                    for (int ind = 0; ind < dvalues.Length; ind++)
+                                        dvalues[ind] = null;
                                     ReportHelper.FillReportingValues(dvalues, drow.Elements("ColData"), detailColumns);
 
                                     CurrentReport.ProcessReportRow(parent, dvalues, rowType);
@@ -234,13 +236,12 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             ReportInProgress = false;
 
             // The filter is empty and preservation is off, so ReportFailed will discard the
-            // instance id.
+            // instance id; it is kept here so the instance is closed even after a failed read.
+            string instance = _reportInstance;
             GetReportDataFromInstance("", false);
-            // The instance id can already be null at this point if a failure during the read
-            // discarded it; reportclose is then not sent.
-            if (_reportInstance != null)
+            if (instance != null)
             {
-                _currentCommand = new ReportCommand(string.Format("reportclose {0}", _reportInstance));
+                _currentCommand = new ReportCommand(string.Format("reportclose {0}", instance));
                 _service.REPLCommand(_currentCommand).Subscribe(ReportCloseNotify);
             }
         }

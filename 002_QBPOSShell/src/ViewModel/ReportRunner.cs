@@ -76,9 +76,8 @@ namespace QBPOSShell.ViewModel
         /// </summary>
         private void SaveFilter(string instance, string filter)
         {
-            // Returns for every non-null filter, so the settings request only goes out when filter
-            // is null.
-            if (filter != null) return;
+            // Without a filter there are no settings to send.
+            if (filter == null) return;
             m_service.RESTQuery(string.Format("put report/settings?instance={0}{1}", instance, filter));
         }
 
@@ -156,8 +155,9 @@ namespace QBPOSShell.ViewModel
 
                 if (columns == null) return;
 
-                // One buffer per call is reused for every row and cleared before each, so cells a
-                // row lacks stay null rather than keeping an earlier row's value.
+                // One buffer per call is reused for every row (and one for every detail line) and
+                // cleared before each, so cells a row lacks stay null rather than keeping an
+                // earlier row's value.
                 object[] values = new object[columns.Length];
                 object[] detailValues = detailColumns == null ? null : new object[detailColumns.Length];
 
@@ -190,6 +190,7 @@ namespace QBPOSShell.ViewModel
                             {
                                 foreach (var xDetail in xRow.Elements("Details").Elements())
                                 {
+                                    for (int i = 0; i < detailValues.Length; i++) detailValues[i] = null;
                                     ReportHelper.FillReportingValues(detailValues, xDetail.Elements("ColData"), detailColumns);
                                     m_list.AddRowValues(detailInfo, detailValues, rowType);
                                 }
