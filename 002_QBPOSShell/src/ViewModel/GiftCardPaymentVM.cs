@@ -38,9 +38,9 @@ namespace QBPOSShell.ViewModel
                 version = version.Replace(".", "");
                 versionNumber = Convert.ToInt32(version);
             }
-            // The empty status message is kept only when the EFT service and PIN pad are present
-            // and the connected firmware is turned off in settings. Every other EFT PIN pad case
-            // leaves the status unchanged.
+            // The swipe prompt is shown only when the EFT service and PIN pad are present, unless
+            // the connected firmware is turned off in settings. Without them the status stays
+            // unchanged.
             if (isEftService && PinPadExists)
             {
                 if ((versionNumber == 130 && kvs["Allow1.3PINPad"] == bool.FalseString) ||
@@ -50,11 +50,10 @@ namespace QBPOSShell.ViewModel
                     CardProcessStatus.CardProcessStatus = "";
                     
                 }
-            }
-            else
-            {
-                // Shown whenever the EFT service or a PIN pad is missing.
-                CardProcessStatus.CardProcessStatus = "Select 'Authorize' to swipe card on PIN pad";
+                else
+                {
+                    CardProcessStatus.CardProcessStatus = "Select 'Authorize' to swipe card on PIN pad";
+                }
             }
 
             
