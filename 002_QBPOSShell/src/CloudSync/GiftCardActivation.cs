@@ -50,9 +50,6 @@ namespace QBPOSShell.CloudSync
                 var posRest = context.Resolve<POSRest>();
                 GiftCardActivationStatus giftCardActivationStatus = new GiftCardActivationStatus();
 
-                // Blocks until the bearer token is fetched, so it is taken once here and reused
-                // for every user the flow emits, even after an unauthorized restart.
-                string bearerToken = Task.Run(async () => await posRest.GetOAuth2BearerToken()).Result;
                 var keyValueStorage = context.Resolve<KeyValueStorage>();
 
                 // Each realm emitted by the realm flow yields the bound user. UnauthorizedRestart
@@ -64,11 +61,13 @@ namespace QBPOSShell.CloudSync
                                     return user;
                                 }).UnauthorizedRestart();
 
-                // Every user produces one account request with a one-minute timeout. The shared
-                // status variable is overwritten by each parsed response and then emitted.
+                // Every user produces one account request with a one-minute timeout, with the
+                // bearer token fetched (blocking) for that request, so a token renewed after an
+                // unauthorized restart is used. The shared status variable is overwritten by each
+                // parsed response and then emitted.
                 return uaResult
                     .SelectMany(
-                    user => user.CreateGiftActivateRequest(posRest.WebEnvironment, bearerToken).ProcessRequest(TimeSpan.FromMinutes(1))
+                    user => user.CreateGiftActivateRequest(posRest.WebEnvironment, Task.Run(async () => await posRest.GetOAuth2BearerToken()).Result).ProcessRequest(TimeSpan.FromMinutes(1))
                     .Select(x => giftCardActivationStatus = x.ParseGiftActivationResponse()),
                     (user, uaResponse) => giftCardActivationStatus);
             }
