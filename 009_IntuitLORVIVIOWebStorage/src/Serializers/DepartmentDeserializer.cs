@@ -46,11 +46,12 @@ namespace Intuit.LORVIVIO.WebStorage.Serializers
                                 data.Categories.Category[i].Metadata != null
                                     ? data.Categories.Category[i].Metadata.ServerLastUpdatedTime
                                     : null,
+                            // Read under ClientLastUpdatedTime, the name the serializer sends.
                             LastUpdatedTime =
                                 data.Categories.Category[i].Metadata != null &&
-                                data.Categories.Category[i].Metadata.LastUpdatedTime != null
+                                data.Categories.Category[i].Metadata.ClientLastUpdatedTime != null
                                     ? Convert.ToDateTime(
-                                        data.Categories.Category[i].Metadata.LastUpdatedTime).ToUniversalTime()
+                                        data.Categories.Category[i].Metadata.ClientLastUpdatedTime).ToUniversalTime()
                                     : null
                         };
 

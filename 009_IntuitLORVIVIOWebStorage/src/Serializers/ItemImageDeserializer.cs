@@ -47,9 +47,10 @@ namespace Intuit.LORVIVIO.WebStorage.Serializers
                         temp.MetaData = new MetaData();
                         temp.MetaData.CreateTime = (DateTime?)(data.Images.ProductImage[i].Metadata != null ? data.Images.ProductImage[i].Metadata.CreateTime : null);
                         temp.MetaData.ServerLastUpdatedTime = (DateTime?)(data.Images.ProductImage[i].Metadata != null ? data.Images.ProductImage[i].Metadata.ServerLastUpdatedTime : null);
-                        // Only LastUpdatedTime is converted to UTC; a value read as local time,
-                        // such as 10:00 at UTC+2, is stored as 08:00.
-                        temp.MetaData.LastUpdatedTime = (DateTime?)((data.Images.ProductImage[i].Metadata != null && data.Images.ProductImage[i].Metadata.LastUpdatedTime != null) ? Convert.ToDateTime(data.Images.ProductImage[i].Metadata.LastUpdatedTime).ToUniversalTime() : null);
+                        // The client update time comes as ClientLastUpdatedTime, the name the
+                        // serializer sends. Only it is converted to UTC; a value read as local
+                        // time, such as 10:00 at UTC+2, is stored as 08:00.
+                        temp.MetaData.LastUpdatedTime = (DateTime?)((data.Images.ProductImage[i].Metadata != null && data.Images.ProductImage[i].Metadata.ClientLastUpdatedTime != null) ? Convert.ToDateTime(data.Images.ProductImage[i].Metadata.ClientLastUpdatedTime).ToUniversalTime() : null);
                         temp.DataState = (String)data.Images.ProductImage[i].DataState;
                         temp.Type = (String)data.Images.ProductImage[i].Type;
                     }

@@ -52,6 +52,15 @@ namespace UnitTests.WebStorage
         }
 
         [Fact]
+        public void ImagesAndCategoriesAreReadWithTheClientUpdateTimeTheySend()
+        {
+            var changed = new DateTime(2015, 3, 4, 9, 20, 30, DateTimeKind.Utc);
+            var image = Read(new ItemImageDeserializer(), @"{Images: {ProductImage: [{Id: 4, ProductId: 9, Metadata: {ClientLastUpdatedTime: '2015-03-04T10:20:30+01:00'}}]}}");
+            var category = Read(new DepartmentDeserializer(), @"{Categories: {Category: [{Id: 3, Name: 'Shoes', Metadata: {ClientLastUpdatedTime: '2015-03-04T10:20:30+01:00'}}]}}");
+            Assert.Equal(new DateTime?[] { changed, changed }, new[] { image[0].MetaData.LastUpdatedTime, category[0].MetaData.LastUpdatedTime });
+        }
+
+        [Fact]
         public void ProductsAreReadAsTheStoreSendsThemAndABadOneKeepsItsError()
         {
             var items = Read(new ItemDeserializer(), @"{Products: {Product: [
