@@ -271,14 +271,13 @@ namespace Intuit.LORVIVIO.WebStorage
         /// </summary>
         public IObservable<Realms> GetRealms()
         {
-            // The user id lookup runs in the background and is not awaited. The request below uses
-            // OIIUserId as it is at that moment.
+            // An unknown user id is looked up first, and the request waits for it.
             if (string.IsNullOrEmpty(OIIUserId))
             {
                 Task.Run(async () =>
                 {
                     await GetOIIUserId();
-                });
+                }).Wait();
             }
             var request = new RestSharp.RestRequest("v1/users/{userId}/bulk_lookup_realms");
             request.AddUrlSegment("userId", OIIUserId);

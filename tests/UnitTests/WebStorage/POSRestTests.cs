@@ -118,6 +118,8 @@ namespace UnitTests.WebStorage
             Assert.Equal("ann", user.LoginName);
             Assert.Equal(CloudStoreFixture.Realm, user.CurrentRealmId);
 
+            // An unknown user id is looked up before the realms are asked for.
+            rest.OIIUserId = null;
             var realms = rest.GetRealms().Wait().RealmList;
             Assert.Equal(new[] { long.Parse(CloudStoreFixture.Realm), 77L }, realms.Select(x => x.Id));
             Assert.Equal("ann@shop.example", realms[0].EmailAddress);
