@@ -165,6 +165,8 @@ namespace Intuit.LORVIVIO.WebStorage
             // Skips the first three bytes, the UTF-8 byte order mark that the writer puts at the
             // start of the stream; the offset assumes that mark is always there.
             requestStream.Write(body, 3, body.Length - 3);
+            // Closing the stream completes the body before the response is asked for.
+            requestStream.Close();
 
             return request;
         }

@@ -114,8 +114,8 @@ namespace Intuit.LORVIVIO.WebStorage
         }
 
         /// <summary>
-        /// On a POSRestException carrying 401 the source is resubscribed, which reissues the
-        /// request; there is no retry limit, so a persistent 401 repeats indefinitely.
+        /// On a POSRestException carrying 401 the source is resubscribed once, which reissues the
+        /// request; a second 401 reaches the subscriber.
         /// </summary>
         public static IObservable<T> UnauthorizedRestart<T>(this IObservable<T> source)
         {
