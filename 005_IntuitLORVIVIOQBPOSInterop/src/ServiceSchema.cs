@@ -95,6 +95,8 @@ namespace Intuit.LORVIVIO.QBPOSInterop
                     }
                 }
                 scx = _root.AppendScope(entityName, scopeId);
+                // A Scope without a name, or with a name already added, gets no scope and is skipped.
+                if (scx == null) continue;
                 scx.DataType = type;
 
                 PopulateFields(scope, scx);

@@ -46,6 +46,10 @@ namespace UnitTests.QBPOSInterop
             Assert.Equal("Style name", name.Caption);
             Assert.Equal(30, name.FieldLength);
             Assert.Equal(FieldType.Double, _schema.Root.GetFieldByName("Price").FieldType);
+
+            // A Scope without a name, or repeating one, is skipped.
+            var schema = new ServiceSchema(XElement.Parse("<x entity='style' id='1'><Scope id='2'/><Scope name='Items' id='3'/><Scope name='Items' id='4'/></x>"));
+            Assert.Equal(new byte[] { 3 }, schema.Root.ScopeChildren.Select(x => x.ScopeId));
         }
 
         [Fact]
