@@ -79,8 +79,9 @@ namespace Intuit.LORVIVIO.QBPOSInterop
             {
                 return;
             }
-            Task.Factory.StartNew(ProcessScrollJobsQueue);
+            // Set before the task starts, so a task that drains the queue at once clears it.
             _processorRunning = true;
+            Task.Factory.StartNew(ProcessScrollJobsQueue);
         }
 
         private void ProcessScrollJobsQueue()
