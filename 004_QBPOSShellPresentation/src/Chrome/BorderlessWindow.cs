@@ -18,7 +18,7 @@ namespace QBPOSShell.Presentation.Chrome  {
         //## DEPENDENCY PROPERTIES ######################################################
         //###############################################################################
         public static readonly DependencyProperty TopBarContentProperty =
-            DependencyProperty.Register( "TopBarContent", typeof( UIElement ), typeof( BorderlessWindow ), new FrameworkPropertyMetadata( null ) );
+            DependencyProperty.Register( "TopBarContent", typeof( object ), typeof( BorderlessWindow ), new FrameworkPropertyMetadata( null ) );
 
 
         //###############################################################################

@@ -307,10 +307,10 @@ namespace QBPOSShell.Presentation.PivotTable {
             }
             if (!xVisible)
             {
-                // The view moves by the same step as the selection, so moving one column past the
-                // edge scrolls one column. The lower bound is clamped here, the upper one by
-                // AdjustOffset in MeasureOverride.
-                this._scrollToX = this.offsetX + indexX - this.SelectedX;
+                // As in ScrollToView, a cell before the offset becomes the first visible one and a
+                // cell after it the last, so moving one column past the edge scrolls one column.
+                // The lower bound is clamped here, the upper one by AdjustOffset in MeasureOverride.
+                this._scrollToX = indexX < this.offsetX ? indexX : indexX - visibleX + 1;
                 if (this._scrollToX < 0)
                 {
                     this._scrollToX = 0;
@@ -318,7 +318,7 @@ namespace QBPOSShell.Presentation.PivotTable {
             }
             if (!yVisible)
             {
-                this._scrollToY = this.offsetY + indexY - this.SelectedY;
+                this._scrollToY = indexY < this.offsetY ? indexY : indexY - visibleY + 1;
                 if (this._scrollToY < 0)
                 {
                     this._scrollToY = 0;
@@ -719,8 +719,9 @@ namespace QBPOSShell.Presentation.PivotTable {
 
         private bool _canVerticallyScroll = true;
         private bool _canHorizontallyScroll = true;
-        private double _horizontalOffset;
-        private double _verticalOffset;
+        // NaN while no offset is requested.
+        private double _horizontalOffset = double.NaN;
+        private double _verticalOffset = double.NaN;
 
         private ScrollViewer _scrollOwner;
         int offsetX;
@@ -929,16 +930,20 @@ namespace QBPOSShell.Presentation.PivotTable {
             else if (_horizontalOffset > _cellWidth/4)
             {
                 // Pixel offsets become whole columns by rounding up. For example, 130 with
-                // 120-pixel cells gives column 2. An offset of a quarter cell or less falls
-                // through to the branch that keeps the current column.
+                // 120-pixel cells gives column 2. An offset of a quarter cell or less (the start,
+                // or the left end at negative infinity) gives the first column.
                 newOffsetX = AdjustOffset((int)Math.Ceiling(_horizontalOffset/_cellWidth), availableX - axOffset, AxisX.Count);
+            }
+            else if (_horizontalOffset <= _cellWidth/4)
+            {
+                newOffsetX = 0;
             }
             else
             {
                 newOffsetX = AdjustOffset(offsetX, availableX - axOffset, AxisX.Count);
             }
             _scrollX = ScrollRequest.None;
-            _horizontalOffset = 0;
+            _horizontalOffset = double.NaN;
             this._scrollToX = -1;
             if (this._scrollToY >= 0)
             {
@@ -952,12 +957,16 @@ namespace QBPOSShell.Presentation.PivotTable {
             {
                 newOffsetY = AdjustOffset((int)Math.Ceiling(_verticalOffset / _cellHeight), availableY - ayOffset, AxisY.Count);
             }
+            else if (_verticalOffset <= _cellHeight/4)
+            {
+                newOffsetY = 0;
+            }
             else
             {
                 newOffsetY = AdjustOffset(offsetY, availableY - ayOffset, AxisY.Count);
             }
             _scrollY = ScrollRequest.None;
-            _verticalOffset = 0;
+            _verticalOffset = double.NaN;
             this._scrollToY = -1;
             // A change in the number of visible columns or rows changes the child layout, so it
             // forces a full rebuild, just like a new matrix.
@@ -1415,7 +1424,7 @@ namespace QBPOSShell.Presentation.PivotTable {
             if (_properties == null)
             {
                 var st = source.GetType();
-                if (st.IsGenericType && st.ContainsGenericParameters)
+                if (st.IsGenericType && !st.ContainsGenericParameters)
                 {
                     var gargs = st.GetGenericArguments();
                     if (gargs.Length == 1)
