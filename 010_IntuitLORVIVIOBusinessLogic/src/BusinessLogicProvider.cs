@@ -119,10 +119,7 @@ namespace Intuit.LORVIVIO.BusinessLogic
         {
             _logger = new Logger(GetType());
             InventoryLogic = new InventoryBusinessLogic(connectionManager.DbConnection);
-            // This line takes the connection from the singleton rather than from
-            // connectionManager, so MobileSyncLogic can use a different connection from the
-            // others.
-            MobileSyncLogic = new MobileSyncBusinessLogic(DbConnectionManager.Instance.DbConnection);
+            MobileSyncLogic = new MobileSyncBusinessLogic(connectionManager.DbConnection);
             CustomerLogic = new CustomerBusinessLogic(connectionManager.DbConnection);
             NavigationBusinessLogic = new NavigationTraceBusinessLogic(connectionManager.DbConnection);
             Receipt = new ReceiptBusinessLogic(connectionManager.DbConnection);
