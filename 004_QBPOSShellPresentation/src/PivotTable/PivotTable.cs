@@ -1270,12 +1270,16 @@ namespace QBPOSShell.Presentation.PivotTable {
                                     data.Focusable = true;
                                     data.AxisX = nx;
                                     data.AxisY = ny;
-                                    // Recycled cells land on new positions after a scroll or
-                                    // rebuild. Selection is therefore restored from the positions
-                                    // SelectedX/SelectedY, not kept on the control.
+                                    // Recycled and rebound cells land on new positions after a
+                                    // scroll or rebuild. Selection is therefore restored from the
+                                    // positions SelectedX/SelectedY, not kept on the control.
                                     if (data.AxisX.VisualIndex == this.SelectedX && data.AxisY.VisualIndex == this.SelectedY)
                                     {
                                         SetSelectedCell(data);
+                                    }
+                                    else
+                                    {
+                                        data.IsSelected = false;
                                     }
                                     data.IsReadOnly = false;
                                 }
